@@ -1,0 +1,12 @@
+using System;
+
+namespace Evbedex
+{
+	/// <summary>
+	/// Description of Progress.
+	/// </summary>
+	public class Globals
+	{
+		public static SearchConfig SearchConfig;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+using TreeViewExplorer.Source;
+using Evbedex;
+using EventArgs = System.EventArgs;
+
+namespace TreeViewExplorer {
+}
