@@ -1341,7 +1341,8 @@ namespace Evbedex
 						Log.Msg("could not scan attachment: \"" 
 							+ ec.Message + "\"");
 					}
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(att);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(att))
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(att);
 				}
 			}
 

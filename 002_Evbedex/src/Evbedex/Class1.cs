@@ -1289,7 +1289,7 @@ namespace Evbedex
                     if (ExtractSize > 1 && Info.eType != InfoEntry.Type.Folder) 
                     {
                         G.BeginTableCell();
-                        string server = ((IndexRecord)FHMain.API.PD.hIndexRecords[Info.iNum.ToString()]).server;
+                        bool server = ((IndexRecord)FHMain.API.PD.hIndexRecords[Info.iNum.ToString()]).server;
                         int InitialOffset;
 
                         if (Info.bSupportedContent) 

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Evbedex.GUI;
 using StandardFonts = PdfTools.StandardFonts;
 
-public class Database
+public partial class Database
 {
   private const int EncodedIndexPos = 0; // one bit
   private const int HashFormatPos = 1; // two bits

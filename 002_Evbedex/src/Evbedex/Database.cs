@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 
 
 namespace Evbedex {
-    public class Database {
+    public partial class Database {
 
         private SqlConnection cn;
         

@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Timers;
 
-using Exam;
-using Exam.General;
 using Evbedex.GUI;
 using Evbedex.GUI.GUI_Elements;
 

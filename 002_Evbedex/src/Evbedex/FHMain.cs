@@ -10,7 +10,6 @@ namespace Evbedex
 	using Microsoft.Win32;
 	using Evbedex.GUI;
 	using Midador;
-	using Midador.Interfaces;
 	using Diagnostics = System.Diagnostics;
 	/// <summary>
 	/// Midador Search Main Control
@@ -35,10 +34,8 @@ namespace Evbedex
 
 		private static bool autoRun = false;
 
-		public delegate void MaxFilesEventHandler(bool bMax);
 		public static event MaxFilesEventHandler MaxFiles;
 
-		public delegate void MoveInfoEventHandler(string Source, bool Done);
 		public static event MoveInfoEventHandler MoveInfo;
 
 		private static bool bBuilderRunning = false;
@@ -583,7 +580,7 @@ namespace Evbedex
 
 		private bool Running2kOrXP()
 		{
-			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT || Environment.OSVersion.Platform == PlatformID.Unix)
 			{ 
 				if (Environment.OSVersion.Version.Major >= 5)
 				{

@@ -6,14 +6,14 @@ using System.Text;
 using System.IO;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Windows.Forms;
-using FHemailPrefs;
+using FHMailFolder = Evbedex.FHemailPrefs.FHMailFolder;
 using Redemption;
 
 #endregion
 
 namespace Evbedex
 {
-	class OutlookMail
+	partial class OutlookMail
 	{
 		#region Data Members
 
@@ -177,30 +177,23 @@ namespace Evbedex
 					//Climb up a level. If we don't do this the algorithm will never complete
 					else if((--level) > 0)
 					{
-						bool atRoot = false;
-						//Try going up a level.  It's possible we're at a level zero, so check.
+						//Go up a level at a time until a parent has a next friend.  Back at the
+						//included folder, stay there without going down again, and move on
 						do
 						{
 							currentFolderIndex = ((int)folderIndex.Pop())+1;
-							level--;
-							if (currentFolderIndex == 0)
-							{
-								currentFolderList = null;
-								atRoot = true;
-								break;
-							}
-							currentFolderList = ((Outlook.MAPIFolder)((Outlook.MAPIFolder)currentFolder.Parent).Parent).Folders;
-						}while(currentFolderIndex > currentFolderList.Count);
-						if (atRoot)
+							currentFolder = (Outlook.MAPIFolder)currentFolder.Parent;
+							currentFolderList = ((Outlook.MAPIFolder)currentFolder.Parent).Folders;
+						}while((currentFolderIndex >= currentFolderList.Count) && ((--level) > 0));
+						if (currentFolderIndex >= currentFolderList.Count)
 						{
-							foundFolder = null;
+							foundFolder = currentFolder;
+							currentFolderList = null;
+							doingIncluded = true;
+							checkItems = true;
+							continue;
 						}
-						else
-						{
-							currentFolder = foundFolder = currentFolderList[currentFolderIndex];
-						}
-						checkItems = true;
-						continue;
+						foundFolder = currentFolderList[currentFolderIndex+1];
 					}
 					else
 					{

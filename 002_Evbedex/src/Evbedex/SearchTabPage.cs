@@ -6,8 +6,6 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using Evbedex;
 using Evbedex.GUI;
-using Evbedex.XMLData;
-using Evbedex.Res;
 
 
 using Outlook =   Microsoft.Office.Interop.Outlook;
@@ -19,13 +17,6 @@ using MSOutN =    Microsoft.Office.Interop.Outlook;
 using Redemption;
 using Evbedex;
 using Evbedex.GUI;
-using Evbedex.Classifier;
-using Evbedex.Indexes;
-using Evbedex.XML;
-using Evbedex.Extractors;
-using Evbedex.XMLData;
-using Evbedex.VersionControl;
-using Evbedex.Res;
 namespace Evbedex
 {
 	//**********************************************

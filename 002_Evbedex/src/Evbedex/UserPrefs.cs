@@ -7,7 +7,6 @@
 using System.Collections;
 using System.IO;
 using System.Xml.Serialization;
-using TreeViewFH;
 
 namespace Evbedex {
     /// <summary>

@@ -327,7 +327,7 @@ namespace Evbedex
 			lock(this.fs)
 			{
 				this.fs.Seek(FileDescriptorLocation,SeekOrigin.Begin);
-				this.fs.Write(fd.GetBytes(),0,EfsFileDescriptor.FD_SIZE);
+				this.fs.Write(fd.GetBytes(),0,FILE_DESCRIPTOR_SIZE);
 				this.fs.Flush();
 			}//end lock
 		}//end DeleteFile

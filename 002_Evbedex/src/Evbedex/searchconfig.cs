@@ -45,7 +45,7 @@ namespace Evbedex
 		public SearchConfig()
 		{
 			string job = System.Windows.Forms.Application.ExecutablePath;
-			configPath = Regex.Replace(job, @"\\[^\\]+$", "") + "\\config";
+			configPath = Regex.Replace(job, @"[\\/][^\\/]+$", "") + "\\config";
 
 			synonymWords = new Hashtable();
 			phraseWords = new Hashtable();

@@ -1,11 +1,7 @@
 using System.Windows.Forms;
 
-using Exam;
-using Exam.General;
-using Exam.Search;
 using TreeViewExplorer;
 using TreeViewExplorer.Source;
-using EFS;
 using Evbedex;
 using Evbedex.GUI;
 using Evbedex.GUI.GUI_Elements;

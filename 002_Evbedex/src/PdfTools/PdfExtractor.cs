@@ -479,7 +479,7 @@ namespace PdfTools {
                     s += ParsePdfString();
                 }
                 else if (c == '<') {
-                    s += ParsePdfHexString();
+                    s += ParsePdfHexString() + ">";
                 }
                 else if (Char.IsDigit(c) || c == '-' || c == '.') {
                     s += ParsePdfNumber();
@@ -834,7 +834,7 @@ namespace PdfTools {
                     }
                     else {
                         Position = Position - 1;
-                        v = ParsePdfHexString();
+                        junk = ParsePdfHexString(); if (found) v = junk;
                     }
                 }
                 else {
@@ -1286,7 +1286,7 @@ namespace PdfTools {
                 t = d.ToString();
             }
                 // deal with damaged contents strings
-            else if (!m_FilteredStream && m_StreamRemaining <= 0) t = " ";
+            else if (m_StreamRemaining <= 0) t = " ";
             else {
                 t = "";
                 throw(new Exception("unrecognized character " + c + " " + Position));
@@ -1472,6 +1472,7 @@ namespace PdfTools {
                 else if (c == '<') {
                     if (m_TraceWindow != null) m_TraceWindow.AppendText("Contents stream " + or.Number + " " + or.Generation + "\n");
                     s = GetStream(Position);
+                    m_FilteredStream = true;    // all read through the PdfContentsStream
                 }
                 else {
                     throw(new Exception("unsupported Contents format at " + Position));
@@ -1596,7 +1597,7 @@ namespace PdfTools {
                     throw(new Exception("bad cmap entry in file"));
                 }
                 a = HexStringToUInt32(t);
-                c = HexStringToUInt32(t2);
+                c = HexStringToUInt32(t2.Length > 5 ? t2.Substring(0, 5) : t2);    // first character of a ligature
                 fi.SetEncoding((ushort)c, a);
                 t = ReadToken();
                 n = n - 1;
@@ -1694,7 +1695,7 @@ namespace PdfTools {
                 else if (ht.Contains("/BaseFont")) {
                     fontname = (string)ht["/BaseFont"];
                     fontname = fontname.Substring(1, fontname.Length - 1);
-                    curfont = m_Fab14.FontInfo(symname, fontname.Substring(1,fontname.Length - 1));
+                    curfont = m_Fab14.FontInfo(symname, fontname);
                     if (curfont != null) {
                         m_Fonts.Add(name, curfont);
                     }
@@ -1719,6 +1720,7 @@ namespace PdfTools {
                     SeekToObject(r);
                     m_Stream = GetStream(Position);
                     ProcessCMap(curfont);
+                    m_Streaming = false;
                 }
             }
             return curfont;
@@ -2329,6 +2331,7 @@ namespace PdfTools {
                     s2 = "";
                     bool DoubleChar = true;
                     int koo = 0;
+                    ix = s.Length;
                     for (i = first + 1; i < s.Length; i++) {
                         c = s[i];
                         if (c == '>') {
@@ -2359,12 +2362,11 @@ namespace PdfTools {
                             }
                             if (koo != 0) {
                                 d = m_Font.GetChar(koo);
-                                s2 += d;
+                                if (d != '\0') s2 += d;
                             }
                             DoubleChar = true;
                         }
                     }
-                    ix = s.Length;
                 }
                 else {
                     s2 = "";
@@ -2450,6 +2452,7 @@ namespace PdfTools {
                             s2 += d;
                         }
                     }
+                }
                     DrawString(s2, tmx, tmy,m_Font,topthows_y,tmfsh,tc,tw,th,out dx,out width,out rs);
                     float tm_dx = Abs(tmx - tmx_last);
                     float tm_dy = Abs(tmy - tmy_last);
@@ -2493,7 +2496,6 @@ namespace PdfTools {
                     tmx = tmx + dx;
                     tmx_last = tmx;
                     tmy_last = tmy;
-                }
                 return ix + 1;
             }
             public void EndTextChunk() {

@@ -1,4 +1,4 @@
-namespace Virtual
+namespace Evbedex.Virtual
 {
 	/// <summary>
 	/// Constants of the paged storage scheme:

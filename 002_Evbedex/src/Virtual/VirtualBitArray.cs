@@ -1,4 +1,4 @@
-namespace Virtual
+namespace Evbedex.Virtual
 {
 /** 
  * VirtualBitArray -- better than BitArray because

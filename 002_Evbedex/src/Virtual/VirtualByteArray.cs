@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 
 
-namespace Virtual
+namespace Evbedex.Virtual
 {
 
 

@@ -1,4 +1,4 @@
-namespace Virtual
+namespace Evbedex.Virtual
 {
 	/// <summary>
 	/// Growable array of ints, stored big-endian in a VirtualByteArray.

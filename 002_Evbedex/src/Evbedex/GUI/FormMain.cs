@@ -3,12 +3,9 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 
-using Exam;
-using Exam.General;
 using Evbedex.GUI.GUI_Elements;
 using Midador;
 using ICSharpCode.SharpZipLib.Zip;
-using TreeViewResources;
 using SearchMode = Midador.SearchMode;
 
 namespace Evbedex.GUI {

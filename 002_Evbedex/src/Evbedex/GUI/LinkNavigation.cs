@@ -85,7 +85,7 @@ namespace Evbedex.GUI
 
 				toolbar = new NavButtonBar(linkToolTip);
 				if (IsNavPanel)
-					toolbar.BackColor = Color.AliceBlue;
+					toolbar.BackColor = System.Drawing.Color.AliceBlue;
 				toolbar.Visible = false;
 
 				toolbarPoint = new System.Drawing.Point(xoff, 0);

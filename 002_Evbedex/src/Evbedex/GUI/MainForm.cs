@@ -2619,19 +2619,19 @@ namespace Evbedex.GUI {
 				}
 			}
 		}
-		private System.Drawing.Color GetColor(AppAPI.Color c) {
+		private System.Drawing.Color GetColor(Evbedex.GUI.Color c) {
 			switch (c) {
-				case AppAPI.Color.Green:
+				case Evbedex.GUI.Color.Green:
 					return System.Drawing.Color.FromArgb(0, 150, 0);
-				case AppAPI.Color.Blue:
+				case Evbedex.GUI.Color.Blue:
 					return System.Drawing.Color.FromArgb(0, 0, 255);
-				case AppAPI.Color.MediumBlue:
+				case Evbedex.GUI.Color.MediumBlue:
 					return System.Drawing.Color.MediumBlue;
-				case AppAPI.Color.Red:
+				case Evbedex.GUI.Color.Red:
 					return System.Drawing.Color.FromArgb(255, 0, 0);
-				case AppAPI.Color.Black:
+				case Evbedex.GUI.Color.Black:
 					return System.Drawing.Color.FromArgb(0, 0, 0);
-				case AppAPI.Color.White:
+				case Evbedex.GUI.Color.White:
 				default:
 					return System.Drawing.Color.FromArgb(255, 255, 255);
 			}
@@ -2675,30 +2675,30 @@ namespace Evbedex.GUI {
 			if (NoFormatting) {
 				return;
 			}
-			fhMainPanel.rtfArea.BackColor = GetColor(AppAPI.Color.MediumBlue);
+			fhMainPanel.rtfArea.BackColor = GetColor(Evbedex.GUI.Color.MediumBlue);
 		}
 		public void EndHighlight() {
 			if (NoFormatting) {
 				return;
 			}
-			fhMainPanel.rtfArea.BackColor = GetColor(AppAPI.Color.White);
+			fhMainPanel.rtfArea.BackColor = GetColor(Evbedex.GUI.Color.White);
 		}
 		/// <summary>
 		/// The Courier font clears the whole stack, so any styles pushed before it are dropped
 		/// rather than restored.
 		/// </summary>
-		public void BeginFont(AppAPI.FontFamily f) {
+		public void BeginFont(Evbedex.GUI.FontFamily f) {
 			if (NoFormatting) {
 				return;
 			}
-			if (f == AppAPI.FontFamily.Courier) {
+			if (f == Evbedex.GUI.FontFamily.Courier) {
 				fontStack.Clear();
 				PushFont(new FontDetails(new Font(System.Drawing.FontFamily.GenericMonospace, fontSize / 2, FontStyle.Regular)));
 				BeginBold();
 				EndBold();
 			}
 		}
-		public void BeginFont(AppAPI.Color c) {
+		public void BeginFont(Evbedex.GUI.Color c) {
 			if (NoFormatting) {
 				return;
 			}
@@ -2708,7 +2708,7 @@ namespace Evbedex.GUI {
 			if (NoFormatting) {
 				return;
 			}
-			fhMainPanel.rtfArea.SelectionColor = GetColor(AppAPI.Color.Black);
+			fhMainPanel.rtfArea.SelectionColor = GetColor(Evbedex.GUI.Color.Black);
 		}
 		public void BeginEm() {
 			if (NoFormatting) {
@@ -2959,7 +2959,7 @@ namespace Evbedex.GUI {
 		/// A link registered right after a line break starts 2 characters later, to step over the
 		/// pending leading spaces.
 		/// </summary>
-		public void BeginLink(string l, AppAPI.LinkType t) {
+		public void BeginLink(string l, Evbedex.GUI.LinkType t) {
 			Hyperlink tmpLink;
 			if (suppressRtf) {
 				return;

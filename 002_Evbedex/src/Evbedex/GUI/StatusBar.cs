@@ -11,9 +11,9 @@ namespace Evbedex.GUI
 	/// </summary>
 	public class FHStatusBar : StatusBar
 	{
-		private SolidBrush FHGreenBrush = new SolidBrush( Color.FromArgb( 160, 214, 160 ) );
-		private SolidBrush FHBlueBrush = new SolidBrush( Color.FromArgb( 185, 200, 220 ) );
-		private SolidBrush BlackBrush = new SolidBrush( Color.FromArgb( 0, 0, 0 ) );
+		private SolidBrush FHGreenBrush = new SolidBrush( System.Drawing.Color.FromArgb( 160, 214, 160 ) );
+		private SolidBrush FHBlueBrush = new SolidBrush( System.Drawing.Color.FromArgb( 185, 200, 220 ) );
+		private SolidBrush BlackBrush = new SolidBrush( System.Drawing.Color.FromArgb( 0, 0, 0 ) );
 		private StringFormat Trim = new StringFormat();
 		private StatusBarPanel iconPanel;
 		private StatusBarPanel leftPanel;
@@ -526,7 +526,7 @@ namespace Evbedex.GUI
 			string job = System.Windows.Forms.Application.ExecutablePath;
 			// Removes the last backslash and the file name that follows it, which leaves the
 			// executable's folder.
-			string pfPath = Regex.Replace(job, @"\\[^\\]+$", "") + "\\pf.txt";
+			string pfPath = Regex.Replace(job, @"[\\/][^\\/]+$", "") + "\\pf.txt";
 
 			ReadQuipsFromFile(pfPath);
 		}

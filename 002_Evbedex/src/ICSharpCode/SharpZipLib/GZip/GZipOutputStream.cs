@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
@@ -77,7 +77,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 			byte[] gz_header = {
                     // magic number
 
-					(byte)(GZipConstants.GZIP_MAGIC >> 8), (byte)GZipConstants.GZIP_MAGIC,
+					GZipConstants.ID1, GZipConstants.ID2,
 		
                     // compression method
 
@@ -103,7 +103,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 
             // write header
 
-			baseOutputStream.Write(gz_header, 0, gz_header.Length);
+			baseOutputStream_.Write(gz_header, 0, gz_header.Length);
 		}
 		
 		/// <summary>
@@ -121,7 +121,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 		public override void Write(byte[] buf, int off, int len) {
 			// The CRC is computed over the uncompressed input, before deflation, as the footer
 			// requires.
-			crc.Update(buf, off, len);
+			crc.Update(new ArraySegment<byte>(buf, off, len));
 			base.Write(buf, off, len);
 		}
 		
@@ -133,7 +133,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
         {
 			// Finish must run before the base stream closes so that the footer gets written.
 			Finish();
-			baseOutputStream.Close();
+			baseOutputStream_.Close();
 		}
 		
         /// <summary>
@@ -148,7 +148,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 			if (level < Deflater.BEST_SPEED)
 				throw new ArgumentOutOfRangeException("level");
 
-			def.SetLevel(level);
+			deflater_.SetLevel(level);
 		}
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
         /// <returns>The compression level.</returns>
         public int GetLevel()
         {
-            return def.GetLevel();
+            return deflater_.GetLevel();
         }
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 		{
 			base.Finish();
 			// ISIZE is the input length modulo 2^32, written little-endian like the CRC.
-			int totalin = def.TotalIn;
+			int totalin = (int)deflater_.TotalIn;
 			int crcval = (int)(crc.Value & 0xffffffff);
 	
             // write footer for last gzip output
@@ -178,7 +178,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
 					(byte)(crcval >> 16), (byte)(crcval >> 24),
 					(byte)totalin, (byte)(totalin >> 8),
 					(byte)(totalin >> 16), (byte)(totalin >> 24)};
-			baseOutputStream.Write(gz_footer, 0, gz_footer.Length);
+			baseOutputStream_.Write(gz_footer, 0, gz_footer.Length);
 		}
 	}
 }

@@ -1,0 +1,16 @@
+#!/bin/sh
+# Starts the program as an installed copy runs: builds it, runs the installer stand-in (which
+# leaves an existing install alone), starts Xvfb where no display is set, then runs it under Mono.
+set -e
+cd "$(dirname "$0")"
+dotnet build Evbedex.csproj -c Release -o out -nologo -v q -clp:ErrorsOnly
+mcs -nologo -out:out/Installer.exe stubs/Installer/Installer.cs
+mono out/Installer.exe out
+if [ -z "$DISPLAY" ]; then
+	n=99
+	while [ -e /tmp/.X11-unix/X$n ]; do n=$((n + 1)); done
+	Xvfb :$n -screen 0 1280x1024x24 >/dev/null 2>&1 &
+	export DISPLAY=:$n
+	sleep 1
+fi
+MONO_IOMAP=all exec mono out/Evbedex.exe "$@"
