@@ -10,7 +10,8 @@ if [ -z "$DISPLAY" ]; then
 	n=99
 	while [ -e /tmp/.X11-unix/X$n ]; do n=$((n + 1)); done
 	Xvfb :$n -screen 0 1280x1024x24 >/dev/null 2>&1 &
+	trap "kill $! 2>/dev/null" EXIT
 	export DISPLAY=:$n
 	sleep 1
 fi
-MONO_IOMAP=all exec mono out/Evbedex.exe "$@"
+MONO_IOMAP=all mono out/Evbedex.exe "$@"

@@ -13,6 +13,10 @@ using MimeKit;
 
 namespace Microsoft.Office.Interop.Outlook
 {
+	/// <summary>
+	/// In the order the program tests the kinds; olMailItem is not the default value, so an item
+	/// whose type was not read yet is not taken for mail.
+	/// </summary>
 	public enum OlItemType
 	{
 		olPostItem,

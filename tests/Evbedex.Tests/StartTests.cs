@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Evbedex.Tests
+{
+	/// <summary>J1: the start-up checks of FHMain.Main and the trial of the licence module (Notes).</summary>
+	public class StartTests
+	{
+		static string TrialMark(int daysAgo)
+		{
+			return (string)TestSupport.Invoke(typeof(Notes), "dateToClass", DateTime.Today.AddDays(-daysAgo));
+		}
+
+		[Fact]
+		public void FreshInstallStartsA30DayTrialThatAnotherInstallDoesNotReset()
+		{
+			TestSupport.FreshInstall();
+
+			Assert.True((bool)TestSupport.Invoke(typeof(FHMain), "RegistryGood"));
+			Assert.True((bool)TestSupport.Invoke(typeof(FHMain), "AppDataFolderGood"));
+			int days;
+			Assert.Equal(Notes.UserNote.Eval, Notes.Check(out days));
+			Assert.Equal(30, days);
+			Assert.False(Notes.isBigEndian);
+			Assert.Equal(Midador.API.STATUS_EVALUATION, new Midador.API().Status);
+
+			TestSupport.SetValue("CLSID", TrialMark(10));
+			TestSupport.Invoke(typeof(Installer), "Main", new object[] { new string[] { TestSupport.ProgramFolder } });
+			Assert.Equal(Notes.UserNote.Eval, Notes.Check(out days));
+			Assert.Equal(20, days);
+		}
+
+		[Fact]
+		public void AMissingRegistryValueSaysTheInstallationIsDamaged()
+		{
+			TestSupport.FreshInstall();
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TestSupport.KEY, true))
+			{
+				key.DeleteValue("InstallFolder");
+			}
+
+			bool good = true;
+			List<string> said = TestSupport.AnswerDialogs(delegate { good = (bool)TestSupport.Invoke(typeof(FHMain), "RegistryGood"); });
+
+			Assert.False(good);
+			Assert.Contains(said, s => s.Contains("registry entries cannot be accessed"));
+		}
+
+		[Fact]
+		public void WithoutTheAcceptedLicenceTheInstallationIsBad()
+		{
+			TestSupport.FreshInstall();
+			RegistryKey machine = Registry.LocalMachine.CreateSubKey(TestSupport.KEY);
+			try
+			{
+				machine.DeleteValue("Accepted");
+				Assert.Equal(Midador.API.STATUS_BAD_INSTALLATION, new Midador.API().Status);
+			}
+			finally
+			{
+				machine.SetValue("Accepted", "true");
+				machine.Close();
+			}
+		}
+
+		[Fact]
+		public void ATrialOverOrTamperedWithIsRefused()
+		{
+			TestSupport.FreshInstall();
+			TestSupport.SetValue("CLSID", TrialMark(31));
+			Assert.Equal(Notes.UserNote.None, Notes.Check());
+			Assert.True(Notes.isBigEndian);
+			Assert.Equal(Midador.API.STATUS_EVALUATION_EXPIRED, new Midador.API().Status);
+
+			TestSupport.SetValue("CLSID", TrialMark(-1));
+			Assert.Equal(-1, Notes.LinesLeft());
+		}
+	}
+}
