@@ -442,10 +442,6 @@ namespace Evbedex.GUI.Panels
 			Point location;
 			int width;
 
-			if (listMode && !infoMode)
-			{
-				extractHeight = panel5.Height;
-			}
 			listMode = false;
 
 			// Undocking gives the panel back the bounds it had before it was docked, so the
@@ -487,12 +483,15 @@ namespace Evbedex.GUI.Panels
 			int navigationHeight;
 
 			SuspendLayout();
-			if (!listMode)
+			// Coming from the web view or from a page of information, the extract gets back its
+			// place below the list.
+			if (!listMode || infoMode)
 			{
 				panel5.Dock = DockStyle.Bottom;
 				panel5.Height = extractHeight;
 			}
 			listMode = true;
+			infoMode = false;
 			DockPadding.Right = 0;
 
 			bodyArea.Hide();
@@ -522,6 +521,7 @@ namespace Evbedex.GUI.Panels
 			Dock = DockStyle.Fill;
 			BringToFront();
 			ResumeLayout(true);
+			FitExtract();
 		}
 
 		/// <summary>
@@ -602,45 +602,63 @@ namespace Evbedex.GUI.Panels
 		}
 
 		/// <summary>
-		/// Ends the list view's side body with its last line of text and shows it as tall as that
-		/// text, or hides it when nothing was written to it.
+		/// Shows the list view's side body as tall as its text, without the line breaks that end
+		/// it, and from its first line; it is hidden when nothing was written to it.
 		/// </summary>
 		public void CleanupSideBody()
 		{
-			int keep;
-
-			keep = sideBodyArea.Text.TrimEnd().Length;
-			if (keep < sideBodyArea.TextLength)
-			{
-				sideBodyArea.ReadOnly = false;
-				sideBodyArea.Select(keep, sideBodyArea.TextLength - keep);
-				sideBodyArea.SelectedText = "";
-				sideBodyArea.ReadOnly = true;
-			}
 			ShowSideAreas();
 		}
 
 		/// <summary>
 		/// In the list views the side areas sit over the list, each shown only when it holds
-		/// text, and never taller than a third of the results.
+		/// text, and never taller than a quarter of the results.
 		/// </summary>
 		private void ShowSideAreas()
 		{
 			FHRichTextBox[] areas = new FHRichTextBox[] {sideBodyArea, itemDetailArea};
+			int length;
 
 			foreach (FHRichTextBox area in areas)
 			{
-				if (listMode && !infoMode && area.Text.Trim().Length > 0)
+				length = area.Text.TrimEnd().Length;
+				if (listMode && !infoMode && length > 0)
 				{
-					// Shown first: an area that was never on screen has not laid out its text.
 					area.Show();
-					area.Height = Math.Min(ContentHeight(area), Math.Max(panel4.Height / 3, area.Font.Height * 2));
+					area.Height = Math.Min(ContentHeight(area, length), Math.Max(panel4.Height / 4, area.Font.Height * 2));
+					area.Select(0, 0);
+					area.ScrollToCaret();
 				}
 				else
 				{
 					area.Hide();
 				}
 			}
+			FitExtract();
+		}
+
+		/// <summary>
+		/// The extract below the splitter keeps the height it was given as far as the results
+		/// leave room for it; the list above always keeps some.
+		/// </summary>
+		private void FitExtract()
+		{
+			FHRichTextBox[] areas = new FHRichTextBox[] {sideBodyArea, infoArea, itemDetailArea};
+			int room;
+
+			if (!listMode || infoMode)
+			{
+				return;
+			}
+			room = panel4.Height - splitter1.Height - splitter1.MinExtra;
+			foreach (FHRichTextBox area in areas)
+			{
+				if (area.Visible)
+				{
+					room -= area.Height;
+				}
+			}
+			panel5.Height = Math.Max(splitter1.MinSize, Math.Min(extractHeight, room));
 		}
 
 		/// <summary>
@@ -702,15 +720,23 @@ namespace Evbedex.GUI.Panels
 		/// </summary>
 		private int ContentHeight(FHRichTextBox area)
 		{
+			return ContentHeight(area, area.TextLength);
+		}
+
+		/// <summary>
+		/// Height of the first length characters of the area's text.
+		/// </summary>
+		private int ContentHeight(FHRichTextBox area, int length)
+		{
 			int top;
 			int bottom;
 
-			if (area.TextLength == 0)
+			if (length <= 0)
 			{
 				return 0;
 			}
 			top = area.GetPositionFromCharIndex(0).Y;
-			bottom = area.GetPositionFromCharIndex(area.TextLength - 1).Y;
+			bottom = area.GetPositionFromCharIndex(length - 1).Y;
 			return bottom - top + 2 * area.Font.Height;
 		}
 
@@ -784,6 +810,33 @@ namespace Evbedex.GUI.Panels
 		}
 
 		/// <summary>
+		/// The result areas are given their window handles as soon as the panel is on screen,
+		/// while they are still empty, hidden ones too: a rich text box whose font was set before
+		/// it had a handle formats all of its text again in its own font when it gets one, which
+		/// would undo the formatting of an area written while hidden.
+		/// </summary>
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			// Later, once the panels that hold the areas have their handles too.
+			BeginInvoke(new MethodInvoker(CreateAreaHandles));
+		}
+
+		private void CreateAreaHandles()
+		{
+			FHRichTextBox[] areas = new FHRichTextBox[] {headerArea, bodyArea, sideBodyArea, infoArea, itemDetailArea, navigationArea, extractArea};
+			IntPtr handle;
+
+			foreach (FHRichTextBox area in areas)
+			{
+				if (!area.IsHandleCreated)
+				{
+					handle = area.Handle;
+				}
+			}
+		}
+
+		/// <summary>
 		/// A new width wraps the text anew, and so changes its height.
 		/// </summary>
 		protected override void OnResize(EventArgs e)
@@ -805,6 +858,10 @@ namespace Evbedex.GUI.Panels
 			{
 				panel5.Height = panel4.Height;
 			}
+			else
+			{
+				FitExtract();
+			}
 		}
 
 		private void OnSplitter1_MouseDown(object sender, MouseEventArgs e)
@@ -813,17 +870,17 @@ namespace Evbedex.GUI.Panels
 		}
 
 		/// <summary>
-		/// Only a move by the user is kept; the main window sets the position itself for each
-		/// search tab.
+		/// The position is the extract height from now on. A move by the user is also kept in
+		/// the settings; the main window sets the position itself for each search tab.
 		/// </summary>
 		private void OnSplitter1_SplitterMoved(object sender, SplitterEventArgs e)
 		{
+			extractHeight = panel5.Height;
 			if (!splitterDragging)
 			{
 				return;
 			}
 			splitterDragging = false;
-			extractHeight = panel5.Height;
 			UserPrefs.user.ExtractHeight = extractHeight;
 		}
 		#endregion
@@ -905,6 +962,10 @@ namespace Evbedex.GUI.Panels
 			listView1.ListViewItemSorter = new ResultComparer(column, order);
 			listView1.Sort();
 			listView1.ListViewItemSorter = null;
+			if (listView1.SelectedItems.Count > 0)
+			{
+				listView1.SelectedItems[0].EnsureVisible();
+			}
 		}
 
 		/// <summary>
@@ -1569,7 +1630,7 @@ namespace Evbedex.GUI.Panels
 			this.dateHintLabel.Name = "dateHintLabel";
 			this.dateHintLabel.Size = new System.Drawing.Size(218, 16);
 			this.dateHintLabel.TabIndex = 10;
-			this.dateHintLabel.Text = "for example today, last 7 days, or help";
+			this.dateHintLabel.Text = "e.g. today, last 7 days, help";
 			// 
 			// nameLabel
 			// 
