@@ -12,10 +12,11 @@ namespace Evbedex.Tests
 	/// <summary>J10: Outlook mail, read through the stand-ins from an .eml store made here.</summary>
 	public class MailTests : IDisposable
 	{
-		/// <summary>Later tests find no mail store, so Outlook is not running for them, and no index,
-		/// with which a fresh install would start no new trial (Notes.getRegDateString).</summary>
+		/// <summary>The store goes: later tests find none, so Outlook is not running for them. So does the
+		/// index, with which a fresh install would start no new trial (Notes.getRegDateString).</summary>
 		public void Dispose()
 		{
+			Directory.Delete(Environment.GetEnvironmentVariable("MIDADOR_MAILSTORE").Replace("-gone", ""), true);
 			Environment.SetEnvironmentVariable("MIDADOR_MAILSTORE", null);
 			RemoveIndex();
 		}
