@@ -15,6 +15,7 @@ namespace PdfTools
 		private char[] m_Encoding;
 		private bool m_OwnEncoding;
 		private Hashtable m_Codes;
+		private Hashtable m_Texts;
 		private bool m_UseUnencodedWidths;
 		private int m_FirstChar;
 		private int m_LastChar;
@@ -54,6 +55,20 @@ namespace PdfTools
 		}
 
 		/// <summary>
+		/// The text of a code: several characters for a ligature that a ToUnicode map spells
+		/// out, else the character of GetChar ("" for none).
+		/// </summary>
+		public string GetText(int code)
+		{
+			if (m_Texts != null && m_Texts.Contains(code))
+			{
+				return (string)m_Texts[code];
+			}
+			char c = GetChar(code);
+			return (c == '\0') ? "" : c.ToString();
+		}
+
+		/// <summary>
 		/// Makes the encoding this font's own before it is changed code by code (by /Differences
 		/// or a ToUnicode map); codes not changed keep their characters.
 		/// </summary>
@@ -79,6 +94,27 @@ namespace PdfTools
 			InitEncoding();
 			m_Encoding[code] = (char)c;
 			m_Codes = null;
+			if (m_Texts != null)
+			{
+				m_Texts.Remove((int)code);
+			}
+		}
+
+		/// <summary>
+		/// Code now stands for the characters of text (a ligature such as "fi"); GetChar gives
+		/// the first.
+		/// </summary>
+		public void SetEncoding(string text, uint code)
+		{
+			SetEncoding((text.Length > 0) ? text[0] : '\0', code);
+			if (text.Length > 1 && code < m_Encoding.Length)
+			{
+				if (m_Texts == null)
+				{
+					m_Texts = new Hashtable();
+				}
+				m_Texts[(int)code] = text;
+			}
 		}
 
 		/// <summary>

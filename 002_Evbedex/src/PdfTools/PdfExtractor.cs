@@ -353,7 +353,7 @@ namespace PdfTools {
                     k = 0;
                     BacksSlash = false;
                     if (a != 0) {
-                        s += m_Font.GetChar(a);
+                        s += m_Font.GetText(a);
                     }
                 }
                 else if (BacksSlash) {
@@ -410,7 +410,7 @@ namespace PdfTools {
                 if (i != 0) {
                     c = m_Font.GetChar(i);
                     if (c == '\\' || c == '(' || c == ')') s += '\\';
-                    s += c;
+                    s += m_Font.GetText(i);
                  }
             }
             s += ')';
@@ -1240,6 +1240,14 @@ namespace PdfTools {
                     }
                 }
             }
+            else if (s[0] == '<') {
+                // a hex string, as most writers give titles: UTF-16 after the mark FE FF
+                string h = Regex.Replace(s, "[^0-9A-Fa-f]", "") + "0";
+                byte[] b = new byte[h.Length / 2];
+                for (int k = 0; k < b.Length; k++) b[k] = Convert.ToByte(h.Substring(2 * k, 2), 16);
+                if (b.Length > 1 && b[0] == 0xFE && b[1] == 0xFF) a = Encoding.BigEndianUnicode.GetString(b, 2, (b.Length - 2) & ~1);
+                else foreach (byte x in b) a += StandardFonts.GetWinChar(x);
+            }
             return a;
         }
         static float Abs(float d) {
@@ -1597,8 +1605,7 @@ namespace PdfTools {
                     throw(new Exception("bad cmap entry in file"));
                 }
                 a = HexStringToUInt32(t);
-                c = HexStringToUInt32(t2.Length > 5 ? t2.Substring(0, 5) : t2);    // first character of a ligature
-                fi.SetEncoding((ushort)c, a);
+                fi.SetEncoding(DecodeWinString("<FEFF" + t2.Substring(1)), a);    // a ligature gives several
                 t = ReadToken();
                 n = n - 1;
                 if (n < 0) {
@@ -2361,8 +2368,7 @@ namespace PdfTools {
                                 koo = koo + c - 'A' + 10;
                             }
                             if (koo != 0) {
-                                d = m_Font.GetChar(koo);
-                                if (d != '\0') s2 += d;
+                                s2 += m_Font.GetText(koo);
                             }
                             DoubleChar = true;
                         }
