@@ -1898,7 +1898,6 @@ namespace PdfTools {
             }
             catch (Exception z) {
                 if (m_TextStream != null) {
-                    m_TextStream.Close();
                     throw(z);
                 }
             }
