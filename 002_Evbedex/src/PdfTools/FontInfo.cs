@@ -65,6 +65,11 @@ namespace PdfTools
 				return (string)m_Texts[code];
 			}
 			char c = GetChar(code);
+			if (c >= '\uFB00' && c <= '\uFB06')
+			{
+				// a ligature glyph of an encoding (as /fi) gives its letters
+				return new string[] { "ff", "fi", "fl", "ffi", "ffl", "st", "st" }[c - '\uFB00'];
+			}
 			return (c == '\0') ? "" : c.ToString();
 		}
 
