@@ -1713,6 +1713,10 @@ namespace PdfTools {
                         if (Regex.IsMatch(encstring,"^ *[0-9]")) {
                             er = ObjRef.FromString((string)ht["/Encoding"]);
                             SeekToObject(er);
+                            if (GetDictEntry("/BaseEncoding", out qvalue)) {
+                                curfont.UsePredefinedEncoding(qvalue);
+                            }
+                            SeekToObject(er);
                             if (GetDictEntry("/Differences", out qvalue)) {
                                 m_Fab14.SetEncoding(curfont, qvalue);
                             }
