@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Evbedex.GUI
@@ -30,6 +31,10 @@ namespace Evbedex.GUI
 
 		public AboutForm(bool splash)
 		{
+			if (splash)
+			{
+				WaitForMainWindow();
+			}
 			//
 			// Required for Windows Form Designer support
 			//
@@ -99,6 +104,21 @@ namespace Evbedex.GUI
 				return;
 			}
 			CloseNow();
+		}
+
+		/// <summary>
+		/// Mono's X11 driver lets the message loop of one thread take the events that another
+		/// thread waits for while it creates its windows, so the splash, shown from its own thread,
+		/// waits until the main window has been shown (in autorun it is never shown).
+		/// </summary>
+		private static void WaitForMainWindow()
+		{
+			ManualResetEvent shown = new ManualResetEvent(false);
+			FHMain.EBS.G.Shown += delegate { shown.Set(); };
+			if (!FHMain.AutoRun)
+			{
+				shown.WaitOne(10000, false);
+			}
 		}
 
 		private void CloseNow()
