@@ -1559,6 +1559,9 @@ namespace Evbedex
 						found.dtWhen = lastModified;
 						found.lLength = length;
 						found.sTitle = "Untitled";
+						// A changed file is indexed afresh, so its earlier attempts do not count
+						// towards abandoning it.
+						found.iIndexAttempts = 0;
 						newsfs = true;
 					}
 				}
@@ -1690,6 +1693,7 @@ namespace Evbedex
 							found.dtWhen = lastModified;
 							found.lLength = 0;
 							found.sTitle = Folder.Name;
+							found.iIndexAttempts = 0;
 							newsfs = true;
 						}
 					}

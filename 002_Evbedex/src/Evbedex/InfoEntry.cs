@@ -226,9 +226,9 @@ namespace Evbedex
         {
             get
             {                
-                // Forward slashes are used only when the path ends in a slash-separated name. The
-                // trailing separator is kept, so "a/b/c.txt" gives "a/b/".
-                if (Regex.IsMatch(sPath,@"/[^/]+$"))
+                // Forward slashes are used only when the path ends in a slash-separated name with
+                // no backslash. The trailing separator is kept, so "a/b/c.txt" gives "a/b/".
+                if (Regex.IsMatch(sPath,@"/[^/\\]+$"))
                 {
                     return Regex.Replace(sPath, @"[^/]+$", "");
                 }

@@ -115,7 +115,7 @@ namespace Evbedex
 
 		public bool PreserveNewlinesExtract
 	   {
-			 get { return true; }
+			 get { return preserveNewlinesExtract; }
 			 set { preserveNewlinesExtract = value; }
 		   }
 

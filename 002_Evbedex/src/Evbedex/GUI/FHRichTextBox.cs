@@ -137,7 +137,9 @@ namespace Evbedex.GUI
 
 		/// <summary>
 		/// Text put in at the caret takes the font and colour set there before; the caret stays
-		/// behind it with the same format, so writing on goes on in it.
+		/// behind it with the same format, so writing on goes on in it. The caret is set again
+		/// after every change: Mono's box otherwise keeps a stale caret after a replace that
+		/// spans lines, and its next Clear or SelectionFont throws.
 		/// </summary>
 		public override string SelectedText
 		{
@@ -152,6 +154,7 @@ namespace Evbedex.GUI
 				if (!InsertPending() || (insertFont == null && insertColor.IsEmpty))
 				{
 					base.SelectedText = value;
+					Select(start + (value == null ? 0 : value.Length), 0);
 					return;
 				}
 				f = insertFont;

@@ -584,8 +584,6 @@ namespace Evbedex.GUI {
 
 			bodyLinkNav.HideFixedFontExtract();
 			bodyLinkNav.HidePreserveNewlinesExtract();
-			navigationLinkNav.HideFixedFontExtract();
-			navigationLinkNav.HidePreserveNewlinesExtract();
 
 			Closing += new CancelEventHandler(OnMainForm_Closing);
 
@@ -2178,6 +2176,8 @@ namespace Evbedex.GUI {
 		/// offline, in case it has since come online.
 		/// </summary>
 		private void Run(string sFilename) {
+			// The program the path is handed to sees it as it is, so it takes this host's separator.
+			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
 			FileInfo fi = new FileInfo(sFilename);
 			FileAttributes fa = fi.Attributes;
 			bool bIsDir;
