@@ -2156,6 +2156,11 @@ namespace Evbedex
             G.BeginBold();
             G.EndBold();
             G.Write("Click ");
+            G.BeginLink("show_abandoned?1", LinkType.Callback);
+            G.Write("here");
+            G.EndLink();
+            G.WriteLine(" to see the files that could not be indexed.");
+            G.Write("Click ");
             G.BeginLink("show_log?1", LinkType.Callback);
             G.Write("here");
             G.EndLink();

@@ -11,12 +11,15 @@ namespace Evbedex.GUI
 	/// Chooser for the file types to index, whether to look inside .zip files, and the IFilter
 	/// options. Without arguments every type is ticked (first run); otherwise the stored
 	/// extension list ticks its types, and extensions this form does not know are listed ticked
-	/// so they are kept. GetExtensions gives the ticked extensions separated by spaces.
+	/// so they are kept. GetExtensions gives the ticked extensions separated by spaces. The user's
+	/// own text types (read as plain text) are edited here and stored at OK.
 	/// </summary>
 	public class ExtChooserForm : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Label promptLabel;
 		private System.Windows.Forms.CheckedListBox typesList;
+		private System.Windows.Forms.Label textTypesLabel;
+		private System.Windows.Forms.TextBox textTypesTextBox;
 		private System.Windows.Forms.CheckBox zipCheckBox;
 		private System.Windows.Forms.GroupBox iFilterGroup;
 		private System.Windows.Forms.CheckBox iFilterFirstCheckBox;
@@ -197,6 +200,7 @@ namespace Evbedex.GUI
 
 		private void InitEvents()
 		{
+			textTypesTextBox.Text = UserPrefs.user.TextIncSpec;
 			iFilterTheseTextBox.Enabled = iFilterTheseCheckBox.Checked;
 			iFilterTheseCheckBox.CheckedChanged += new EventHandler(iFilterTheseCheckBox_CheckedChanged);
 			okButton.Click += new EventHandler(okButton_Click);
@@ -215,6 +219,7 @@ namespace Evbedex.GUI
 				MessageBox.Show(this, "Select at least one type of file to search.", Text);
 				return;
 			}
+			UserPrefs.user.TextIncSpec = textTypesTextBox.Text.Trim();
 			DialogResult = DialogResult.OK;
 			Close();
 		}
@@ -243,6 +248,8 @@ namespace Evbedex.GUI
 		{
 			this.promptLabel = new System.Windows.Forms.Label();
 			this.typesList = new System.Windows.Forms.CheckedListBox();
+			this.textTypesLabel = new System.Windows.Forms.Label();
+			this.textTypesTextBox = new System.Windows.Forms.TextBox();
 			this.zipCheckBox = new System.Windows.Forms.CheckBox();
 			this.iFilterGroup = new System.Windows.Forms.GroupBox();
 			this.iFilterFirstCheckBox = new System.Windows.Forms.CheckBox();
@@ -267,8 +274,22 @@ namespace Evbedex.GUI
 			this.typesList.IntegralHeight = false;
 			this.typesList.Location = new System.Drawing.Point(16, 52);
 			this.typesList.Name = "typesList";
-			this.typesList.Size = new System.Drawing.Size(392, 150);
+			this.typesList.Size = new System.Drawing.Size(392, 118);
 			this.typesList.TabIndex = 1;
+			// 
+			// textTypesLabel
+			// 
+			this.textTypesLabel.Location = new System.Drawing.Point(16, 180);
+			this.textTypesLabel.Name = "textTypesLabel";
+			this.textTypesLabel.Size = new System.Drawing.Size(130, 20);
+			this.textTypesLabel.Text = "Te&xt types:";
+			// 
+			// textTypesTextBox
+			// 
+			this.textTypesTextBox.Location = new System.Drawing.Point(150, 177);
+			this.textTypesTextBox.Name = "textTypesTextBox";
+			this.textTypesTextBox.Size = new System.Drawing.Size(258, 22);
+			this.textTypesTextBox.TabIndex = 1;
 			// 
 			// zipCheckBox
 			// 
@@ -345,6 +366,8 @@ namespace Evbedex.GUI
 				this.okButton,
 				this.iFilterGroup,
 				this.zipCheckBox,
+				this.textTypesTextBox,
+				this.textTypesLabel,
 				this.typesList,
 				this.promptLabel});
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;

@@ -1549,6 +1549,8 @@ namespace Evbedex.GUI {
 		/// mid-operation at that moment.
 		/// </summary>
 		private void ApplicationExit() {
+			// Application.Exit raises Closing, whose handler would hide to the tray or exit again.
+			Closing -= new CancelEventHandler(OnMainForm_Closing);
 			try {
 				if (Thread.CurrentThread.Name != null) {
 					if (Thread.CurrentThread.Name == "Main") {
@@ -1639,7 +1641,7 @@ namespace Evbedex.GUI {
 				key.Close();
 				return;
 			}
-			WebUpdateInterval interval = (WebUpdateInterval)Enum.Parse(typeof(WebUpdateInterval), (string)key.GetValue("UpdateInterval", "Week"), true);
+			WebUpdateInterval interval = UserPrefs.user.UpdateInterval;
 			try {
 				lastUpdate = DateTime.Parse((string)key.GetValue("LastUpdate", "1/1/1970 12:00:00 AM"));
 			}
@@ -3384,7 +3386,7 @@ namespace Evbedex.GUI {
 
 			data = prefForm.Options;
 			if (data.AutoRun) {
-				key.SetValue("Midador Search", Process.GetCurrentProcess().MainModule.FileName + " -auto");
+				key.SetValue("Midador Search", Application.ExecutablePath + " -auto");
 			} else {
 				key.DeleteValue("Midador Search", false);
 			}
