@@ -293,9 +293,7 @@ namespace Evbedex
 					stp.AdvancedMode = System.Convert.ToBoolean(s);
 
 					s = reader.ReadLine();																// last query
-					// The saved query line is read but discarded, so each tab starts with an empty
-					// query.
-					stp.LastQuery = "";
+					stp.LastQuery = s;
 
 					s = reader.ReadLine();																// view type
 					stp.ViewType = (ViewType)System.Convert.ToInt32(s);
@@ -402,8 +400,7 @@ namespace Evbedex
 					writer.WriteLine(""+i);														// write out tab number
 					writer.WriteLine(tab.Text);													// write out tab text
 					writer.WriteLine(tab.AdvancedMode.ToString());								// write out advanced mode
-					// The query is written but the reader ignores it. A line break in any text
-					// field would shift the records.
+					// A line break in any text field would shift the records.
 					writer.WriteLine(tab.LastQuery);											// write out last query
 					writer.WriteLine(((int)tab.ViewType).ToString());							// write out view type
 					writer.WriteLine(tab.ExtractHeight.ToString());								// write out extract height
