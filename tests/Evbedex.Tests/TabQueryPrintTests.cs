@@ -18,12 +18,23 @@ namespace Evbedex.Tests
 	{
 		static readonly string Docs = Path.Combine(Path.GetTempPath(), "tabquerytests-docs");
 
-		/// <summary>The last main window goes, so no later test finds it open.</summary>
+		/// <summary>
+		/// The last main window goes, so no later test finds it open, and so does the index, which
+		/// would keep a later fresh install from starting its trial.
+		/// </summary>
 		public void Dispose()
 		{
 			if (FHMain.EBS != null && FHMain.EBS.G != null)
 			{
 				FHMain.EBS.G.Dispose();
+			}
+			string userData = (string)typeof(FHMain).Assembly.GetType("Evbedex.Constants").GetField("sUserData").GetValue(null);
+			if (Directory.Exists(userData))
+			{
+				foreach (string f in Directory.GetFiles(userData))
+				{
+					File.Delete(f);
+				}
 			}
 		}
 
