@@ -5,10 +5,10 @@
  * strings as UTF-8, one C calling convention). App.config maps user32/gdi32/kernel32 to it
  * with dllmap.
  *
- * What Linux can do is done for real: free disk space (statvfs) and window properties (a table
- * in this process). The rest answers as Windows does when the call succeeds, so that the
- * program's own paths run: there are no Windows windows to show, raise or enumerate, no system
- * hot keys, and no message delivery between processes.
+ * What Linux can do is done for real: free disk space (statvfs), window properties and hot key
+ * registrations (tables in this process). The rest answers as Windows does when the call
+ * succeeds, so that the program's own paths run: there are no Windows windows to show, raise or
+ * enumerate, no system-wide key presses, and no message delivery between processes.
  *
  * Build: gcc -shared -fPIC -O2 -o libmidadorwin.so stubs/native/winapi.c
  */
@@ -44,14 +44,62 @@ int EnumChildWindows(void *hWndParent, EnumWindowsProc lpEnumFunc, int lParam)
 	return 1;
 }
 
+/*
+ * Hot keys registered in this process, kept by Windows' rules: a key with its modifiers can be
+ * registered only once; UnregisterHotKey frees what a window registered under an id. No key
+ * press is ever seen here, so WM_HOTKEY never comes from this table.
+ */
+struct hotkey
+{
+	void *hWnd;
+	int id;
+	unsigned int mods;
+	unsigned int vk;
+	struct hotkey *next;
+};
+
+static struct hotkey *hotkeys = NULL;
+static pthread_mutex_t hotkeys_lock = PTHREAD_MUTEX_INITIALIZER;
+
 int RegisterHotKey(void *hWnd, int id, unsigned int fsModifiers, unsigned int vk)
 {
-	return 1;
+	struct hotkey *h;
+	int ok = 1;
+
+	pthread_mutex_lock(&hotkeys_lock);
+	for (h = hotkeys; h != NULL; h = h->next)
+		if (h->mods == fsModifiers && h->vk == vk)
+			ok = 0;
+	if (ok && (h = malloc(sizeof *h)) != NULL) {
+		h->hWnd = hWnd;
+		h->id = id;
+		h->mods = fsModifiers;
+		h->vk = vk;
+		h->next = hotkeys;
+		hotkeys = h;
+	} else
+		ok = 0;
+	pthread_mutex_unlock(&hotkeys_lock);
+	return ok;
 }
 
 int UnregisterHotKey(void *hWnd, int id)
 {
-	return 1;
+	struct hotkey **p;
+	struct hotkey *h;
+	int ok = 0;
+
+	pthread_mutex_lock(&hotkeys_lock);
+	for (p = &hotkeys; *p != NULL; p = &(*p)->next)
+		if ((*p)->hWnd == hWnd && (*p)->id == id) {
+			h = *p;
+			*p = h->next;
+			free(h);
+			ok = 1;
+			break;
+		}
+	pthread_mutex_unlock(&hotkeys_lock);
+	return ok;
 }
 
 /* Messages go through Mono's own queue; nothing is delivered from here. */

@@ -94,6 +94,20 @@ namespace Evbedex
 			}
 		}
 
+		/// <summary>
+		/// Frees the key and registers the new key and modifiers in its place (Preferences).
+		/// </summary>
+		public void Change(Keys key, HotKeyModifiers modifiers)
+		{
+			OnControl_HandleDestroyed(this, EventArgs.Empty);
+			this.key = key;
+			this.modifiers = modifiers;
+			if (control.IsHandleCreated)
+			{
+				Register();
+			}
+		}
+
 		private void OnControl_HandleCreated(object sender, EventArgs e)
 		{
 			Register();

@@ -3412,6 +3412,8 @@ namespace Evbedex.GUI {
 			UserPrefs.user.HotKey1SearchModifier = data.HK1Mod;
 			UserPrefs.user.HotKey2SearchKey = data.HK2Key;
 			UserPrefs.user.HotKey2SearchModifier = data.HK2Mod;
+			data.HK1.Change(data.HK1Key, data.HK1Mod);
+			data.HK2.Change(data.HK2Key, data.HK2Mod);
 			UserPrefs.user.WvDefaultExtractSize = data.WvExtractSize;
 			UserPrefs.user.WvResultsPerPage = data.WvResultsPerPage;
 			UserPrefs.user.WvFontSize = data.WvFontSize;

@@ -1032,7 +1032,7 @@ namespace Evbedex.GUI
 			this.hkNoteLabel.Name = "hkNoteLabel";
 			this.hkNoteLabel.Size = new System.Drawing.Size(430, 40);
 			this.hkNoteLabel.TabIndex = 12;
-			this.hkNoteLabel.Text = "New hot keys take effect the next time Midador Search starts.";
+			this.hkNoteLabel.Text = "New hot keys take effect when you click OK.";
 			// 
 			// updatesTab
 			// 
