@@ -24,10 +24,15 @@ namespace Evbedex.Tests
 			get { return Path.GetDirectoryName(typeof(FHMain).Assembly.Location); }
 		}
 
-		/// <summary>A new user after a fresh install: the user's key is removed, then the installer runs.</summary>
+		/// <summary>A new user after a fresh install: the user's key and data (the index) are removed, then the installer runs.</summary>
 		public static void FreshInstall()
 		{
 			Registry.CurrentUser.DeleteSubKeyTree(KEY, false);
+			string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Midador", "MidadorSearch");
+			if (Directory.Exists(data))
+			{
+				Directory.Delete(data, true);
+			}
 			Invoke(typeof(Installer), "Main", new object[] { new string[] { ProgramFolder } });
 		}
 
