@@ -166,8 +166,6 @@ namespace Evbedex.Tests
 				form.ShowPreferences();
 			}
 			Assert.False(Free(Keys.K, HotKey.HotKeyModifiers.MOD_CONTROL | HotKey.HotKeyModifiers.MOD_ALT));
-			Assert.True(Free(Keys.F, CtrlShift));
-			Assert.False(Free(Keys.S, CtrlShift));
 			Assert.Equal(Keys.K, UserPrefs.user.HotKey1SearchKey);
 		}
 

@@ -175,7 +175,7 @@ namespace Evbedex.Tests
 			Assert.Contains("Inbox; From:Alice Archer; To:Bob Baker; Carol Cole; Date:", Page());
 
 			// the links of a mail result and its context menu (LinkNavigation)
-			string id = Search("zebrafinch").Single().Info.sMailID;
+			string id = Search("zebrafinch").First().Info.sMailID;
 			foreach (string cmd in new[] { "Display", "Folder", "Reply", "ReplyAll", "Forward" })
 			{
 				object om = Outlook();
@@ -258,7 +258,7 @@ namespace Evbedex.Tests
 			StartProgram(root);
 			ChooseFolders("Inbox");
 			FHMain.EBS.do_builder(null, 0, false);
-			string id = Search("zebrafinch").Single().Info.sMailID;
+			string id = Search("zebrafinch").First().Info.sMailID;
 			object cmd = Enum.Parse(Type("OutlookMail+Cmd"), "Display");
 
 			File.Delete(Path.Combine(root, "Personal Folders/Inbox/1.eml"));

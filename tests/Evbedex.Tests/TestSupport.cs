@@ -57,7 +57,7 @@ namespace Evbedex.Tests
 			}
 		}
 
-		/// <summary>Runs action while every form it shows is read and closed; returns what the forms said.</summary>
+		/// <summary>Runs action while every form it shows (not a main window an earlier test left open) is read and closed; returns what the forms said.</summary>
 		public static List<string> AnswerDialogs(Action action)
 		{
 			List<string> seen = new List<string>();
@@ -82,7 +82,7 @@ namespace Evbedex.Tests
 		{
 			foreach (Form f in Application.OpenForms)
 			{
-				if (f.Visible && f.IsHandleCreated)
+				if (f.Visible && f.IsHandleCreated && !(f is GUI.MainForm))
 				{
 					yield return f;
 				}
