@@ -36,8 +36,10 @@ namespace Evbedex.Tests
 			return dir;
 		}
 
-		public static MainForm Start(string folders, string extensions)
+		/// <summary>Starts the program anew; before shows what a user had set before this start.</summary>
+		public static MainForm Start(string folders, string extensions, Action before = null)
 		{
+			Stop();
 			TestSupport.FreshInstall();
 			TestSupport.SetValue("ApplicationData", Folder("appdata-" + DateTime.Now.Ticks));
 			TestSupport.SetValue("Folders", folders);
@@ -51,6 +53,10 @@ namespace Evbedex.Tests
 			FHMain.EBS = new Class1();
 			string data = Constant("sUserData") + "/";
 			UserPrefs.Init(data + "fhprefs.dat", data + "emailprefs.dat", data + "tabsettings.dat");
+			if (before != null)
+			{
+				before();
+			}
 			FHMain.EBS.G = new MainForm(Notes.isBigEndian);
 			return FHMain.EBS.G;
 		}
@@ -76,7 +82,9 @@ namespace Evbedex.Tests
 		public static void IndexPass()
 		{
 			Constants.GetField("CancelBuild").SetValue(null, false);
+			Log.Open();
 			FHMain.EBS.do_builder(null, 0, false);
+			Log.Close();
 		}
 
 		/// <summary>Searches from the main window's search box and gives the text of the results.</summary>
@@ -128,7 +136,7 @@ namespace Evbedex.Tests
 
 		/// <summary>
 		/// Runs action while each form that it shows, other than the main window, is handed once to
-		/// answer on the form's own thread (a form the answer leaves open is closed a moment later).
+		/// answer on the form's own thread (a form the answer leaves open is closed 3 s later).
 		/// Returns what each form said: its type, title and text, or a message box's message.
 		/// </summary>
 		public static List<string> Answer(Action action, Action<Form> answer)
@@ -147,7 +155,7 @@ namespace Evbedex.Tests
 							seen.Add(f.GetType().Name + ": " + Said(f));
 							f.BeginInvoke(new MethodInvoker(delegate { answer(f); }));
 						}
-						else if (++ticks[f] == 4)
+						else if (++ticks[f] == 10)
 						{
 							f.BeginInvoke(new MethodInvoker(f.Close));
 						}
@@ -185,6 +193,29 @@ namespace Evbedex.Tests
 				s += " " + child.Text + Text(child);
 			}
 			return s;
+		}
+
+		/// <summary>Runs action on a thread of its own, whose window messages end with it.</summary>
+		public static void OnOwnThread(Action action)
+		{
+			Exception error = null;
+			System.Threading.Thread t = new System.Threading.Thread(delegate()
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			t.Start();
+			t.Join();
+			if (error != null)
+			{
+				throw error;
+			}
 		}
 
 		/// <summary>Waits for a condition while the calling thread's window messages run.</summary>

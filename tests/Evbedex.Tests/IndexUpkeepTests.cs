@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Evbedex.GUI;
+using Xunit;
+using static Evbedex.Tests.RunningProgram;
+
+namespace Evbedex.Tests
+{
+	/// <summary>J9: Indexing > Show Status with its log and abandoned-files pages, Delete Index, Move Index.</summary>
+	public class IndexUpkeepTests : IDisposable
+	{
+		public void Dispose()
+		{
+			Stop();
+		}
+
+		/// <summary>Clicks the link whose text starts the given words, as the mouse does.</summary>
+		static void Follow(string words)
+		{
+			RichTextBox page = Panel().rtfArea;
+			FHMain.EBS.G.Show();
+			Application.DoEvents();
+			System.Drawing.Point at = page.GetPositionFromCharIndex(page.Text.IndexOf(words) + 1);
+			Get<LinkNavigation>(FHMain.EBS.G, "linkNav").OnRTFArea_MouseUp(page, new MouseEventArgs(MouseButtons.Left, 1, at.X + 1, at.Y + 2, 0));
+		}
+
+		[Fact]
+		public void StatusShowsTheFoldersAndLinksToTheLogAndTheFilesThatCouldNotBeIndexed()
+		{
+			string docs = Folder("docs", "a.txt", "zebrafish");
+			Start(docs, "txt");
+			IndexPass();
+			Menu("mainMenu_Indexing_Status");
+			Assert.Contains(docs, Results());
+			Assert.Contains("1 files are selected, 1 files are indexed now.", Results());
+
+			Follow("here to see the files that could not be indexed");
+			Assert.Contains("Files that could not be indexed as of the most recent folder scan.", Results());
+			Menu("mainMenu_Indexing_Status");
+			Follow("here to see recent log entries");
+			Assert.Contains("starting indexing run", Results());
+		}
+
+		[Fact]
+		public void DeleteIndexAsksDeletesAndANewPassRebuilds()
+		{
+			Start(Folder("docs", "a.txt", "zebrafish"), "txt");
+			IndexPass();
+			Assert.Contains("zebrafish", Search("zebrafish"));
+
+			var said = Answer(() => Menu("mainMenu_Indexing_Delete"), f => { });
+			Assert.Contains(said, s => s.StartsWith("OkCancelForm") && s.Contains("If you delete the index now"));
+			Assert.False(FHMain.DeleteIndex);
+			Answer(() => Menu("mainMenu_Indexing_Delete"), f => Get<Button>(f, "okButton").PerformClick());
+			Assert.True(FHMain.DeleteIndex);
+			FHMain.DoDeleteIndex();
+			FHMain.DeleteIndex = false;
+			Assert.Contains("There are no files ready for searching.", Search("zebrafish"));
+
+			Menu("mainMenu_Indexing_Start");
+			IndexPass();
+			Assert.Contains("zebrafish", Search("zebrafish"));
+		}
+
+		[Fact]
+		public void MoveIndexMovesItToTheChosenFolderShowsProgressAndSearchesFromThere()
+		{
+			Start(Folder("docs", "a.txt", "zebrafish"), "txt");
+			IndexPass();
+			string old = (string)Constant("sIndexData");
+			string target = Folder("moved");
+			Thread builder = new Thread(FHMain.DoMoveIndex);
+			var said = Answer(() => Menu("mainMenu_Indexing_Move"), f =>
+			{
+				if (f is MoveIndexForm)
+				{
+					Get<TextBox>(f, "newText").Text = target;
+					Get<Button>(f, "okButton").PerformClick();
+				}
+				else if (f is MoveIndexInfoForm)
+				{
+					builder.Start();
+				}
+			});
+			builder.Join();
+			FHMain.MoveIndex = false;
+
+			Assert.Contains(said, s => s.StartsWith("MoveIndexInfoForm"));
+			Assert.True(File.Exists(Path.Combine(target, "midador.efs")));
+			Assert.False(Directory.Exists(old));
+			Assert.Equal(target, HkcuValue(TestSupport.KEY, "ApplicationData"));
+			Assert.Contains("zebrafish", Search("zebrafish"));
+		}
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Windows.Forms;
+using Evbedex.GUI;
+using Xunit;
+using static Evbedex.Tests.RunningProgram;
+
+namespace Evbedex.Tests
+{
+	/// <summary>J11: the tray icon, its quick-query box, closing to the tray with the notice, and Exit.</summary>
+	public class TrayTests : IDisposable
+	{
+		public void Dispose()
+		{
+			Stop();
+		}
+
+		[Fact]
+		public void TheIconOpensTheQuickQueryClosingHidesWithTheNoticeAndExitEndsTheProgram()
+		{
+			// As in the program, the main window is the one of the thread's message loop, which Exit
+			// ends: so the loop runs on a thread of its own, and the user's steps run inside it.
+			OnOwnThread(delegate
+			{
+				MainForm main = Start(Folder("docs", "a.txt", "walrus"), "txt");
+				IndexPass();
+				Exception error = null;
+				main.BeginInvoke(new MethodInvoker(delegate
+				{
+					try
+					{
+						Steps(main);
+						Get<MenuItem>(main, "notifyIcon_Exit").PerformClick();
+						Assert.True(main.IsDisposed);
+					}
+					catch (Exception e)
+					{
+						error = e;
+						main.Dispose();
+					}
+				}));
+				Application.Run(new ApplicationContext(main));
+				if (error != null)
+				{
+					throw error;
+				}
+			});
+		}
+
+		static void Steps(MainForm main)
+		{
+			main.Hide();
+			MiniQueryForm quick = Get<MiniQueryForm>(main, "miniQuery");
+			Call(main, "OnNotifyIcon_MouseUp", Get<NotifyIcon>(main, "notifyIcon"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			Assert.True(Until(() => quick.Visible, 3000));
+			Get<TextBox>(quick, "queryText").Text = "walrus";
+			Get<Button>(quick, "searchButton").PerformClick();
+			Assert.False(quick.Visible);
+			Assert.True(main.Visible);
+			Assert.Contains("walrus", Results());
+
+			CloseNoticeForm notice = Get<CloseNoticeForm>(main, "closeNoticeForm");
+			main.Close();
+			Assert.False(main.Visible);
+			Assert.True(notice.Visible);
+			Get<CheckBox>(notice, "showAgainCheckBox").Checked = false;
+			Get<Button>(notice, "okButton").PerformClick();
+			Assert.False(UserPrefs.user.ShowCloseNotice);
+			main.Show();
+			main.Close();
+			Assert.False(notice.Visible);
+		}
+	}
+}
