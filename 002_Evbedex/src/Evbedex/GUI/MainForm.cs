@@ -584,8 +584,6 @@ namespace Evbedex.GUI {
 
 			bodyLinkNav.HideFixedFontExtract();
 			bodyLinkNav.HidePreserveNewlinesExtract();
-			navigationLinkNav.HideFixedFontExtract();
-			navigationLinkNav.HidePreserveNewlinesExtract();
 
 			Closing += new CancelEventHandler(OnMainForm_Closing);
 
@@ -2180,6 +2178,8 @@ namespace Evbedex.GUI {
 		/// offline, in case it has since come online.
 		/// </summary>
 		private void Run(string sFilename) {
+			// The program the path is handed to sees it as it is, so it takes this host's separator.
+			sFilename = sFilename.Replace('\\', Path.DirectorySeparatorChar);
 			FileInfo fi = new FileInfo(sFilename);
 			FileAttributes fa = fi.Attributes;
 			bool bIsDir;
@@ -3414,6 +3414,8 @@ namespace Evbedex.GUI {
 			UserPrefs.user.HotKey1SearchModifier = data.HK1Mod;
 			UserPrefs.user.HotKey2SearchKey = data.HK2Key;
 			UserPrefs.user.HotKey2SearchModifier = data.HK2Mod;
+			data.HK1.Change(data.HK1Key, data.HK1Mod);
+			data.HK2.Change(data.HK2Key, data.HK2Mod);
 			UserPrefs.user.WvDefaultExtractSize = data.WvExtractSize;
 			UserPrefs.user.WvResultsPerPage = data.WvResultsPerPage;
 			UserPrefs.user.WvFontSize = data.WvFontSize;
