@@ -51,6 +51,7 @@ namespace Evbedex.Tests
 					Get<TextBox>(f, "nameText").Text = "Test User";
 					Get<TextBox>(f, "codeText").Text = "ABCDE-12345-FGHIJ-67890-KLMNO-PQRST";
 					Get<Button>(f, "registerButton").PerformClick();
+					f.Close();
 					done = true;
 				}
 			});

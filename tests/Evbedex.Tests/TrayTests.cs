@@ -30,7 +30,7 @@ namespace Evbedex.Tests
 					{
 						Steps(main);
 						Get<MenuItem>(main, "notifyIcon_Exit").PerformClick();
-						Assert.True(main.IsDisposed);
+						Assert.True(main.IsDisposed, "Exit ends the program");
 					}
 					catch (Exception e)
 					{
@@ -51,17 +51,17 @@ namespace Evbedex.Tests
 			main.Hide();
 			MiniQueryForm quick = Get<MiniQueryForm>(main, "miniQuery");
 			Call(main, "OnNotifyIcon_MouseUp", Get<NotifyIcon>(main, "notifyIcon"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-			Assert.True(Until(() => quick.Visible, 3000));
+			Assert.True(Until(() => quick.Visible, 3000), "the quick query opens");
 			Get<TextBox>(quick, "queryText").Text = "walrus";
 			Get<Button>(quick, "searchButton").PerformClick();
 			Assert.False(quick.Visible);
-			Assert.True(main.Visible);
+			Assert.True(main.Visible, "its search shows the main window");
 			Assert.Contains("walrus", Results());
 
 			CloseNoticeForm notice = Get<CloseNoticeForm>(main, "closeNoticeForm");
 			main.Close();
 			Assert.False(main.Visible);
-			Assert.True(notice.Visible);
+			Assert.True(notice.Visible, "closing shows the notice");
 			Get<CheckBox>(notice, "showAgainCheckBox").Checked = false;
 			Get<Button>(notice, "okButton").PerformClick();
 			Assert.False(UserPrefs.user.ShowCloseNotice);
