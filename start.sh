@@ -5,6 +5,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build Evbedex.csproj -c Release -o out -nologo -v q -clp:ErrorsOnly
 mcs -nologo -out:out/Installer.exe stubs/Installer/Installer.cs
+mcs -nologo -out:out/notepad.exe stubs/Notepad/Notepad.cs
 mono out/Installer.exe out
 if [ -z "$DISPLAY" ]; then
 	n=99

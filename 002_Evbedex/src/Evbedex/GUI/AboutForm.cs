@@ -11,6 +11,10 @@ namespace Evbedex.GUI
 	/// buttons or frame and is closed by the caller's timer, from another thread, through Close;
 	/// a click closes it sooner. Otherwise it has OK and Register buttons, and RegisterClicked
 	/// tells the caller which one closed it.
+	/// Mono's X11 driver lets the message loop of one thread take the events that another thread
+	/// waits for, so the splash that the About thread shows modally stays hidden: the main
+	/// window's thread shows a copy, and the About thread waits in Load, pumping no events,
+	/// until Close (in autorun, where the main window is never shown, it shows itself).
 	/// </summary>
 	public class AboutForm : System.Windows.Forms.Form
 	{
@@ -28,12 +32,20 @@ namespace Evbedex.GUI
 		private bool registerClicked = false;
 		// A Close that comes before the window exists is carried out as soon as it is shown.
 		private volatile bool closeWanted = false;
+		// Set by Close for the hidden splash, and the copy the main window's thread shows for it.
+		private ManualResetEvent closeEvent;
+		private AboutForm shownSplash;
+		private bool mainWindowShown;
 
-		public AboutForm(bool splash)
+		public AboutForm(bool splash) : this(splash, splash && !FHMain.AutoRun)
 		{
-			if (splash)
+		}
+
+		private AboutForm(bool splash, bool hidden)
+		{
+			if (hidden)
 			{
-				WaitForMainWindow();
+				mainWindowShown = WaitForMainWindow();
 			}
 			//
 			// Required for Windows Form Designer support
@@ -58,6 +70,11 @@ namespace Evbedex.GUI
 				versionLabel.Click += new EventHandler(OnSplash_Click);
 				licenceLabel.Click += new EventHandler(OnSplash_Click);
 				Paint += new PaintEventHandler(OnSplash_Paint);
+				if (hidden)
+				{
+					closeEvent = new ManualResetEvent(false);
+					Load += new EventHandler(OnHiddenSplash_Load);
+				}
 			}
 			else
 			{
@@ -82,6 +99,11 @@ namespace Evbedex.GUI
 		/// </summary>
 		public new void Close()
 		{
+			if (closeEvent != null)
+			{
+				closeEvent.Set();
+				return;
+			}
 			if (IsDisposed)
 			{
 				return;
@@ -107,17 +129,45 @@ namespace Evbedex.GUI
 		}
 
 		/// <summary>
-		/// Mono's X11 driver lets the message loop of one thread take the events that another
-		/// thread waits for while it creates its windows, so the splash, shown from its own thread,
-		/// waits until the main window has been shown (in autorun it is never shown).
+		/// The caller's timer starts once the main window has been shown, so the splash is seen
+		/// for all of its time.
 		/// </summary>
-		private static void WaitForMainWindow()
+		private static bool WaitForMainWindow()
 		{
 			ManualResetEvent shown = new ManualResetEvent(false);
 			FHMain.EBS.G.Shown += delegate { shown.Set(); };
-			if (!FHMain.AutoRun)
+			return FHMain.EBS.G.Visible || shown.WaitOne(10000, false);
+		}
+
+		/// <summary>
+		/// The main window's thread runs the show and the close of the copy in the order they are
+		/// asked for.
+		/// </summary>
+		private void OnHiddenSplash_Load(object sender, EventArgs e)
+		{
+			if (mainWindowShown)
 			{
-				shown.WaitOne(10000, false);
+				FHMain.EBS.G.BeginInvoke(new MethodInvoker(ShowSplash));
+			}
+			closeEvent.WaitOne();
+			if (mainWindowShown)
+			{
+				FHMain.EBS.G.BeginInvoke(new MethodInvoker(CloseShownSplash));
+			}
+			CloseNow();
+		}
+
+		private void ShowSplash()
+		{
+			shownSplash = new AboutForm(true, false);
+			shownSplash.Show();
+		}
+
+		private void CloseShownSplash()
+		{
+			if (shownSplash != null)
+			{
+				shownSplash.CloseNow();
 			}
 		}
 

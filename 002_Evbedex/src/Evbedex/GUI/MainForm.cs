@@ -2203,11 +2203,11 @@ namespace Evbedex.GUI {
 				if (fi.Exists || bIsDir) {
 					try {
 						if (bIsDir) {
-							Process.Start(sFilename);
+							Open(sFilename);
 						} else if (fs.IsMatch(fi.Name)) {
 							Process.Start(fs.applicationPath, "\"" + sFilename + "\"");
 						} else {
-							Process.Start(sFilename);
+							Open(sFilename);
 						}
 					} catch (Win32Exception e) {
 						FHMain.EBS.Drives = new LogicalDrives();
@@ -2224,6 +2224,18 @@ namespace Evbedex.GUI {
 
 			if (!bDrive) {
 				new InformationForm("The drive containing " + sFilename + " is not available.  The folder cannot be opened.", "Unable to Open File");
+			}
+		}
+
+		/// <summary>
+		/// Hands a folder or document to the program the system opens it with. Mono's shell
+		/// execute on Linux gives up on a path that is not a program, so there it goes to xdg-open.
+		/// </summary>
+		private static void Open(string sFilename) {
+			if (Environment.OSVersion.Platform == PlatformID.Unix) {
+				Process.Start("xdg-open", "\"" + sFilename + "\"");
+			} else {
+				Process.Start(sFilename);
 			}
 		}
 

@@ -215,7 +215,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.prevButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.prevButton.Location = new System.Drawing.Point(0, 0);
 			this.prevButton.Name = "prevButton";
-			this.prevButton.Size = new System.Drawing.Size(28, 22);
+			this.prevButton.Size = new System.Drawing.Size(28, 16);
 			this.prevButton.TabIndex = 0;
 			this.prevButton.TabStop = false;
 			this.prevButton.Text = "<<";
@@ -226,7 +226,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.nextButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.nextButton.Location = new System.Drawing.Point(30, 0);
 			this.nextButton.Name = "nextButton";
-			this.nextButton.Size = new System.Drawing.Size(28, 22);
+			this.nextButton.Size = new System.Drawing.Size(28, 16);
 			this.nextButton.TabIndex = 1;
 			this.nextButton.TabStop = false;
 			this.nextButton.Text = ">>";
@@ -237,7 +237,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.leftButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.leftButton.Location = new System.Drawing.Point(64, 0);
 			this.leftButton.Name = "leftButton";
-			this.leftButton.Size = new System.Drawing.Size(24, 22);
+			this.leftButton.Size = new System.Drawing.Size(24, 16);
 			this.leftButton.TabIndex = 2;
 			this.leftButton.TabStop = false;
 			this.leftButton.Text = "<";
@@ -248,7 +248,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.rightButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.rightButton.Location = new System.Drawing.Point(90, 0);
 			this.rightButton.Name = "rightButton";
-			this.rightButton.Size = new System.Drawing.Size(24, 22);
+			this.rightButton.Size = new System.Drawing.Size(24, 16);
 			this.rightButton.TabIndex = 3;
 			this.rightButton.TabStop = false;
 			this.rightButton.Text = ">";
@@ -259,7 +259,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.beginButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.beginButton.Location = new System.Drawing.Point(120, 0);
 			this.beginButton.Name = "beginButton";
-			this.beginButton.Size = new System.Drawing.Size(28, 22);
+			this.beginButton.Size = new System.Drawing.Size(28, 16);
 			this.beginButton.TabIndex = 4;
 			this.beginButton.TabStop = false;
 			this.beginButton.Text = "|<";
@@ -270,7 +270,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.endButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.endButton.Location = new System.Drawing.Point(150, 0);
 			this.endButton.Name = "endButton";
-			this.endButton.Size = new System.Drawing.Size(28, 22);
+			this.endButton.Size = new System.Drawing.Size(28, 16);
 			this.endButton.TabIndex = 5;
 			this.endButton.TabStop = false;
 			this.endButton.Text = ">|";
@@ -281,7 +281,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.lessButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.lessButton.Location = new System.Drawing.Point(184, 0);
 			this.lessButton.Name = "lessButton";
-			this.lessButton.Size = new System.Drawing.Size(24, 22);
+			this.lessButton.Size = new System.Drawing.Size(24, 16);
 			this.lessButton.TabIndex = 6;
 			this.lessButton.TabStop = false;
 			this.lessButton.Text = "-";
@@ -292,7 +292,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.moreButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.moreButton.Location = new System.Drawing.Point(210, 0);
 			this.moreButton.Name = "moreButton";
-			this.moreButton.Size = new System.Drawing.Size(24, 22);
+			this.moreButton.Size = new System.Drawing.Size(24, 16);
 			this.moreButton.TabIndex = 7;
 			this.moreButton.TabStop = false;
 			this.moreButton.Text = "+";
@@ -301,9 +301,9 @@ namespace Evbedex.GUI.GUI_Elements
 			// searchTextBox
 			// 
 			this.searchTextBox.Cursor = System.Windows.Forms.Cursors.IBeam;
-			this.searchTextBox.Location = new System.Drawing.Point(246, 1);
+			this.searchTextBox.Location = new System.Drawing.Point(246, 0);
 			this.searchTextBox.Name = "searchTextBox";
-			this.searchTextBox.Size = new System.Drawing.Size(120, 20);
+			this.searchTextBox.Size = new System.Drawing.Size(120, 16);
 			this.searchTextBox.TabIndex = 8;
 			this.searchTextBox.Text = "";
 			this.searchTextBox.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnSearchTextBox_KeyDown);
@@ -313,7 +313,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.findPrevButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.findPrevButton.Location = new System.Drawing.Point(370, 0);
 			this.findPrevButton.Name = "findPrevButton";
-			this.findPrevButton.Size = new System.Drawing.Size(48, 22);
+			this.findPrevButton.Size = new System.Drawing.Size(48, 16);
 			this.findPrevButton.TabIndex = 9;
 			this.findPrevButton.TabStop = false;
 			this.findPrevButton.Text = "< Find";
@@ -324,7 +324,7 @@ namespace Evbedex.GUI.GUI_Elements
 			this.findNextButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.findNextButton.Location = new System.Drawing.Point(420, 0);
 			this.findNextButton.Name = "findNextButton";
-			this.findNextButton.Size = new System.Drawing.Size(48, 22);
+			this.findNextButton.Size = new System.Drawing.Size(48, 16);
 			this.findNextButton.TabIndex = 10;
 			this.findNextButton.TabStop = false;
 			this.findNextButton.Text = "Find >";
@@ -334,7 +334,7 @@ namespace Evbedex.GUI.GUI_Elements
 			// 
 			this.fixedFontCheckBox.Location = new System.Drawing.Point(480, 0);
 			this.fixedFontCheckBox.Name = "fixedFontCheckBox";
-			this.fixedFontCheckBox.Size = new System.Drawing.Size(84, 22);
+			this.fixedFontCheckBox.Size = new System.Drawing.Size(84, 16);
 			this.fixedFontCheckBox.TabIndex = 11;
 			this.fixedFontCheckBox.TabStop = false;
 			this.fixedFontCheckBox.Text = "Fixed font";
@@ -344,7 +344,7 @@ namespace Evbedex.GUI.GUI_Elements
 			// 
 			this.preserveNewlinesCheckBox.Location = new System.Drawing.Point(566, 0);
 			this.preserveNewlinesCheckBox.Name = "preserveNewlinesCheckBox";
-			this.preserveNewlinesCheckBox.Size = new System.Drawing.Size(116, 22);
+			this.preserveNewlinesCheckBox.Size = new System.Drawing.Size(116, 16);
 			this.preserveNewlinesCheckBox.TabIndex = 12;
 			this.preserveNewlinesCheckBox.TabStop = false;
 			this.preserveNewlinesCheckBox.Text = "Keep line breaks";
@@ -367,8 +367,9 @@ namespace Evbedex.GUI.GUI_Elements
 				this.fixedFontCheckBox,
 				this.preserveNewlinesCheckBox});
 			this.Cursor = System.Windows.Forms.Cursors.Default;
+			this.Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 6F);
 			this.Name = "NavButtonBar";
-			this.Size = new System.Drawing.Size(690, 22);
+			this.Size = new System.Drawing.Size(690, 16);
 			this.ResumeLayout(false);
 		}
 		#endregion
