@@ -5,49 +5,14 @@ namespace PdfTools
 	/// space is passed over and "~>" ends the data. A last group of two to four characters gives
 	/// one to three bytes.
 	/// </summary>
-	public class Ascii85FilterStream : FilterStream
+	public class Ascii85FilterStream : DecodeFilterStream
 	{
-		private FilterStream m_Source;
-		private byte[] m_Group;
-		private int m_Count;
-		private int m_Index;
-		private bool m_Ended;
-
-		public Ascii85FilterStream(FilterStream source)
+		public Ascii85FilterStream(FilterStream source) : base(source, 4)
 		{
-			m_Source = source;
-			m_Group = new byte[4];
-			m_Count = 0;
-			m_Index = 0;
-			m_Ended = false;
 		}
 
-		public override int PeekByte()
+		protected override bool Fill()
 		{
-			if (m_Index >= m_Count && !Fill())
-			{
-				return -1;
-			}
-			return m_Group[m_Index];
-		}
-
-		public override int ReadByte()
-		{
-			if (m_Index >= m_Count && !Fill())
-			{
-				return -1;
-			}
-			return m_Group[m_Index++];
-		}
-
-		private bool Fill()
-		{
-			m_Index = 0;
-			m_Count = 0;
-			if (m_Ended)
-			{
-				return false;
-			}
 			long value = 0;
 			int n = 0;
 			while (n < 5)
@@ -60,7 +25,7 @@ namespace PdfTools
 				}
 				if (c == 'z' && n == 0)
 				{
-					m_Group[0] = m_Group[1] = m_Group[2] = m_Group[3] = 0;
+					m_Out[0] = m_Out[1] = m_Out[2] = m_Out[3] = 0;
 					m_Count = 4;
 					return true;
 				}
@@ -81,10 +46,10 @@ namespace PdfTools
 			{
 				value = value * 85 + 84;
 			}
-			m_Group[0] = (byte)(value >> 24);
-			m_Group[1] = (byte)(value >> 16);
-			m_Group[2] = (byte)(value >> 8);
-			m_Group[3] = (byte)value;
+			m_Out[0] = (byte)(value >> 24);
+			m_Out[1] = (byte)(value >> 16);
+			m_Out[2] = (byte)(value >> 8);
+			m_Out[3] = (byte)value;
 			return true;
 		}
 	}

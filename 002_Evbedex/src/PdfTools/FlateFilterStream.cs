@@ -9,57 +9,23 @@ namespace PdfTools
 	/// (data that lacks the header is taken as raw deflate). Damaged data ends the stream where
 	/// inflating fails, so the text before it is kept.
 	/// </summary>
-	public class FlateFilterStream : FilterStream
+	public class FlateFilterStream : DecodeFilterStream
 	{
-		private FilterStream m_Source;
 		private DeflateStream m_Inflater;
-		private byte[] m_Buffer;
-		private int m_Count;
-		private int m_Index;
-		private bool m_Ended;
 
-		public FlateFilterStream(FilterStream source)
+		public FlateFilterStream(FilterStream source) : base(source, 4096)
 		{
-			m_Source = source;
-			m_Buffer = new byte[4096];
-			m_Count = 0;
-			m_Index = 0;
-			m_Ended = false;
 		}
 
-		public override int PeekByte()
+		protected override bool Fill()
 		{
-			if (m_Index >= m_Count && !Fill())
-			{
-				return -1;
-			}
-			return m_Buffer[m_Index];
-		}
-
-		public override int ReadByte()
-		{
-			if (m_Index >= m_Count && !Fill())
-			{
-				return -1;
-			}
-			return m_Buffer[m_Index++];
-		}
-
-		private bool Fill()
-		{
-			m_Index = 0;
-			m_Count = 0;
-			if (m_Ended)
-			{
-				return false;
-			}
 			try
 			{
 				if (m_Inflater == null)
 				{
 					m_Inflater = new DeflateStream(new SourceReader(m_Source, ReadHeader()), CompressionMode.Decompress);
 				}
-				m_Count = m_Inflater.Read(m_Buffer, 0, m_Buffer.Length);
+				m_Count = m_Inflater.Read(m_Out, 0, m_Out.Length);
 			}
 			catch (Exception)
 			{

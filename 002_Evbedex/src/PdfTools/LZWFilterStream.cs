@@ -4,25 +4,20 @@ namespace PdfTools
 	/// LZWDecode as PDF writes it: codes of 9 to 12 bits, high bit first, 256 clears the table,
 	/// 257 ends the data, and the code width grows one code early (EarlyChange 1, the default).
 	/// </summary>
-	public class LZWFilterStream : FilterStream
+	public class LZWFilterStream : DecodeFilterStream
 	{
 		private const int ClearTable = 256;
 		private const int EndOfData = 257;
 
-		private FilterStream m_Source;
 		private byte[][] m_Table;
 		private int m_NextCode;
 		private int m_CodeLength;
 		private byte[] m_Previous;
 		private int m_Bits;
 		private int m_BitCount;
-		private byte[] m_Out;
-		private int m_Index;
-		private bool m_Ended;
 
-		public LZWFilterStream(FilterStream source)
+		public LZWFilterStream(FilterStream source) : base(source, 0)
 		{
-			m_Source = source;
 			m_Table = new byte[4096][];
 			for (int i = 0; i < 256; i++)
 			{
@@ -30,28 +25,7 @@ namespace PdfTools
 			}
 			m_Bits = 0;
 			m_BitCount = 0;
-			m_Out = new byte[0];
-			m_Index = 0;
-			m_Ended = false;
 			Reset();
-		}
-
-		public override int PeekByte()
-		{
-			if (m_Index >= m_Out.Length && !Fill())
-			{
-				return -1;
-			}
-			return m_Out[m_Index];
-		}
-
-		public override int ReadByte()
-		{
-			if (m_Index >= m_Out.Length && !Fill())
-			{
-				return -1;
-			}
-			return m_Out[m_Index++];
 		}
 
 		private void Reset()
@@ -81,10 +55,8 @@ namespace PdfTools
 		/// Decodes the next code into m_Out; false at the end of the data or at a code that
 		/// cannot be, which ends it.
 		/// </summary>
-		private bool Fill()
+		protected override bool Fill()
 		{
-			m_Index = 0;
-			m_Out = new byte[0];
 			while (!m_Ended)
 			{
 				int code = ReadCode();
@@ -122,6 +94,7 @@ namespace PdfTools
 				}
 				m_Previous = entry;
 				m_Out = entry;
+				m_Count = entry.Length;
 				return true;
 			}
 			return false;
