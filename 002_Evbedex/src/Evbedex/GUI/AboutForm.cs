@@ -165,10 +165,7 @@ namespace Evbedex.GUI
 
 		private void CloseShownSplash()
 		{
-			if (shownSplash != null)
-			{
-				shownSplash.CloseNow();
-			}
+			shownSplash.CloseNow();
 		}
 
 		private void CloseNow()
