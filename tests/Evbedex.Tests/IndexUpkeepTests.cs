@@ -43,6 +43,40 @@ namespace Evbedex.Tests
 			Assert.Contains("starting indexing run", Results());
 		}
 
+		/// <summary>
+		/// The builder thread starts a pass as FHMain.DoBuild does while the window's message loop
+		/// runs: the status bar and the Indexing menu change on the window's thread only.
+		/// </summary>
+		[Fact]
+		public void APassOnTheBuilderThreadShowsItsProgressThroughTheWindowsThread()
+		{
+			Start(Folder("docs", "a.txt", "zebrafish", "b.txt", "walrus"), "txt");
+			FHMain.EBS.G.Show();
+			Control.CheckForIllegalCrossThreadCalls = true;
+			Exception error = null;
+			Thread builder = new Thread(delegate()
+			{
+				try
+				{
+					FHMain.EBS.G.Menu_SetIndexingMode(IndexingMode.Indexing);
+					FHMain.EBS.G.StatusBar_Refresh(FHStatusBarMode.Blank);
+					IndexPass();
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			builder.Start();
+			Until(() => !builder.IsAlive, 60000);
+			Control.CheckForIllegalCrossThreadCalls = false;
+
+			Assert.Null(error);
+			Assert.Equal(2, Get<FHStatusBar>(FHMain.EBS.G, "statusBar").IndexedFileCount);
+			Assert.False(Get<MenuItem>(FHMain.EBS.G, "mainMenu_Indexing_Start").Enabled);
+			Assert.Contains("walrus", Search("walrus"));
+		}
+
 		[Fact]
 		public void DeleteIndexAsksDeletesAndANewPassRebuilds()
 		{

@@ -3557,6 +3557,10 @@ namespace Evbedex.GUI {
 		/// status update.
 		/// </summary>
 		public void StatusBar_Refresh(FHStatusBarMode mode, string msg) {
+			if (InvokeRequired) {
+				Invoke(new MethodInvoker(delegate { StatusBar_Refresh(mode, msg); }));
+				return;
+			}
 			if (mode == FHStatusBarMode.Paused || mode == FHStatusBarMode.Sleeping || mode == FHStatusBarMode.Stopped || mode == FHStatusBarMode.Thinking || mode == FHStatusBarMode.Client) {
 				if (diskUpdatesFast) {
 					diskUpdateTimer.Change(new TimeSpan(0), new TimeSpan(0, 0, 5, 0, 0));
@@ -3577,6 +3581,10 @@ namespace Evbedex.GUI {
 			this.StatusBar_Refresh(mode, null);
 		}
 		public void StatusBar_Refresh(FHStatusBarInfo info) {
+			if (InvokeRequired) {
+				Invoke(new MethodInvoker(delegate { StatusBar_Refresh(info); }));
+				return;
+			}
 			if (info.Mode == FHStatusBarMode.Paused || info.Mode == FHStatusBarMode.Sleeping
 				|| info.Mode == FHStatusBarMode.Stopped || info.Mode == FHStatusBarMode.Thinking) {
 				if (diskUpdatesFast) {
@@ -3630,7 +3638,7 @@ namespace Evbedex.GUI {
 				Thread.CurrentThread.Name = "disk_usage";
 			}
 			du = Utilities.GetApplicationDataUsage();
-			statusBar.DiskUsage = du;
+			Invoke(new MethodInvoker(delegate { statusBar.DiskUsage = du; }));
 if (FHMain.EBS.bBuildRunning && !Constants.CancelBuild) {
 	try {
 		// The drive letter is taken from the first character of the index path, so this assumes a
@@ -3656,6 +3664,10 @@ if (FHMain.EBS.bBuildRunning && !Constants.CancelBuild) {
 		/// through OnIndexingMenu_BuilderUpdate.
 		/// </summary>
 		public void Menu_SetIndexingMode(IndexingMode Mode) {
+			if (InvokeRequired) {
+				Invoke(new MethodInvoker(delegate { Menu_SetIndexingMode(Mode); }));
+				return;
+			}
 			switch (Mode) {
 				case IndexingMode.Stopped:
 					mainMenu_Indexing_Stop.Enabled = false;
