@@ -80,7 +80,7 @@ namespace Evbedex.Tests
 			FHMain.EBS = new Class1();
 			UserPrefs.Init(UserData + @"\fhprefs.dat", UserData + @"\emailprefs.dat", UserData + @"\tabsettings.dat");
 			MainForm form = FHMain.EBS.G = new MainForm(Notes.isBigEndian);
-			FHMain.EBS.do_builder(null, 0, false);
+			RunningProgram.IndexPass();
 			return form;
 		}
 

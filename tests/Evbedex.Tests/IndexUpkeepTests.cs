@@ -53,25 +53,20 @@ namespace Evbedex.Tests
 			Start(Folder("docs", "a.txt", "zebrafish", "b.txt", "walrus"), "txt");
 			FHMain.EBS.G.Show();
 			Control.CheckForIllegalCrossThreadCalls = true;
-			Exception error = null;
-			Thread builder = new Thread(delegate()
+			try
 			{
-				try
+				OnOwnThread(delegate
 				{
 					FHMain.EBS.G.Menu_SetIndexingMode(IndexingMode.Indexing);
 					FHMain.EBS.G.StatusBar_Refresh(FHStatusBarMode.Blank);
-					IndexPass();
-				}
-				catch (Exception e)
-				{
-					error = e;
-				}
-			});
-			builder.Start();
-			Until(() => !builder.IsAlive, 60000);
-			Control.CheckForIllegalCrossThreadCalls = false;
+				});
+				IndexPass();
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = false;
+			}
 
-			Assert.Null(error);
 			Assert.Equal(2, Get<FHStatusBar>(FHMain.EBS.G, "statusBar").IndexedFileCount);
 			Assert.False(Get<MenuItem>(FHMain.EBS.G, "mainMenu_Indexing_Start").Enabled);
 			Assert.Contains("walrus", Search("walrus"));

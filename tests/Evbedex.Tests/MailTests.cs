@@ -164,7 +164,7 @@ namespace Evbedex.Tests
 			ChooseFolders("Inbox");
 			Assert.Contains("<folderName>Inbox</folderName>", File.ReadAllText(Data + "/emailprefs.dat"));
 
-			FHMain.EBS.do_builder(null, 0, false);
+			RunningProgram.IndexPass();
 
 			Assert.Equal(":[Email]The quarterlyplan draft", Search("quarterlyplan").Single().Info.sTitle);
 			Assert.Equal(InfoEntry.Type.Attachment, Search("marmalade").Single().Info.eType);
@@ -234,8 +234,8 @@ namespace Evbedex.Tests
 		{
 			StartProgram(MakeStore());
 			ChooseFolders("Projects");
-			FHMain.EBS.do_builder(null, 0, false);
-			FHMain.EBS.do_builder(null, 0, false);
+			RunningProgram.IndexPass();
+			RunningProgram.IndexPass();
 
 			string first = Search("pelican").Single().Info.sMailID;
 			string second = Search("walrus").Single().Info.sMailID;
@@ -257,7 +257,7 @@ namespace Evbedex.Tests
 			string root = MakeStore();
 			StartProgram(root);
 			ChooseFolders("Inbox");
-			FHMain.EBS.do_builder(null, 0, false);
+			RunningProgram.IndexPass();
 			string id = Search("zebrafinch").First().Info.sMailID;
 			object cmd = Enum.Parse(Type("OutlookMail+Cmd"), "Display");
 
@@ -267,7 +267,7 @@ namespace Evbedex.Tests
 			Assert.Equal("", Call(Outlook(), "writeAttachment", new object[] { id + ":1", null }));
 
 			Environment.SetEnvironmentVariable("MIDADOR_MAILSTORE", root + "-gone");
-			FHMain.EBS.do_builder(null, 0, false);
+			RunningProgram.IndexPass();
 			Assert.Single(Search("quarterlyplan"));
 			said = TestSupport.AnswerDialogs(delegate { Call(Outlook(), "Action", id, id, cmd); });
 			Assert.Equal("MessageBoxForm: Outlook Not Running OK", said.Single());

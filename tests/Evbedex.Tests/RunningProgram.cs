@@ -10,8 +10,9 @@ namespace Evbedex.Tests
 {
 	/// <summary>
 	/// The program as FHMain.Main joins it, after a fresh install whose folders and types are chosen,
-	/// but without its message loop and worker threads: a test drives the main window's menus and plays
-	/// the builder thread by running a pass (Class1.do_builder) where the program would wait for one.
+	/// but without its own message loop and worker threads: a test drives the main window's menus and
+	/// plays the builder thread by running a pass (Class1.do_builder) on a thread where the program
+	/// would wait for one, while the window's messages run.
 	/// </summary>
 	static class RunningProgram
 	{
@@ -78,12 +79,12 @@ namespace Evbedex.Tests
 			return Constants.GetField(name).GetValue(null);
 		}
 
-		/// <summary>One indexing pass, as the builder thread runs it.</summary>
+		/// <summary>One indexing pass on a builder thread, as FHMain.DoBuild runs it, while the window's messages run.</summary>
 		public static void IndexPass()
 		{
 			Constants.GetField("CancelBuild").SetValue(null, false);
 			Log.Open();
-			FHMain.EBS.do_builder(null, 0, false);
+			OnOwnThread(delegate { FHMain.EBS.do_builder(null, 0, false); });
 			Log.Close();
 		}
 
@@ -195,7 +196,7 @@ namespace Evbedex.Tests
 			return s;
 		}
 
-		/// <summary>Runs action on a thread of its own, whose window messages end with it.</summary>
+		/// <summary>Runs action on a thread of its own, whose window messages end with it, while the calling thread's run.</summary>
 		public static void OnOwnThread(Action action)
 		{
 			Exception error = null;
@@ -211,7 +212,7 @@ namespace Evbedex.Tests
 				}
 			});
 			t.Start();
-			t.Join();
+			Until(() => !t.IsAlive, 600000);
 			if (error != null)
 			{
 				throw error;

@@ -96,11 +96,6 @@ namespace Evbedex.Tests
 			return m.ToArray();
 		}
 
-		static void Pass()
-		{
-			FHMain.EBS.do_builder(null, 0, false);
-		}
-
 		/// <summary>The names of the results the search shows, as the results page counts them.</summary>
 		static string Find(string query)
 		{
@@ -141,7 +136,7 @@ namespace Evbedex.Tests
 		public void J2_APassIndexesEveryTypeOfTheChosenFolder()
 		{
 			Start();
-			Pass();
+			RunningProgram.IndexPass();
 
 			Assert.Equal("notes.txt", Find("zebrafinch"));
 			Assert.Equal("journal.log", Find("walrus"));
@@ -160,8 +155,8 @@ namespace Evbedex.Tests
 			File.SetLastWriteTime(Path.Combine(folder, "page.html"), new DateTime(2020, 1, 15));
 			// The table of dates is written as a pass starts, so a file's date is searched from
 			// its next pass on.
-			Pass();
-			Pass();
+			RunningProgram.IndexPass();
+			RunningProgram.IndexPass();
 
 			Assert.Equal("archive.mht", Find("\"lantern through\""));
 			Assert.Equal("", Find("\"orchard lantern\""));
@@ -186,7 +181,7 @@ namespace Evbedex.Tests
 		public void J4_AResultShowsItsExtractThatMovesToTheNextTerm()
 		{
 			MainForm g = Start();
-			Pass();
+			RunningProgram.IndexPass();
 			Find("zebrafinch");
 			Assert.Contains("The zebrafinch sings", Body(g).Text);
 			Assert.DoesNotContain("walking", Body(g).Text);
@@ -226,7 +221,7 @@ namespace Evbedex.Tests
 		public void J5_BackAndForwardReturnToEarlierPages()
 		{
 			MainForm g = Start();
-			Pass();
+			RunningProgram.IndexPass();
 			Find("zebrafinch");
 			Find("walrus");
 
@@ -240,11 +235,11 @@ namespace Evbedex.Tests
 		public void LaterPassesFollowChangedAddedAndDeletedFiles()
 		{
 			Start();
-			Pass();
+			RunningProgram.IndexPass();
 			File.AppendAllText(Path.Combine(folder, "notes.txt"), "A kingfisher joined later.\n");
 			File.WriteAllText(Path.Combine(folder, "fresh.txt"), "A xylophone plays in the new file.\n");
 			File.Delete(Path.Combine(folder, "journal.log"));
-			Pass();
+			RunningProgram.IndexPass();
 			Assert.Equal("notes.txt", Find("kingfisher"));
 			Assert.Equal("fresh.txt", Find("xylophone"));
 			Assert.Equal("", Find("walrus"));
@@ -254,7 +249,7 @@ namespace Evbedex.Tests
 			{
 				File.AppendAllText(Path.Combine(folder, "notes.txt"), "Word" + i + "marker here.\n");
 				File.SetLastWriteTime(Path.Combine(folder, "notes.txt"), DateTime.Now.AddMinutes(i + 1));
-				Pass();
+				RunningProgram.IndexPass();
 				Assert.Equal("notes.txt", Find("word" + i + "marker"));
 			}
 		}
@@ -264,7 +259,7 @@ namespace Evbedex.Tests
 		{
 			MainForm g = Start();
 			File.WriteAllText(Path.Combine(folder, "oeuvre.txt"), "Une œuvre naïve coûte 5 € – fin.\n");
-			Pass();
+			RunningProgram.IndexPass();
 			Assert.Equal("oeuvre.txt", Find("œuvre"));
 			Assert.Equal("oeuvre.txt", Find("naïve"));
 			Assert.Contains("Une œuvre naïve coûte 5 € – fin.", Body(g).Text);
@@ -290,7 +285,7 @@ namespace Evbedex.Tests
 		public void ResultPagesViewsAndTheSortedList()
 		{
 			MainForm g = Start();
-			Pass();
+			RunningProgram.IndexPass();
 			UserPrefs.user.WvResultsPerPage = 2;
 			Find("the");
 			Assert.Contains("Results 1 through 2 of 6", Panel(g).headerArea.Text);
@@ -331,7 +326,7 @@ namespace Evbedex.Tests
 			Assert.Equal("", Find("zebrafinch"));
 			Assert.Contains("There are no files that match the search terms.", Body(g).Text);
 
-			Pass();
+			RunningProgram.IndexPass();
 			string index = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Midador", "MidadorSearch", "primary.il");
 			ClearFileBlock file = new ClearFileBlock(index, FileMode.Open, false);
 			file.Seek(4, SeekOrigin.Begin);

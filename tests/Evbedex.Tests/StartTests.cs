@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -30,6 +32,51 @@ namespace Evbedex.Tests
 			TestSupport.Invoke(typeof(Installer), "Main", new object[] { new string[] { TestSupport.ProgramFolder } });
 			Assert.Equal(Notes.UserNote.Eval, Notes.Check(out days));
 			Assert.Equal(20, days);
+		}
+
+		/// <summary>
+		/// The builder's trial check reads the key while the window's thread changes the folders and
+		/// the disk-usage timer reads the data folder: each reads the values that are there.
+		/// </summary>
+		[Fact]
+		public void TheTrialCheckReadsTheKeyWhileOtherThreadsChangeIt()
+		{
+			TestSupport.FreshInstall();
+			TestSupport.Invoke(typeof(FHMain), "RegistryGood");
+			TestSupport.Invoke(typeof(FHMain), "AppDataFolderGood");
+			TestSupport.SetValue("Folders", TestSupport.ProgramFolder);
+			Exception error = null;
+			bool done = false;
+			List<Thread> others = new List<Thread>();
+			foreach (ThreadStart work in new ThreadStart[] {
+				delegate { Utilities.SetFolderList(new ArrayList(Utilities.GetFolderList())); },
+				delegate { Utilities.GetApplicationDataUsage(); } })
+			{
+				others.Add(new Thread(delegate()
+				{
+					try
+					{
+						while (!done)
+							work();
+					}
+					catch (Exception e)
+					{
+						error = e;
+					}
+				}));
+				others[others.Count - 1].Start();
+			}
+			int days = 30;
+			for (int i = 0; i < 300 && days == 30; i++)
+			{
+				Notes.Check(out days);
+			}
+			done = true;
+			others.ForEach(t => t.Join());
+
+			Assert.Null(error);
+			Assert.Equal(30, days);
+			Assert.False(Notes.isBigEndian);
 		}
 
 		[Fact]

@@ -98,7 +98,7 @@ namespace Evbedex.Tests
 			MainForm form = FHMain.EBS.G = new MainForm(Notes.isBigEndian);
 			if (first)
 			{
-				FHMain.EBS.do_builder(null, 0, false);
+				RunningProgram.IndexPass();
 			}
 			return form;
 		}

@@ -477,20 +477,23 @@ namespace Evbedex
 
 		public static void BringMainFormToFront(bool Maximize)
 		{
-			RegistryKey key;
-			key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
-			IntPtr hWnd = new IntPtr((int) key.GetValue("MainWindowHandle"));
+			lock (Registry.CurrentUser)
+			{
+				RegistryKey key;
+				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+				IntPtr hWnd = new IntPtr((int) key.GetValue("MainWindowHandle"));
 
-			if (!Maximize)
-			{
-				ShowWindowAsync(hWnd, WS_SHOWNORMAL);
+				if (!Maximize)
+				{
+					ShowWindowAsync(hWnd, WS_SHOWNORMAL);
+				}
+				else
+				{
+					ShowWindowAsync(hWnd, WS_SHOWMAXIMIZED);
+				}
+				SetForegroundWindow(hWnd);
+				key.Close();
 			}
-			else
-			{
-				ShowWindowAsync(hWnd, WS_SHOWMAXIMIZED);
-			}
-			SetForegroundWindow(hWnd);
-			key.Close();
 		}
 
 		public static bool MainWindowHandleExists()
@@ -661,11 +664,14 @@ namespace Evbedex
 				RegistryKey key;
 
 				//set build allowed to false
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-				// Building is turned off in the registry so that it does not start again from the
-				// deleted index.
-				key.SetValue("AllowBuild", "false");
-				key.Close();
+				lock (Registry.CurrentUser)
+				{
+					key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					// Building is turned off in the registry so that it does not start again from the
+					// deleted index.
+					key.SetValue("AllowBuild", "false");
+					key.Close();
+				}
 
 				//Close and delete these so they can be recreated correctly at next startup.
 				API.DBW.DeleteDatabase();
@@ -705,51 +711,54 @@ namespace Evbedex
 					UserPrefs.tabs.SetFile(MoveLocation + @"\tabsettings.dat");
 
 					oldFolder = Constants.sUserData;
-					RegistryKey key;
-					key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-
-					Database.CleanupAppDir();
-					
-					//If this isn't a Midador 1 Client set allow build to false and move build files
-					if (!Constants.Sandals)
+					lock (Registry.CurrentUser)
 					{
-						key.SetValue("AllowBuild", "false");
+						RegistryKey key;
+						key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
 
-						// The EFS file must be closed before it can be moved, and it is reopened
-						// at its new path.
-						API.Efs.Close();
-						
-						API.DBW.MoveDatabase(MoveLocation);
-
-						EBS.G.Invoke(MoveInfo, new object[] { @"Moving other database files...", false });
-						File.Move(Constants.EFS_PATH, MoveLocation + @"\midador.efs");
-						Constants.EFS_PATH = MoveLocation + @"\midador.efs";
-						
-						EBS.Builder.IndexDirPath = MoveLocation;
-
-						API.Efs.Open(Constants.EFS_PATH, false);
-
-						//Move the log file - fhs.log
-						if(File.Exists(Constants.sUserData + "\\fhs.log"))
+						Database.CleanupAppDir();
+					
+						//If this isn't a Midador 1 Client set allow build to false and move build files
+						if (!Constants.Sandals)
 						{
-							File.Move(Constants.sUserData + "\\fhs.log", MoveLocation + "\\fhs.log");
+							key.SetValue("AllowBuild", "false");
+
+							// The EFS file must be closed before it can be moved, and it is reopened
+							// at its new path.
+							API.Efs.Close();
+						
+							API.DBW.MoveDatabase(MoveLocation);
+
+							EBS.G.Invoke(MoveInfo, new object[] { @"Moving other database files...", false });
+							File.Move(Constants.EFS_PATH, MoveLocation + @"\midador.efs");
+							Constants.EFS_PATH = MoveLocation + @"\midador.efs";
+						
+							EBS.Builder.IndexDirPath = MoveLocation;
+
+							API.Efs.Open(Constants.EFS_PATH, false);
+
+							//Move the log file - fhs.log
+							if(File.Exists(Constants.sUserData + "\\fhs.log"))
+							{
+								File.Move(Constants.sUserData + "\\fhs.log", MoveLocation + "\\fhs.log");
+							}
 						}
-					}
 					
-					//Point the user log data at new directory
-					if (Constants.Sandals)
-					{
-						Constants.sUserData = MoveLocation;
-						key.SetValue("ApplicationData", MoveLocation);
+						//Point the user log data at new directory
+						if (Constants.Sandals)
+						{
+							Constants.sUserData = MoveLocation;
+							key.SetValue("ApplicationData", MoveLocation);
+						}
+						else
+						{
+							Constants.sIndexData = MoveLocation;
+							Constants.sUserData = MoveLocation;
+							key.SetValue("IndexData", MoveLocation);
+							key.SetValue("ApplicationData", MoveLocation);
+						}
+						key.Close();
 					}
-					else
-					{
-						Constants.sIndexData = MoveLocation;
-						Constants.sUserData = MoveLocation;
-						key.SetValue("IndexData", MoveLocation);
-						key.SetValue("ApplicationData", MoveLocation);
-					}
-					key.Close();
 
 					//delete old folder if exists and is empty - delete is non-recursive and will fail if non empty
 					try

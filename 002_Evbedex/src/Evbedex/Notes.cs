@@ -36,19 +36,21 @@ namespace Evbedex
 
 		public static bool GetNoteInfo() {
       
-			RegistryKey  fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
 			string name, code;
+			lock (Registry.CurrentUser) {
+				RegistryKey  fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
       
-			try {
-				name = (string)fhkey.GetValue("RegName");
-				code = (string)fhkey.GetValue("RegCode");
-				}
-			catch {
-				name = null;
-				code = null;
-				}
+				try {
+					name = (string)fhkey.GetValue("RegName");
+					code = (string)fhkey.GetValue("RegCode");
+					}
+				catch {
+					name = null;
+					code = null;
+					}
 
-			fhkey.Close();
+				fhkey.Close();
+				}
 			regCode=code;
 			
 			if (name == null) {
@@ -81,11 +83,13 @@ namespace Evbedex
 			}
 		
 		public static void writeRegistryInfo (string name, string code) {
-			RegistryKey fhkey = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch",true);
-			fhkey.SetValue ("RegName", name);
-			fhkey.SetValue ("RegCode", code);
-			userStat = Notes.UserNote.Pending;
-			fhkey.Close();
+			lock (Registry.CurrentUser) {
+				RegistryKey fhkey = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch",true);
+				fhkey.SetValue ("RegName", name);
+				fhkey.SetValue ("RegCode", code);
+				userStat = Notes.UserNote.Pending;
+				fhkey.Close();
+				}
 			} // writeRegistryInfo <-----
     
 		public static bool getNoteNumber(string nameunfiltered, BigInteger S, int flags) {
@@ -325,29 +329,33 @@ namespace Evbedex
 
 			string writeit = dateToClass (earlier);
 
-			RegistryKey  fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch",true);
-			fhkey.SetValue ("CLSID", writeit);
-			fhkey.SetValue ("ResourceID", "{8B2A90BC-391F-39A3-DD75-BAC4-022AEF5200A1}");
-			fhkey.Close();
+			lock (Registry.CurrentUser) {
+				RegistryKey  fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch",true);
+				fhkey.SetValue ("CLSID", writeit);
+				fhkey.SetValue ("ResourceID", "{8B2A90BC-391F-39A3-DD75-BAC4-022AEF5200A1}");
+				fhkey.Close();
+				}
 			return writeit;
 			} // WriteRegFirstTime <-----
 
 		private static string getRegDateString() {
-			RegistryKey        fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+			lock (Registry.CurrentUser) {
+				RegistryKey        fhkey= Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
 
-			string written = (string)fhkey.GetValue("CLSID", "");
-			string lrstr = (string)fhkey.GetValue("ResourceID", "");
+				string written = (string)fhkey.GetValue("CLSID", "");
+				string lrstr = (string)fhkey.GetValue("ResourceID", "");
 
-			fhkey.Close();
+				fhkey.Close();
 			
-			if (written.Equals("{3A8F6D62-2878-0043-0F39-8341-824D57F61DF2}") && !FHMain.IndexExists()) {
-				written = WriteRegFirstTime();
-				}
-			else if (lrstr.Equals("{8B2A90BC-391F-39A3-DD75-BAC4-022AFF5200A1}")) {
-				written = WriteRegFirstTime();
-				}
+				if (written.Equals("{3A8F6D62-2878-0043-0F39-8341-824D57F61DF2}") && !FHMain.IndexExists()) {
+					written = WriteRegFirstTime();
+					}
+				else if (lrstr.Equals("{8B2A90BC-391F-39A3-DD75-BAC4-022AFF5200A1}")) {
+					written = WriteRegFirstTime();
+					}
 
-			return written;
+				return written;
+				}
 			}
 
 

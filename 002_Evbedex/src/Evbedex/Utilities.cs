@@ -75,27 +75,30 @@ namespace Evbedex
 
         public static ulong GetApplicationDataUsage()
         {
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Midador\MidadorSearch");
-            // This throws if the key or the ApplicationData value is missing. Only the top
-            // directory is counted, not its subfolders.
-            DirectoryInfo di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
-            rk.Close();
-            ulong usage = 0;
-
-            FileInfo[] fis = di.GetFiles();
-
-            foreach (FileInfo fi in fis)
+            lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                try 
-                {
-                    usage += (ulong) fi.Length;
-                }
-                catch
-                {
-                }
-            }
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Midador\MidadorSearch");
+                // This throws if the key or the ApplicationData value is missing. Only the top
+                // directory is counted, not its subfolders.
+                DirectoryInfo di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
+                rk.Close();
+                ulong usage = 0;
 
-            return usage;
+                FileInfo[] fis = di.GetFiles();
+
+                foreach (FileInfo fi in fis)
+                {
+                    try 
+                    {
+                        usage += (ulong) fi.Length;
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                return usage;
+            }
         }
 
         public static bool WebdingsInstalled()
@@ -123,52 +126,61 @@ namespace Evbedex
 
         public static string[] GetFolderList()
         {
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
-            string folders = (string) rk.GetValue("Folders", "");
-            string[] folder_array;
+            lock (Microsoft.Win32.Registry.CurrentUser)
+            {
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                string folders = (string) rk.GetValue("Folders", "");
+                string[] folder_array;
 
-            // Folders are stored as one '|'-separated string, split into at most 1024 parts. An
-            // empty value gives null, not an empty array.
-            if (folders.Length > 0)
-                folder_array = folders.Split(new char[] { '|' }, 1024);
-            else
-                folder_array = null;
+                // Folders are stored as one '|'-separated string, split into at most 1024 parts. An
+                // empty value gives null, not an empty array.
+                if (folders.Length > 0)
+                    folder_array = folders.Split(new char[] { '|' }, 1024);
+                else
+                    folder_array = null;
 
-            rk.Close();
-            return folder_array;
+                rk.Close();
+                return folder_array;
+            }
         }
 
         public static string SetFolderList(ArrayList folders)
         {
-            // merge folder names
+            lock (Microsoft.Win32.Registry.CurrentUser)
+            {
+                // merge folder names
 
-            string sFolders = "";
+                string sFolders = "";
 
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
 
-            foreach (string temp_folder in folders)
-                sFolders += temp_folder + '|';
+                foreach (string temp_folder in folders)
+                    sFolders += temp_folder + '|';
 
-            // remove last folder separatator character, if present
-            if (sFolders.Length > 0 && sFolders[sFolders.Length - 1] == '|')
-                sFolders = sFolders.Substring(0, sFolders.Length - 1);
+                // remove last folder separatator character, if present
+                if (sFolders.Length > 0 && sFolders[sFolders.Length - 1] == '|')
+                    sFolders = sFolders.Substring(0, sFolders.Length - 1);
 
-            rk.SetValue("Folders", sFolders);
-            rk.Close();
+                rk.SetValue("Folders", sFolders);
+                rk.Close();
 
-            return sFolders;
+                return sFolders;
+            }
         }
 
 
         public static bool GetAllowBuild()
         {
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
-            // The value is stored as text. Any value other than "true" or "false" makes
-            // Boolean.Parse throw.
-            bool allow_build = Boolean.Parse((string) rk.GetValue("AllowBuild", "true"));
-            rk.Close();
+            lock (Microsoft.Win32.Registry.CurrentUser)
+            {
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                // The value is stored as text. Any value other than "true" or "false" makes
+                // Boolean.Parse throw.
+                bool allow_build = Boolean.Parse((string) rk.GetValue("AllowBuild", "true"));
+                rk.Close();
 
-            return allow_build;
+                return allow_build;
+            }
         }
 
         public static void ShowErrorMessage(string msg, string details)

@@ -441,34 +441,36 @@ namespace Evbedex.GUI {
 			if (FHMain.AutoRun) {
 				return;
 			}
-			if (Constants.Sandals) {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-				string indices = (string)key.GetValue("Folders", "");
-				if (indices == "") {
-					new InformationForm("You are running the Windows client version of Midador Search.  You will be shown a form to select the location of the Midador Search index on your server.  If you do not know where to find the index, contact your network administrator.");
-					key.Close();
-					PreferencesForm.ShowRemoteIndexChooser(true);
+			lock (Registry.CurrentUser) {
+				if (Constants.Sandals) {
+					RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					string indices = (string)key.GetValue("Folders", "");
+					if (indices == "") {
+						new InformationForm("You are running the Windows client version of Midador Search.  You will be shown a form to select the location of the Midador Search index on your server.  If you do not know where to find the index, contact your network administrator.");
+						key.Close();
+						PreferencesForm.ShowRemoteIndexChooser(true);
+					}
+				} else {
+					RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					string indices = (string)key.GetValue("Folders", "");
+					if (indices == "") {
+						new InformationForm("You will be shown a form to select the folders that you would like Midador to search.  \"My Documents\" will be  selected by default.  If you are not sure what to do, leave it selected and click OK.  You can change the folders later through Options in the main menu.");
+						key.Close();
+						ShowFolderChooser(true);
+					}
 				}
-			} else {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-				string indices = (string)key.GetValue("Folders", "");
-				if (indices == "") {
-					new InformationForm("You will be shown a form to select the folders that you would like Midador to search.  \"My Documents\" will be  selected by default.  If you are not sure what to do, leave it selected and click OK.  You can change the folders later through Options in the main menu.");
-					key.Close();
-					ShowFolderChooser(true);
+
+				if (systemShuttingDown) {
+					return;
 				}
-			}
 
-			if (systemShuttingDown) {
-				return;
-			}
-
-			RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			string exts = (string)key2.GetValue("Extensions", "");
-			if (exts == "") {
-				new InformationForm("You will be shown a form to select the file types that you would like Midador to search.  If you are not sure what to do, leave all items selected and click OK.  You can change the file types later through Options in the main menu.");
-				key2.Close();
-				ShowExtChooser(true);
+				RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				string exts = (string)key2.GetValue("Extensions", "");
+				if (exts == "") {
+					new InformationForm("You will be shown a form to select the file types that you would like Midador to search.  If you are not sure what to do, leave all items selected and click OK.  You can change the file types later through Options in the main menu.");
+					key2.Close();
+					ShowExtChooser(true);
+				}
 			}
 		}
 		/// <summary>
@@ -476,23 +478,25 @@ namespace Evbedex.GUI {
 		/// doubles as the index folder unless Constants.Sandals is set.
 		/// </summary>
 		private void InitEBSValues() {
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+			lock (Registry.CurrentUser) {
+				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
 
-			Constants.sUserData = (string)key.GetValue("ApplicationData");
-			if (Constants.Sandals) {
-				Constants.sIndexData = (string)key.GetValue("IndexData");
-			} else {
-				Constants.sIndexData = Constants.sUserData;
+				Constants.sUserData = (string)key.GetValue("ApplicationData");
+				if (Constants.Sandals) {
+					Constants.sIndexData = (string)key.GetValue("IndexData");
+				} else {
+					Constants.sIndexData = Constants.sUserData;
+				}
+
+				FHMain.EBS.sExtensions = (string)key.GetValue("Extensions");
+				FHMain.EBS.bZip = bool.Parse((string)key.GetValue("Zip", "false"));
+				FHMain.EBS.sFolders = (string)key.GetValue("Folders");
+				// AllowBuild has no default here, so a missing value makes bool.Parse throw and
+				// construction abort.
+				bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
+				FHMain.EBS.bStartBuild = startBuild;
+				FHMain.EBS.bBuildStopped = !FHMain.EBS.bStartBuild;
 			}
-
-			FHMain.EBS.sExtensions = (string)key.GetValue("Extensions");
-			FHMain.EBS.bZip = bool.Parse((string)key.GetValue("Zip", "false"));
-			FHMain.EBS.sFolders = (string)key.GetValue("Folders");
-			// AllowBuild has no default here, so a missing value makes bool.Parse throw and
-			// construction abort.
-			bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
-			FHMain.EBS.bStartBuild = startBuild;
-			FHMain.EBS.bBuildStopped = !FHMain.EBS.bStartBuild;
 			FHMain.API.OpenDatabase(Constants.sIndexData);
 		}
 		private void InitHelpProvider() {
@@ -729,14 +733,16 @@ namespace Evbedex.GUI {
 			if (!Constants.Sandals) {
 				mainMenu.MenuItems.Add(mainMenu_Indexing);
 			}
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
-			if (startBuild) {
-				Menu_SetIndexingMode(IndexingMode.Timeout);
-			} else {
-				Menu_SetIndexingMode(IndexingMode.Stopped);
+			lock (Registry.CurrentUser) {
+				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
+				if (startBuild) {
+					Menu_SetIndexingMode(IndexingMode.Timeout);
+				} else {
+					Menu_SetIndexingMode(IndexingMode.Stopped);
+				}
+				key.Close();
 			}
-			key.Close();
 
 			mainMenu_Help = new MenuItem("&Help");
 
@@ -1163,9 +1169,11 @@ namespace Evbedex.GUI {
 			}
 		}
 		public void StartIndexing() {
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			key.SetValue("AllowBuild", "true");
-			key.Close();		
+			lock (Registry.CurrentUser) {
+				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key.SetValue("AllowBuild", "true");
+				key.Close();		
+			}
 			FHMain.EBS.bStartBuild = true;
 			FHMain.EBS.bPauseBuild = false;
 			FHMain.EBS.Builder.PauseBuild = false;
@@ -1245,16 +1253,20 @@ namespace Evbedex.GUI {
 			} else if (sender == mainMenu_Indexing_Pause) {
 				// Pause also writes AllowBuild false, so the next start of the program does not
 				// resume indexing automatically.
-				RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-				key2.SetValue("AllowBuild", "false");
-				key2.Close();		
+				lock (Registry.CurrentUser) {
+					RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					key2.SetValue("AllowBuild", "false");
+					key2.Close();		
+				}
 				FHMain.EBS.bPauseBuild = true;
 				FHMain.EBS.Builder.PauseBuild = true;
 				Menu_SetIndexingMode(IndexingMode.Busy);
 			} else if (sender == mainMenu_Indexing_Stop) {
-				RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-				key2.SetValue("AllowBuild", "false");
-				key2.Close();		
+				lock (Registry.CurrentUser) {
+					RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					key2.SetValue("AllowBuild", "false");
+					key2.Close();		
+				}
 				Constants.CancelBuild = true;
 				FHMain.EBS.bStartBuild = false;
 				FHMain.EBS.bPauseBuild = false;
@@ -1633,39 +1645,41 @@ namespace Evbedex.GUI {
 
 			RegistryKey key;
 
-			key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+			lock (Registry.CurrentUser) {
+				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
 
-			if (!bool.Parse((string)key.GetValue("CheckForUpdates", "False"))) {
-				key.Close();
-				return;
-			}
-			WebUpdateInterval interval = UserPrefs.user.UpdateInterval;
-			try {
-				lastUpdate = DateTime.Parse((string)key.GetValue("LastUpdate", "1/1/1970 12:00:00 AM"));
-			}
-			catch	{
-				lastUpdate = DateTime.MinValue;
-			}
-
-			switch (interval) {
-				case WebUpdateInterval.Day:		lastUpdate = lastUpdate.AddDays(1);		break;
-				case WebUpdateInterval.Week:	lastUpdate = lastUpdate.AddDays(7);		break;
-				case WebUpdateInterval.Month:	lastUpdate = lastUpdate.AddMonths(1);	break;
-				default:
+				if (!bool.Parse((string)key.GetValue("CheckForUpdates", "False"))) {
 					key.Close();
 					return;
+				}
+				WebUpdateInterval interval = UserPrefs.user.UpdateInterval;
+				try {
+					lastUpdate = DateTime.Parse((string)key.GetValue("LastUpdate", "1/1/1970 12:00:00 AM"));
+				}
+				catch	{
+					lastUpdate = DateTime.MinValue;
+				}
+
+				switch (interval) {
+					case WebUpdateInterval.Day:		lastUpdate = lastUpdate.AddDays(1);		break;
+					case WebUpdateInterval.Week:	lastUpdate = lastUpdate.AddDays(7);		break;
+					case WebUpdateInterval.Month:	lastUpdate = lastUpdate.AddMonths(1);	break;
+					default:
+						key.Close();
+						return;
+				}
+				dt = DateTime.Now;
+				if (dt >= lastUpdate) {
+					t = new Thread(new ThreadStart(CheckForUpdates_ThreadStart));
+					t.Name = "UpdateCheck";
+					t.IsBackground = true;
+					t.Start();
+					// The check time is recorded when the check starts, so a failed check still waits
+					// a full interval before the next one.
+					key.SetValue("LastUpdate", dt.ToString());
+				}
+				key.Close();
 			}
-			dt = DateTime.Now;
-			if (dt >= lastUpdate) {
-				t = new Thread(new ThreadStart(CheckForUpdates_ThreadStart));
-				t.Name = "UpdateCheck";
-				t.IsBackground = true;
-				t.Start();
-				// The check time is recorded when the check starts, so a failed check still waits
-				// a full interval before the next one.
-				key.SetValue("LastUpdate", dt.ToString());
-			}
-			key.Close();
 		}
 		private void CheckForUpdates_ThreadStart() {
 			new UpdateChecker(true, false);
@@ -3254,35 +3268,37 @@ namespace Evbedex.GUI {
 
 			RegistryKey key;
 
-			key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+			lock (Registry.CurrentUser) {
+				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
 
-			if (FirstTime) {
-				extForm = new ExtChooserForm();
-				if (extForm.ShowDialog() != DialogResult.OK) {
-					Shutdown();
-					return;
+				if (FirstTime) {
+					extForm = new ExtChooserForm();
+					if (extForm.ShowDialog() != DialogResult.OK) {
+						Shutdown();
+						return;
+					}
+				} else {
+					exts = (string)key.GetValue("Extensions");
+					zip = bool.Parse((string)key.GetValue("Zip", "false"));
+					extForm = new ExtChooserForm(exts, zip);
+					extForm.IFilterFirstChecked = UserPrefs.user.IFilterFirstOn;
+					extForm.IFilterTheseChecked = UserPrefs.user.IFilterTheseOn;
+					extForm.IFilterTheseText = UserPrefs.user.IFilterThese;
+					extForm.StartPosition = FormStartPosition.CenterParent;
+					if (extForm.ShowDialog() != DialogResult.OK) {
+						return;
+					}
 				}
-			} else {
-				exts = (string)key.GetValue("Extensions");
-				zip = bool.Parse((string)key.GetValue("Zip", "false"));
-				extForm = new ExtChooserForm(exts, zip);
-				extForm.IFilterFirstChecked = UserPrefs.user.IFilterFirstOn;
-				extForm.IFilterTheseChecked = UserPrefs.user.IFilterTheseOn;
-				extForm.IFilterTheseText = UserPrefs.user.IFilterThese;
-				extForm.StartPosition = FormStartPosition.CenterParent;
-				if (extForm.ShowDialog() != DialogResult.OK) {
-					return;
-				}
+				exts = extForm.GetExtensions();
+				zip = extForm.zipChecked;
+				UserPrefs.user.IFilterFirstOn = extForm.IFilterFirstChecked;
+				UserPrefs.user.IFilterTheseOn = extForm.IFilterTheseChecked;
+				UserPrefs.user.IFilterThese = extForm.IFilterTheseText;
+				key.SetValue("Extensions", exts);
+				key.SetValue("Zip", zip);
+				startBuild = bool.Parse((string)key.GetValue("AllowBuild", "true"));
+				key.Close();
 			}
-			exts = extForm.GetExtensions();
-			zip = extForm.zipChecked;
-			UserPrefs.user.IFilterFirstOn = extForm.IFilterFirstChecked;
-			UserPrefs.user.IFilterTheseOn = extForm.IFilterTheseChecked;
-			UserPrefs.user.IFilterThese = extForm.IFilterTheseText;
-			key.SetValue("Extensions", exts);
-			key.SetValue("Zip", zip);
-			startBuild = bool.Parse((string)key.GetValue("AllowBuild", "true"));
-			key.Close();
 
 			extForm.Dispose();
 			// A running build is cancelled so the new extensions take effect. A new build is
@@ -3370,9 +3386,11 @@ namespace Evbedex.GUI {
 			data.IndexFilterLimitOn = UserPrefs.user.IndexFilterLimitOn;
 			data.IndexFilterLimit = UserPrefs.user.IndexFilterLimit;
 			data.IndexMergeOn = UserPrefs.user.IndexMergeOn;
-			key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			data.CheckForUpdates = bool.Parse((string)key.GetValue("CheckForUpdates", "false"));
-			key.Close();
+			lock (Registry.CurrentUser) {
+				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				data.CheckForUpdates = bool.Parse((string)key.GetValue("CheckForUpdates", "false"));
+				key.Close();
+			}
 			data.UpdateInterval = UserPrefs.user.UpdateInterval;
 			data.HK1Key = UserPrefs.user.HotKey1SearchKey;
 			data.HK1Mod = UserPrefs.user.HotKey1SearchModifier;
@@ -3415,9 +3433,11 @@ namespace Evbedex.GUI {
 			UserPrefs.user.IndexFilterLimitOn = data.IndexFilterLimitOn;
 			UserPrefs.user.IndexFilterLimit = data.IndexFilterLimit;
 			UserPrefs.user.IndexMergeOn = data.IndexMergeOn;
-			key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			key.SetValue("CheckForUpdates", data.CheckForUpdates);
-			key.Close();
+			lock (Registry.CurrentUser) {
+				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key.SetValue("CheckForUpdates", data.CheckForUpdates);
+				key.Close();
+			}
 			if (data.CheckForUpdates) {
 				UserPrefs.user.UpdateInterval = data.UpdateInterval;
 			}
@@ -3471,9 +3491,11 @@ namespace Evbedex.GUI {
 			if (eOptionsForm.ShowDialog() != DialogResult.OK) {
 				return;
 			}
-			key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			startBuild = bool.Parse((string)key.GetValue("AllowBuild", "true"));
-			key.Close();		
+			lock (Registry.CurrentUser) {
+				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				startBuild = bool.Parse((string)key.GetValue("AllowBuild", "true"));
+				key.Close();		
+			}
 			eOptionsForm.Dispose();
 			if (FHMain.EBS.bBuildRunning) {
 				Constants.CancelBuild = true;
@@ -3645,9 +3667,11 @@ if (FHMain.EBS.bBuildRunning && !Constants.CancelBuild) {
 		// path that starts with a drive letter.
 		drive = Constants.sIndexData.Trim()[0];
 		if (!Utilities.SufficientDiskSpace(drive, du)) {
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
-			key.SetValue("AllowBuild", "false");
-			key.Close();		
+			lock (Registry.CurrentUser) {
+				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key.SetValue("AllowBuild", "false");
+				key.Close();		
+			}
 			Constants.CancelBuild = true;
 			FHMain.EBS.bStartBuild = false;
 			FHMain.EBS.bPauseBuild = false;
