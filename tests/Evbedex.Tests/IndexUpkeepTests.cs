@@ -59,7 +59,7 @@ namespace Evbedex.Tests
 				{
 					FHMain.EBS.G.Menu_SetIndexingMode(IndexingMode.Indexing);
 					FHMain.EBS.G.StatusBar_Refresh(FHStatusBarMode.Blank);
-				});
+				}, true);
 				IndexPass();
 			}
 			finally

@@ -84,7 +84,7 @@ namespace Evbedex.Tests
 		{
 			Constants.GetField("CancelBuild").SetValue(null, false);
 			Log.Open();
-			OnOwnThread(delegate { FHMain.EBS.do_builder(null, 0, false); });
+			OnOwnThread(delegate { FHMain.EBS.do_builder(null, 0, false); }, true);
 			Log.Close();
 		}
 
@@ -196,8 +196,8 @@ namespace Evbedex.Tests
 			return s;
 		}
 
-		/// <summary>Runs action on a thread of its own, whose window messages end with it, while the calling thread's run.</summary>
-		public static void OnOwnThread(Action action)
+		/// <summary>Runs action on a thread of its own, whose window messages end with it; with pump, the calling thread's run meanwhile.</summary>
+		public static void OnOwnThread(Action action, bool pump = false)
 		{
 			Exception error = null;
 			System.Threading.Thread t = new System.Threading.Thread(delegate()
@@ -212,7 +212,14 @@ namespace Evbedex.Tests
 				}
 			});
 			t.Start();
-			Until(() => !t.IsAlive, 600000);
+			if (pump)
+			{
+				Until(() => !t.IsAlive, 600000);
+			}
+			else
+			{
+				t.Join();
+			}
 			if (error != null)
 			{
 				throw error;
