@@ -186,6 +186,11 @@ namespace Evbedex.Tests
 		public void J4_AResultShowsItsExtractThatMovesToTheNextTerm()
 		{
 			MainForm g = Start();
+			// A term within the first 2,000 bytes, and terms more than a 2,000-byte step apart.
+			string tide = "";
+			for (int i = 1; i <= 200; i++)
+				tide += "Line " + i + (i == 5 || i == 35 || i == 110 || i == 200 ? " narwhal" : "") + " ripples cross a quiet lagoon.\n";
+			Write("tide.txt", tide);
 			Pass();
 			Find("zebrafinch");
 			Assert.Contains("The zebrafinch sings", Body(g).Text);
@@ -195,6 +200,22 @@ namespace Evbedex.Tests
 			nav.EnableTools(0);
 			Call(nav, "OnToolButton_Click", LinkType.NavNext, "");
 			Assert.Contains("zebrafinch and walking", Body(g).Text);
+			Call(nav, "OnToolButton_Click", LinkType.NavPrev, "");
+			Assert.DoesNotContain("walking", Body(g).Text);
+
+			// ">>" walks through each term of a larger file and "<<" back through each to the first.
+			string[] terms = { "Line 5 narwhal", "Line 35 narwhal", "Line 110 narwhal", "Line 200 narwhal" };
+			Find("narwhal");
+			for (int i = 1; i < terms.Length; i++)
+			{
+				Call(nav, "OnToolButton_Click", LinkType.NavNext, "");
+				Assert.Contains(terms[i], Body(g).Text);
+			}
+			for (int i = terms.Length - 2; i >= 0; i--)
+			{
+				Call(nav, "OnToolButton_Click", LinkType.NavPrev, "");
+				Assert.Contains(terms[i], Body(g).Text);
+			}
 
 			// A new search clears the moved extract.
 			Assert.Equal("journal.log", Find("walrus"));

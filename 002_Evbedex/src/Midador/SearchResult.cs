@@ -598,7 +598,7 @@ namespace Midador
         /// <summary>
         /// Scans the file in 2000-byte steps with 2048-byte reads. The 48-byte overlap lets a term
         /// that crosses a step boundary still be found. Returns the absolute byte position of the
-        /// first matching term, or -1.
+        /// first matching term, or -1. A backward scan's first read ends at fileoffset.
         /// </summary>
         int FindTermsInFile(int iFileNum, long fileoffset, bool backwards, ArrayList terms)
 		{
@@ -636,9 +636,6 @@ namespace Midador
 			}
 			p = -1;
 			found = false;
-			// This resets restrict, which discards the value set for a backward start clamped to
-			// 0.
-			restrict = false;
 
 			r = new EfsStreamReader(this.Efs);
 			r.Open(fileInfo);
@@ -649,7 +646,7 @@ namespace Midador
 			}
 
 			r.Position = FileOffset;
-			bytesRead = r.Read(eBytes, 0, 2048);
+			bytesRead = r.Read(eBytes, 0, backwards ? (int)(fileoffset - FileOffset) : 2048);
 
 			while(!found && bytesRead > 0)
 			{

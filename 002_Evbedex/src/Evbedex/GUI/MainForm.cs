@@ -400,6 +400,8 @@ namespace Evbedex.GUI {
 			} else {
 				HideTabs();
 			}
+			navigationLinkNav.FixedFontExtract=UserPrefs.tabs.GetFixedFontExtract();
+			navigationLinkNav.PreserveNewlinesExtract=UserPrefs.tabs.GetPreserveNewlinesExtract();
 			// The copy-data channel needs the window handle, so it is attached last.
 			copyData = new CopyData();
 			copyData.AssignHandle(this.Handle);
