@@ -16,7 +16,8 @@ namespace Evbedex.Tests
 	/// <summary>
 	/// J12 hot keys, J13 command line, and the Windows calls of J11 and J14 (tray Open, disk-space
 	/// check, Print) through the native stand-in. Messages reach the main window through Mono's
-	/// own queue (XplatUI.PostMessage), as Windows would deliver them.
+	/// own queue (XplatUI.PostMessage), as Windows would deliver them; one hot key is pressed on
+	/// the X display (xdotool).
 	/// </summary>
 	public class HotKeyTests
 	{
@@ -138,6 +139,24 @@ namespace Evbedex.Tests
 			// Another program's hot key id is not this window's: nothing happens.
 			Post(form, WM_HOTKEY, (IntPtr)0x7000, IntPtr.Zero);
 			Assert.Equal(" \"recipe\"", panel.SimpleQuery);
+		}
+
+		/// <summary>
+		/// A key press from the X server (xdotool), with Caps Lock off and then on, reaches the main
+		/// window as its hot key while the messages run.
+		/// </summary>
+		[Fact]
+		public void AHotKeyPressedOnTheDisplaySearchesTheClipboard()
+		{
+			MainForm form = Start();
+			foreach (string word in new string[] { "walrus", "lemon" })
+			{
+				Clipboard.SetText(word);
+				System.Diagnostics.Process.Start("xdotool", "key ctrl+shift+s").WaitForExit();
+				Assert.True(RunningProgram.Until(() => Panel(form).SimpleQuery == "\"" + word + "\"", 5000));
+				Assert.Contains(word == "walrus" ? "budget.txt" : "recipe.txt", Panel(form).rtfArea.Text);
+				System.Diagnostics.Process.Start("xdotool", "key Caps_Lock").WaitForExit();
+			}
 		}
 
 		[Fact]
