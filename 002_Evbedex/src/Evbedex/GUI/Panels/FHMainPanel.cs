@@ -539,6 +539,9 @@ namespace Evbedex.GUI.Panels
 			{
 				rtfArea = bodyArea;
 			}
+			// Mono's Clear of a focused, scrolled box still measures a selection left over the removed
+			// lines (Select All), and throws.
+			rtfArea.DeselectAll();
 			rtfArea.Clear();
 
 			if (!info)
