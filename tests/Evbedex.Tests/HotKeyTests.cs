@@ -116,6 +116,12 @@ namespace Evbedex.Tests
 			Assert.False(Free(Keys.F, CtrlShift));
 			Assert.False(Free(Keys.S, CtrlShift));
 
+			// With nothing on the clipboard, the paste key finds no text and searches the empty query.
+			Clipboard.Clear();
+			Post(form, WM_HOTKEY, Id(Field(form, "HK2")), IntPtr.Zero);
+			Assert.Equal("", panel.SimpleQuery);
+			Assert.Contains("Please enter some search terms.", panel.rtfArea.Text);
+
 			Clipboard.SetText("lemon cake");
 			Post(form, WM_HOTKEY, Id(Field(form, "HK2")), IntPtr.Zero);
 			Assert.True(form.Visible);

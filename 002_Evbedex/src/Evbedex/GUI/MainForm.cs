@@ -989,7 +989,7 @@ namespace Evbedex.GUI {
 				}
 				FHMain.BringFormToFront(Handle);
 				if (e.HotKey.Name == "FHS_PasteNSearch" || e.HotKey.Name == "FHS_PasteNSearch_a") {
-					if (Clipboard.GetDataObject().GetDataPresent(DataFormats.Text)) {
+					if (Clipboard.ContainsData(DataFormats.Text)) {
 						fhMainPanel.SimpleQuery = "\"" + cleanupSelectedText(Clipboard.GetDataObject().GetData(DataFormats.Text).ToString()) + "\"";
 					}
 				}
