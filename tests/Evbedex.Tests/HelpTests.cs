@@ -60,6 +60,24 @@ namespace Evbedex.Tests
 			Assert.Equal(Notes.UserNote.Eval, Notes.Check());
 		}
 
+		[Fact]
+		public void TheBuyLinkHandsTheSiteToTheBrowser()
+		{
+			Start(Folder("docs"), "txt");
+			string shown = LoggingXdgOpen(Folder("browser"));
+			List<string> said = Answer(() => { Menu("mainMenu_Help_Register"); Until(() => File.Exists(shown), 8000); }, f =>
+			{
+				if (f is RegisterForm)
+				{
+					LinkLabel buy = Get<LinkLabel>(f, "buyLink");
+					Call(buy, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(buy.Links[0]));
+					f.Close();
+				}
+			});
+			Assert.Equal("http://www.product-site.example/\n", File.ReadAllText(shown));
+			Assert.DoesNotContain(said, s => s.Contains("could not be started"));
+		}
+
 		[Theory]
 		[InlineData("", "ABCDE-12345-FGHIJ-67890-KLMNO-PQRST", Notes.NameCodeTest.MissingName)]
 		[InlineData("Test User", "", Notes.NameCodeTest.MissingCode)]
@@ -101,6 +119,7 @@ namespace Evbedex.Tests
 				}
 			}) { IsBackground = true }.Start();
 
+			string shown = LoggingXdgOpen(Folder("browser"));
 			Func<string, int, List<string>> startWith = delegate(string served, int daysSinceLastCheck)
 			{
 				version = served;
@@ -113,11 +132,13 @@ namespace Evbedex.Tests
 						TestSupport.SetValue("LastUpdate", DateTime.Now.AddDays(-daysSinceLastCheck).ToString());
 					});
 					Until(() => false, 2000);
-				}, f => f.Close());
+				}, f => ((Button)f.AcceptButton).PerformClick());
 			};
 			try
 			{
+				// Yes hands the site to the desktop's browser, and the program goes on.
 				Assert.Contains(startWith("99.0.0", 2), s => s.Contains("An updated version of Midador Search is available."));
+				Assert.Equal("http://www.product-site.example/\n", File.ReadAllText(shown));
 				Assert.Empty(startWith("99.0.0", 0));
 				Assert.Equal(1, asked);
 				Assert.Empty(startWith((string)Constant("VersionBuild"), 2));

@@ -36,6 +36,17 @@ namespace Evbedex.Tests
 			return dir;
 		}
 
+		/// <summary>Puts first on PATH an xdg-open in folder that logs what it is handed; returns the log's path.</summary>
+		public static string LoggingXdgOpen(string folder)
+		{
+			string opener = Path.Combine(folder, "bin");
+			Directory.CreateDirectory(opener);
+			File.WriteAllText(Path.Combine(opener, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + folder + "/shown\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(opener, "xdg-open")).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", opener + ":" + Environment.GetEnvironmentVariable("PATH"));
+			return Path.Combine(folder, "shown");
+		}
+
 		/// <summary>Starts the program anew; before shows what a user had set before this start.</summary>
 		public static MainForm Start(string folders, string extensions, Action before = null)
 		{

@@ -211,15 +211,11 @@ namespace Evbedex.Tests
 			Assert.Equal("The walrus expedition logbook, day one.\nThe pelican waits at the harbour.", File.ReadAllText(Path.Combine(folder, "opened")));
 
 			// A folder, and a file of no text type, go to the desktop's opener.
-			string opener = Path.Combine(folder, "bin");
-			Directory.CreateDirectory(opener);
-			File.WriteAllText(Path.Combine(opener, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + folder + "/shown\n");
-			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(opener, "xdg-open")).WaitForExit();
-			Environment.SetEnvironmentVariable("PATH", opener + ":" + Environment.GetEnvironmentVariable("PATH"));
+			string shown = RunningProgram.LoggingXdgOpen(folder);
 			FHMain.EBS.service_request(new string[] { "GET", folder + "/" }, "", 0, 200, false);
 			FHMain.EBS.service_request(new string[] { "GET", Path.Combine(folder, "page.html") }, "", 0, 200, false);
 			System.Threading.Thread.Sleep(1000);
-			Assert.Equal(folder + "/\n" + Path.Combine(folder, "page.html") + "\n", File.ReadAllText(Path.Combine(folder, "shown")));
+			Assert.Equal(folder + "/\n" + Path.Combine(folder, "page.html") + "\n", File.ReadAllText(shown));
 		}
 
 		[Fact]

@@ -2228,10 +2228,10 @@ namespace Evbedex.GUI {
 		}
 
 		/// <summary>
-		/// Hands a folder or document to the program the system opens it with. Mono's shell
+		/// Hands a folder, document or web address to the program the system opens it with. Mono's shell
 		/// execute on Linux gives up on a path that is not a program, so there it goes to xdg-open.
 		/// </summary>
-		private static void Open(string sFilename) {
+		public static void Open(string sFilename) {
 			if (Environment.OSVersion.Platform == PlatformID.Unix) {
 				Process.Start("xdg-open", "\"" + sFilename + "\"");
 			} else {

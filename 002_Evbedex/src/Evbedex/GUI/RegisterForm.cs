@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -110,9 +109,7 @@ namespace Evbedex.GUI
 		{
 			try
 			{
-				ProcessStartInfo sInfo = new ProcessStartInfo("http://www.product-site.example/");
-				sInfo.UseShellExecute = true;
-				Process.Start(sInfo);
+				MainForm.Open("http://www.product-site.example/");
 			}
 			catch (Exception err)
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.IO;
-using System.Diagnostics;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
@@ -31,10 +30,7 @@ namespace Evbedex.GUI
             {
                 if (DialogResult.Yes == MessageBox.Show("An updated version of Midador Search is available.\nWould you like to visit our website now?", "Update Available", MessageBoxButtons.YesNo, MessageBoxIcon.Question))
                 {
-                    ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo("http://www.product-site.example/");
-                    // Shell execution lets the URL open in the default browser.
-                    sInfo.UseShellExecute = true;
-                    Process.Start(sInfo);
+                    MainForm.Open("http://www.product-site.example/");
                 }
             }
             else if ((!SilentWhenNoUpdate) && (!error))
