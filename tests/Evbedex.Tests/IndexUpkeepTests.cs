@@ -31,6 +31,8 @@ namespace Evbedex.Tests
 		{
 			string docs = Folder("docs", "a.txt", "zebrafish");
 			Start(docs, "txt");
+			Menu("mainMenu_Indexing_Status");
+			Assert.Contains("Indexing status is not available until the indexer has started.  To start the indexer, select Indexing | Start from the menu", Results());
 			IndexPass();
 			Menu("mainMenu_Indexing_Status");
 			Assert.Contains(docs, Results());

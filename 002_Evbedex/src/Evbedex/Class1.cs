@@ -2057,7 +2057,7 @@ namespace Evbedex
                 G.BeginFont(FontFamily.Swiss);
                 G.Linebreak();
                 G.BeginEm();
-                G.Write("Indexing status is not available until the indexer has started."); 
+                G.Write("Indexing status is not available until the indexer has started.  "); 
                 G.Write("To start the indexer, select Indexing | Start from the menu"); 
                 G.Linebreak();
                 G.EndEm();
