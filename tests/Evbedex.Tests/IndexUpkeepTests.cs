@@ -45,37 +45,6 @@ namespace Evbedex.Tests
 			Assert.Contains("starting indexing run", Results());
 		}
 
-		/// <summary>Edit > Select All and Copy in the page shown, after a click in it has put the caret there.</summary>
-		static void SelectAllAndCopy()
-		{
-			Panel().rtfArea.Select(0, 0);
-			Menu("mainMenu_Edit_SelectAll");
-			Menu("mainMenu_Edit_Copy");
-			Assert.Equal(Panel().rtfArea.Text, Clipboard.GetText());
-		}
-
-		[Fact]
-		public void ASearchTheStatusAndTheLogShowTheirPagesAfterSelectAllAndCopy()
-		{
-			string docs = Folder("docs");
-			for (int i = 0; i < 40; i++)
-			{
-				File.WriteAllText(Path.Combine(docs, "f" + i + ".txt"), "zebrafish number " + i);
-			}
-			Start(docs, "txt");
-			IndexPass();
-			FHMain.EBS.G.Show();
-			Search("zebrafish");
-			SelectAllAndCopy();
-			Assert.Contains("zebrafish number", Search("number"));
-			SelectAllAndCopy();
-			Menu("mainMenu_Indexing_Status");
-			Assert.Contains("40 files are selected, 40 files are indexed now.", Results());
-			SelectAllAndCopy();
-			Follow("here to see recent log entries");
-			Assert.Contains("starting indexing run", Results());
-		}
-
 		[Fact]
 		public void DeleteIndexAsksDeletesAndANewPassRebuilds()
 		{
@@ -125,6 +94,37 @@ namespace Evbedex.Tests
 			Assert.False(Directory.Exists(old));
 			Assert.Equal(target, HkcuValue(TestSupport.KEY, "ApplicationData"));
 			Assert.Contains("zebrafish", Search("zebrafish"));
+		}
+
+		/// <summary>Edit > Select All and Copy in the page shown, after a click in it has put the caret there.</summary>
+		static void SelectAllAndCopy()
+		{
+			Panel().rtfArea.Select(0, 0);
+			Menu("mainMenu_Edit_SelectAll");
+			Menu("mainMenu_Edit_Copy");
+			Assert.Equal(Panel().rtfArea.Text, Clipboard.GetText());
+		}
+
+		[Fact]
+		public void ASearchTheStatusAndTheLogShowTheirPagesAfterSelectAllAndCopy()
+		{
+			string docs = Folder("docs");
+			for (int i = 0; i < 40; i++)
+			{
+				File.WriteAllText(Path.Combine(docs, "f" + i + ".txt"), "zebrafish number " + i);
+			}
+			Start(docs, "txt");
+			IndexPass();
+			FHMain.EBS.G.Show();
+			Search("zebrafish");
+			SelectAllAndCopy();
+			Assert.Contains("zebrafish number", Search("number"));
+			SelectAllAndCopy();
+			Menu("mainMenu_Indexing_Status");
+			Assert.Contains("40 files are selected, 40 files are indexed now.", Results());
+			SelectAllAndCopy();
+			Follow("here to see recent log entries");
+			Assert.Contains("starting indexing run", Results());
 		}
 	}
 }
