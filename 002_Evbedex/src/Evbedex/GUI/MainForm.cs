@@ -997,7 +997,7 @@ namespace Evbedex.GUI {
 				}
 				FHMain.BringFormToFront(Handle);
 				if (e.HotKey.Name == "FHS_PasteNSearch" || e.HotKey.Name == "FHS_PasteNSearch_a") {
-					if (Clipboard.GetDataObject().GetDataPresent(DataFormats.Text)) {
+					if (Clipboard.ContainsData(DataFormats.Text)) {
 						fhMainPanel.SimpleQuery = "\"" + cleanupSelectedText(Clipboard.GetDataObject().GetData(DataFormats.Text).ToString()) + "\"";
 					}
 				}
@@ -2244,10 +2244,10 @@ namespace Evbedex.GUI {
 		}
 
 		/// <summary>
-		/// Hands a folder or document to the program the system opens it with. Mono's shell
+		/// Hands a folder, document or web address to the program the system opens it with. Mono's shell
 		/// execute on Linux gives up on a path that is not a program, so there it goes to xdg-open.
 		/// </summary>
-		private static void Open(string sFilename) {
+		public static void Open(string sFilename) {
 			if (Environment.OSVersion.Platform == PlatformID.Unix) {
 				Process.Start("xdg-open", "\"" + sFilename + "\"");
 			} else {
