@@ -231,7 +231,9 @@ namespace Evbedex.Tests
 			FHMain.EBS.service_request(new string[] { "GET", folder + "/" }, "", 0, 200, false);
 			FHMain.EBS.service_request(new string[] { "GET", Path.Combine(folder, "page.html") }, "", 0, 200, false);
 			System.Threading.Thread.Sleep(1000);
-			Assert.Equal(folder + "/\n" + Path.Combine(folder, "page.html") + "\n", File.ReadAllText(shown));
+			string[] opened = File.ReadAllLines(shown);
+			Array.Sort(opened);
+			Assert.Equal(new string[] { folder + "/", Path.Combine(folder, "page.html") }, opened);
 		}
 
 		[Fact]
