@@ -75,30 +75,31 @@ namespace Evbedex
 
         public static ulong GetApplicationDataUsage()
         {
+            DirectoryInfo di;
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Midador\MidadorSearch");
                 // This throws if the key or the ApplicationData value is missing. Only the top
                 // directory is counted, not its subfolders.
-                DirectoryInfo di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
+                di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
                 rk.Close();
-                ulong usage = 0;
-
-                FileInfo[] fis = di.GetFiles();
-
-                foreach (FileInfo fi in fis)
-                {
-                    try 
-                    {
-                        usage += (ulong) fi.Length;
-                    }
-                    catch
-                    {
-                    }
-                }
-
-                return usage;
             }
+            ulong usage = 0;
+
+            FileInfo[] fis = di.GetFiles();
+
+            foreach (FileInfo fi in fis)
+            {
+                try 
+                {
+                    usage += (ulong) fi.Length;
+                }
+                catch
+                {
+                }
+            }
+
+            return usage;
         }
 
         public static bool WebdingsInstalled()
