@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -37,6 +38,30 @@ namespace Evbedex.Tests
 			List<string> said = Answer(() => Menu("mainMenu_Help_About"), f => Get<Button>(f, "okButton").PerformClick());
 			Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(2));
 			Assert.Contains(said, s => s.StartsWith("AboutForm") && s.Contains("Version " + Constant("VersionBuild")) && s.Contains("30 days remaining"));
+		}
+
+		[Fact]
+		public void TheAboutBoxOfTheStartClosesAfterItsTimeWhileADialogIsOpen()
+		{
+			Start(Folder("docs"), "txt").Show();
+			object program = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(FHMain));
+			Thread about = new Thread(delegate() { Call(program, "doAbout"); });
+			about.IsBackground = true;
+			about.Start();
+			Func<bool> shown = () => Application.OpenForms.OfType<AboutForm>().Any(f => f.Visible);
+			Until(shown, 5000);
+			bool gone = false;
+			System.Windows.Forms.Timer inPreferences = new System.Windows.Forms.Timer();
+			inPreferences.Tick += delegate
+			{
+				inPreferences.Stop();
+				PreferencesForm f = Application.OpenForms.OfType<PreferencesForm>().First();
+				gone = Until(() => !about.IsAlive && !shown(), 8000);
+				Get<Button>(f, "cancelButton").PerformClick();
+			};
+			inPreferences.Start();
+			Menu("mainMenu_Options_Preferences");
+			Assert.True(gone);
 		}
 
 		[Fact]

@@ -154,7 +154,9 @@ namespace Evbedex.GUI
 			{
 				FHMain.EBS.G.BeginInvoke(new MethodInvoker(CloseShownSplash));
 			}
-			CloseNow();
+			// A dialog that the user opened meanwhile disables both boxes, and Mono then ignores
+			// their Close: the modal box ends through its result, the copy goes with its window.
+			DialogResult = DialogResult.Cancel;
 		}
 
 		private void ShowSplash()
@@ -165,7 +167,7 @@ namespace Evbedex.GUI
 
 		private void CloseShownSplash()
 		{
-			shownSplash.CloseNow();
+			shownSplash.Dispose();
 		}
 
 		private void CloseNow()
