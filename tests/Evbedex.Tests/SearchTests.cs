@@ -153,9 +153,6 @@ namespace Evbedex.Tests
 		{
 			MainForm g = Start();
 			File.SetLastWriteTime(Path.Combine(folder, "page.html"), new DateTime(2020, 1, 15));
-			// The table of dates is written as a pass starts, so a file's date is searched from
-			// its next pass on.
-			RunningProgram.IndexPass();
 			RunningProgram.IndexPass();
 
 			Assert.Equal("archive.mht", Find("\"lantern through\""));
@@ -173,6 +170,14 @@ namespace Evbedex.Tests
 			advanced.AdvancedModified = new DateTime(2020, 1, 1).ToShortDateString() + " to " + new DateTime(2020, 12, 31).ToShortDateString();
 			g.PerformSearch(advanced, true, true, true, true);
 			Assert.Equal("page.html", Shown());
+			// A file changed before a later pass keeps its place in the table of dates.
+			File.AppendAllText(Path.Combine(folder, "journal.log"), "Day two.\n");
+			RunningProgram.IndexPass();
+			advanced = new Midador.SearchArgs();
+			advanced.AdvancedAll = "walrus";
+			advanced.AdvancedModified = "today";
+			g.PerformSearch(advanced, true, true, true, true);
+			Assert.Equal("journal.log", Shown());
 			g.PerformSearch("");
 			Assert.Contains("Please enter some search terms.", Body(g).Text);
 		}

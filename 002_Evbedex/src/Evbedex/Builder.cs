@@ -434,6 +434,24 @@ namespace Evbedex
 			if (!Constants.CancelBuild)
 			{
 				DeleteObsoleteRecords(DBW, Info, Compress);
+
+				// The files of this pass got their numbers and indexed flags in "info" as they
+				// were indexed, after the scan wrote "infd" from "izz", so "infd" is written again.
+				Database InfoDb = new Database("info", tw);
+				DatabaseReader source = new DatabaseReader();
+				source.OpenIndexText(InfoDb);
+				InfoDb.CreateFastFile(Info, out start);
+				InfoDb.CopyFileDates(Info, start);
+				InfoDb.CopyFileAbandoned(Info);
+				InfoDb.CopyFileIndexed(Info);
+				source.Close();
+				lock (DBW)
+				{
+					if (DBW.ReaderIsOpen)
+						DBW.CloseDatabaseReader();
+					Database.Delete("infd");
+					Database.Rename("izd", "infd");
+				}
 			}
 
 
