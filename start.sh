@@ -1,6 +1,7 @@
 #!/bin/sh
 # Starts the program as an installed copy runs: builds it, runs the installer stand-in (which
-# leaves an existing install alone), starts Xvfb where no display is set, then runs it under Mono.
+# leaves an existing install alone), starts Xvfb where no display is set, then runs it under Mono
+# with xchm as the help viewer where MONO_HELP_VIEWER names none.
 set -e
 cd "$(dirname "$0")"
 dotnet build Evbedex.csproj -c Release -o out -nologo -v q -clp:ErrorsOnly
@@ -15,4 +16,5 @@ if [ -z "$DISPLAY" ]; then
 	export DISPLAY=:$n
 	sleep 1
 fi
+export MONO_HELP_VIEWER="${MONO_HELP_VIEWER:-xchm}"
 MONO_IOMAP=all mono out/Evbedex.exe "$@"

@@ -12,7 +12,7 @@ using static Evbedex.Tests.RunningProgram;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J15: Help > View License, About, Buy/Register, and the update check at start.</summary>
+	/// <summary>J15: Help > Help Contents, View License, About, Buy/Register, and the update check at start.</summary>
 	public class HelpTests : IDisposable
 	{
 		public void Dispose()
@@ -27,6 +27,19 @@ namespace Evbedex.Tests
 			List<string> said = Answer(() => Menu("mainMenu_Help_License"), f => { });
 			string first = File.ReadAllLines(Path.Combine(TestSupport.ProgramFolder, "LICENSE.TXT"))[0];
 			Assert.Contains(said, s => s.StartsWith("ViewRtfForm: Midador Search License") && s.Contains(first));
+		}
+
+		[Fact]
+		public void HelpContentsHandsTheHelpFileToTheViewer()
+		{
+			Start(Folder("docs"), "txt");
+			string shown = LoggingXdgOpen(Folder("viewer"));
+			Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Path.Combine(Home, "viewer", "bin", "xdg-open"));
+			List<string> said = Answer(() => { Menu("mainMenu_Help_Contents"); Until(() => File.Exists(shown), 8000); }, f => { });
+			string file = File.ReadAllText(shown).Trim();
+			Assert.Equal("FH Help.chm", Path.GetFileName(file));
+			Assert.True(File.Exists(file));
+			Assert.Empty(said);
 		}
 
 		[Fact]
