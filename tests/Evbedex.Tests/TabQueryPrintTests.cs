@@ -186,6 +186,7 @@ namespace Evbedex.Tests
 			form.Show();
 			tabs = Field<DraggableTabControl>(form, "tabControl1");
 			Assert.Equal(new[] { "Main", "Oranges", "Pears" }, Names(tabs));
+			Assert.Equal("Oranges", tabs.SelectedTab.Text);
 			tabs.SelectedIndex = 2;
 			Assert.Equal("pears", Query(form));
 			tabs.SelectedIndex = 1;

@@ -105,9 +105,6 @@ namespace Evbedex
 						iFilterTheseHash.Add(iF,true);
 				}
 			}
-
-			// The saved tab index is discarded at startup, so every run starts on the first tab.
-			prefs.selectedTab = 0;
 		}
 
 		/// <summary>
