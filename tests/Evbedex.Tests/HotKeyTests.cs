@@ -137,6 +137,12 @@ namespace Evbedex.Tests
 			Assert.Equal("walrus", panel.SimpleQuery);
 			Assert.Contains("recipe.txt", panel.rtfArea.Text);
 
+			// The results focused with nothing selected: the paste key searches the query in the box.
+			panel.SimpleQuery = "lemon";
+			panel.rtfArea.Focus();
+			Post(form, WM_HOTKEY, Id(Field(form, "HK2")), IntPtr.Zero);
+			Assert.Contains("notes.txt", panel.rtfArea.Text);
+
 			panel.rtfArea.Focus();
 			panel.rtfArea.Select(panel.rtfArea.Text.IndexOf("recipe"), "recipe".Length);
 			Post(form, WM_HOTKEY, Id(Field(form, "HK2a")), IntPtr.Zero);

@@ -980,7 +980,7 @@ namespace Evbedex.GUI {
 			if (fhMainPanel.rtfArea.Focused) {
 				fhMainPanel.ShowSearchSimple();
 				fhMainPanel.FocusSearchForm();
-				query = cleanupSelectedText(fhMainPanel.rtfArea.SelectedText);
+				query = (fhMainPanel.rtfArea.SelectionLength > 0) ? cleanupSelectedText(fhMainPanel.rtfArea.SelectedText) : null;
 				if ((e.HotKey.Name == "FHS_PasteNSearch" || e.HotKey.Name == "FHS_PasteNSearch_a")  &&  query != null) {
 					fhMainPanel.SimpleQuery = " \"" + query + "\"";
 				}
