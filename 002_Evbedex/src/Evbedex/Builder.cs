@@ -437,11 +437,12 @@ namespace Evbedex
 
 				// The files of this pass got their numbers and indexed flags in "info" as they
 				// were indexed, after the scan wrote "infd" from "izz", so "infd" is written again.
+				int lastfile;
 				Database InfoDb = new Database("info", tw);
 				DatabaseReader source = new DatabaseReader();
 				source.OpenIndexText(InfoDb);
-				InfoDb.CreateFastFile(Info, out start);
-				InfoDb.CopyFileDates(Info, start);
+				InfoDb.CreateFastFile(Info, out lastfile);
+				InfoDb.CopyFileDates(Info, lastfile);
 				InfoDb.CopyFileAbandoned(Info);
 				InfoDb.CopyFileIndexed(Info);
 				source.Close();
