@@ -502,6 +502,7 @@ namespace Evbedex.GUI {
 			FHMain.API.OpenDatabase(Constants.sIndexData);
 		}
 		private void InitHelpProvider() {
+			helpProvider.HelpNamespace = Constants.sHelpPath;
 		}
 		/// <summary>
 		/// Stores the window handle in the registry and restores the saved position. A position
