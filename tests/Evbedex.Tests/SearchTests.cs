@@ -361,5 +361,63 @@ namespace Evbedex.Tests
 			Assert.False(usable);
 			Assert.Contains(said, s => s.Contains("found an index that is not compatible"));
 		}
+
+		/// <summary>The index file's 2,048-byte pages, and the pages of a table bound for it, keep what is written.</summary>
+		[Fact]
+		public void TheIndexPagesKeepWhatIsWritten()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "evbedex-pages.il");
+			// Bytes written one by one reach the file at Close.
+			ClearFileBlock file = new ClearFileBlock(path, FileMode.Create, false);
+			file.WriteByte(7);
+			file.WriteByte(9);
+			file.Close();
+			file = new ClearFileBlock(path, FileMode.Open, false);
+			Assert.Equal(7, file.ReadByte());
+			Assert.Equal(9, file.ReadByte());
+			file.Close();
+			// A long across a page end, then two integers one after the other.
+			file = new ClearFileBlock(path, FileMode.Create, false);
+			file.Write(new byte[2044], 0, 2044);
+			file.WriteLong(0x1122334455667788);
+			file.WriteInteger(5);
+			file.WriteInteger(6);
+			file.Close();
+			file = new ClearFileBlock(path, FileMode.Open, false);
+			Assert.Equal(2060, file.Length);
+			file.Position = 2044;
+			long l;
+			file.ReadByte(out l);
+			Assert.Equal(0x1122334455667788, l);
+			byte[] b = new byte[8];
+			file.Read(b, 0, 8);
+			Assert.Equal(new byte[] { 5, 0, 0, 0, 6, 0, 0, 0 }, b);
+			// Twelve pages, more than the eight held in memory: each reads back its own bytes.
+			byte[] full = new byte[2048];
+			for (int page = 0; page < 12; page++)
+			{
+				for (int i = 0; i < full.Length; i++)
+					full[i] = (byte)(page + 1);
+				file.Write(full, 0, full.Length);
+			}
+			for (int page = 11; page >= 0; page--)
+			{
+				file.Position = 2060 + page * 2048;
+				Assert.Equal(page + 1, file.ReadByte());
+			}
+			file.Close();
+			File.Delete(path);
+
+			// A table held in two pages, written out page by page, takes new pages after.
+			Evbedex.Virtual.VirtualByteArray table = new Evbedex.Virtual.VirtualByteArray(2);
+			table[0] = 1;
+			table[2048] = 2;
+			for (Evbedex.Virtual.BytePage p = table.StripFirstPage(); p != null; p = table.StripNextPage())
+				Assert.Equal(p.Addr / 2048 + 1, p.Page[0]);
+			for (int i = 2; i < 5; i++)
+				table[i * 2048] = (byte)(i + 1);
+			Assert.Equal(2, table.AllocatedPages);
+			Assert.Equal(5, table[4 * 2048]);
+		}
 	}
 }

@@ -186,8 +186,7 @@ namespace Evbedex
 		
 		
 		byte[] x = new byte[8];
-		int nread = ReadFromPage( x, 0, 8, Position );
-		Pos += nread;
+		Read( x, 0, 8 );
 		i = (long)x[ 0 ] | ((long)x[ 1 ] << 8) | ((long)x[ 2 ] << 16) | ((long)x[ 3 ] << 24) |
 			 ((long)x[ 4 ] <<  32) | ((long)x[ 5 ] << 40) | ((long)x[ 6 ] << 48) | ((long)x[ 7 ] << 56);
 
@@ -265,9 +264,7 @@ namespace Evbedex
 		buff[5] = (byte)( i >> 40  & 0xff );
 		buff[6] = (byte)( i >> 48  & 0xff );
 		buff[7] = (byte)( i >> 56  & 0xff );
-		WriteToPage( buff, 0, 8, Position );
-	    Pos += 8;
-	    if ( Length < Position ) length = Position;
+		Write( buff, 0, 8 );
 
 	    }
 
@@ -277,11 +274,11 @@ namespace Evbedex
 		buff[1] = (byte)( i >>  8  & 0xff );
 		buff[2] = (byte)( i >> 16  & 0xff );
 		buff[3] = (byte)( i >> 24  & 0xff );
-		WriteToPage( buff, 0, 4, Position );
-	    if ( Length < Position ) length = Position;
+		Write( buff, 0, 4 );
 	    }
 
 	  public void WriteByte( byte b ) {
+	    Writing = true;
 	    byte[] buff = new byte[ 1 ];
 		buff[0] = b;
 		WriteToPage( buff, 0, 1, Position );
@@ -362,6 +359,7 @@ namespace Evbedex
 			x = (Buffer)Buffs.LRU[ Buffs.MaxBuffers - 1] ;
 			if ( x.Dirty ) WriteBuffer( x );
 			Buffs.Lookup.Remove( x.PageNumber );		// remove from hash
+			Buffs.Lookup.Add( PageNumber, x );		// add to hash under the new page
 			Buffs.LRU.RemoveAt( Buffs.MaxBuffers - 1 );		// remove from end of chain
 			Buffs.LRU.Insert( 0, x );		// put as top of lru chain
 			}			

@@ -270,10 +270,12 @@ namespace Evbedex.Virtual
 			if(pageList.Count > this.currentGetPage)
 			{
 				BytePage ret = (BytePage)pageList[this.currentGetPage];
-				// The page is unlinked from its table and its list slot is nulled, so the next
-				// access to that range creates a fresh zero page.
+				// The page is unlinked from its table and taken out of the list and the count, so the
+				// next access to that range creates a fresh zero page and a later eviction finds only
+				// pages still held.
 				DeletePage(ret);
-				this.pageList[currentGetPage] = null;
+				this.pageList.RemoveAt(currentGetPage--);
+				allocatedPages--;
 				return ret;
 			}
 			else
