@@ -254,7 +254,7 @@ namespace Evbedex
                 residue = -1;
             }
             Encode(filenum, buff, pos2, out pos2, residue, out residue);
-            if (score > 0 && score < 6 && offset == 0)
+            if (score >= 1 && score < 6 && offset == 0)
             {
                 EncodeSpecial((byte)(0xff & ((int)score + 9)), buff, pos2, out pos2, residue, out residue);
                 if (terminate)
