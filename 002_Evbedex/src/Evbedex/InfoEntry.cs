@@ -400,6 +400,12 @@ namespace Evbedex
                 e.Close();
 
                 int leng = ((int)centarray[1] << 8) + centarray[0];
+                // A zero length marks an empty stream, which holds no entry to compare, so it is
+                // taken as no stream, as the constructor from the store does.
+                if (leng == 0)
+                {
+                    return bValid;
+                }
                                                             
                 String s1 = PdfTools.StandardFonts.GetString(centarray, 2, leng);
 
