@@ -105,14 +105,14 @@ namespace Evbedex
 		// Modify the name of a set
 		public void Rename(string collection, string newname)
 		{
-			if (coll.Contains(collection))
+			if (coll.Contains(collection) && newname != collection)
 			{
 				
 				Hashtable member_of = (Hashtable) coll[collection];
-				coll.Remove(collection);
-				// Throws if newname already names a set, and by then the old name has already been
-				// removed.
+				// Throws if newname already names another set, before the old name is removed, so
+				// the set and its members stay under the old name.
 				coll.Add(newname, member_of);
+				coll.Remove(collection);
 				foreach(DictionaryEntry e in member_of)
 				{
 					MakeList((string) e.Key);
