@@ -133,7 +133,7 @@ public partial class Database
   /// Matches leftover build files such as numbered, d- or t-prefixed .il files and the fixed temp
   /// names.
   /// </summary>
-  private static Regex regCleanupFiles = new Regex(@"^([dt]?-?\d+\.il)|(izz\.il)|(izd\.il)|(dzz\.il)|(dzd\.il)|(newsecondary\.il)|(new\.log)$");
+  private static Regex regCleanupFiles = new Regex(@"^(([dt]?-?\d+\.il)|(izz\.il)|(izd\.il)|(dzz\.il)|(dzd\.il)|(newsecondary\.il)|(new\.log))$");
 
 
   public static void CleanupAppDir()
@@ -1341,7 +1341,16 @@ public partial class Database
       sCreatorVersion = this.CreatorVersion;
       return true;
     }
-    fsDB = new ClearFileBlock(Constants.sIndexData + @"\" + FileName + ".il", System.IO.FileMode.Open, sharedread);
+    try
+    {
+      fsDB = new ClearFileBlock(Constants.sIndexData + @"\" + FileName + ".il", System.IO.FileMode.Open, sharedread);
+    }
+    catch
+    {
+      // A file that cannot be opened leaves no open to count.
+      this.OpenCount--;
+      throw;
+    }
 
     ReadDatabaseDescriptor();
     sCreatorVersion = this.CreatorVersion;
