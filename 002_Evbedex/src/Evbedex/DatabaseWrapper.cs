@@ -215,7 +215,7 @@ namespace Evbedex
         public InfoEntry GetInfoFirst2()
         {
             InfoEntry e = null;
-            if (InfoDbAvailable)
+            if (InfoDbAvailable && Info != null)
             {
                 e = Info.GetInfoFirst();
             }
@@ -224,7 +224,7 @@ namespace Evbedex
         public InfoEntry GetInfoNext2()
         {
             InfoEntry e = null;
-            if (InfoDbAvailable)
+            if (InfoDbAvailable && Info != null)
             {
                 e = Info.GetInfoNext();
             }
@@ -233,7 +233,7 @@ namespace Evbedex
         public InfoEntry GetInfoInfo2(int filenum)
         {
             InfoEntry e = null;
-            if (InfoDbAvailable)
+            if (InfoDbAvailable && Info != null)
             {
                 e = Info.GetInfo(filenum);
             }
@@ -243,7 +243,7 @@ namespace Evbedex
         public InfoEntry GetInfoFirst(DateTime mod1, DateTime mod2, Efs efs)
         {
             // Binary search in FileDates
-            if (FileDates.Length == 0) 
+            if (FileDates == null || FileDates.Length == 0) 
                 return null;
             ModifiedFilenumAssoc finder = new ModifiedFilenumAssoc(mod1, 0);
             // FileDates is ordered by Modified, as ModifiedFilenumAssoc.CompareTo requires for
@@ -360,11 +360,11 @@ namespace Evbedex
         {
             get
             {
-                if (SecondaryDbAvailable)
+                if (SecondaryDbAvailable && Secondary != null)
                 {
                     return Secondary.IndexedFileCount;
                 }
-                else if (PrimaryDbAvailable)
+                else if (PrimaryDbAvailable && Primary != null)
                 {
                     return Primary.IndexedFileCount;
                 }
@@ -434,10 +434,10 @@ namespace Evbedex
                 res.Add(b);
                 j++;
             }
+            // The merged result replaces the primary copy in la.
+            la.Clear();
             foreach (IndexRecord rp in res)
             {
-                // The merged result is added after the primary copy already in la, so primary
-                // records appear twice in the returned list.
                 la.Add(rp);
             }
             if (r != null)
