@@ -132,8 +132,8 @@ namespace Evbedex
 
 			for(int i = 0 ; i < blength ; i++)
 			{
-				// Requires buff to hold at least blength bytes.
-				bytes[i] = buff[i];
+				// Requires buff to hold at least bstart + blength bytes.
+				bytes[i] = buff[bstart + i];
 			}
 
 			int written = efs.Write(fInfo.Num, 
@@ -141,7 +141,7 @@ namespace Evbedex
 				pos, 
 				ref trueLength, 
 				bytes, 
-				bstart, 
+				0, 
 				flen, 
 				fdLocation, 
 				fInfo.FileDescriptor,

@@ -407,8 +407,9 @@ namespace Evbedex
 					if (hole > 0)
 					{
 						unusedSpace += hole;
+						// A deleted file's own space is reclaimed too, so the move point is its start.
 						if (movepoint < 0)
-							movepoint = fd.Position + fd.AllocatedSize;
+							movepoint = fd.Deleted ? fd.Position : fd.Position + fd.AllocatedSize;
 					}//end if
 				}//end if
 
@@ -472,7 +473,7 @@ namespace Evbedex
 				else
 				{	//if not deleted
 					lastfd = fd.Number;
-					if (unusedSpace > 0 &&
+					if (unusedSpace > 0 && movepoint >= 0 &&
 						movepoint < fd.Position)
 					{
 						// Live files are only moved backwards (movepoint < Position), so a copy
@@ -1105,7 +1106,7 @@ namespace Evbedex
 			{
 				this.fs.Flush();
 				this.fs.Seek(Position,SeekOrigin.Begin);
-				this.fs.Read(Buff,0,Count);
+				this.fs.Read(Buff,Offset,Count);
 			}//end lock
 			return Count;
 		}//end Read
