@@ -343,6 +343,94 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
+		public void TheReadersOfTheIndexAnswerBeforeThePassesAndMergeTwoPassesOnce()
+		{
+			Start();
+			// The readers the window opened before the first pass have no table of dates: a date
+			// range finds nothing.
+			Assert.Null(FHMain.API.DBW.GetInfoFirst(DateTime.Today, DateTime.Today, FHMain.API.Efs));
+
+			// A second pass adds its index beside the first: each file is one hit.
+			RunningProgram.IndexPass();
+			Write("fresh.txt", "Another zebrafinch came by.\n");
+			RunningProgram.IndexPass();
+			Assert.Equal("fresh.txt notes.txt", Find("zebrafinch"));
+			Assert.Equal(2, FHMain.API.DBW.Lookup("zebrafinch").Count);
+			// The records come from the date table and the store: the wrapper opens no info reader.
+			Assert.True(FHMain.API.DBW.InfoDbAvailable);
+			Assert.Null(FHMain.API.DBW.GetInfoInfo2(1));
+
+			// A new wrapper, as the version check makes one, counts no files before its readers open.
+			Assert.Equal(0, new DatabaseWrapper().IndexedFileCount);
+			// An index file that is not there fails each time it is opened.
+			Database missing = new Database("missing", null);
+			string version;
+			Assert.ThrowsAny<IOException>(() => missing.OpenDb(out version, true));
+			Assert.ThrowsAny<IOException>(() => missing.OpenDb(out version, true));
+		}
+
+		/// <summary>A new stored file of lines; with tail, bytes written past its end that its length leaves out.</summary>
+		static void Store(Efs efs, int num, string line, int tail)
+		{
+			EfsStreamWriter w = new EfsStreamWriter(efs);
+			w.Open(num);
+			w.WriteLine(line);
+			long at, size = 0;
+			EfsFileDescriptor fd = efs.Lookup(num, out at);
+			efs.Write(num, fd.Position, fd.Length, ref size, new byte[tail], 0, tail, at, fd, false, false);
+			w.Close();
+		}
+
+		static string Stored(Efs efs, int num)
+		{
+			EfsStreamReader r = new EfsStreamReader(efs);
+			r.Open(num);
+			string line = r.ReadLine();
+			r.Close();
+			return line;
+		}
+
+		[Fact]
+		public void TheStoreKeepsTheTextOfEachFileThroughOffsetsAndCompress()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "evbedex-store-test.efs");
+			File.Delete(path);
+			Efs efs = new Efs();
+			efs.Open(path, false);
+			// The info part is taken from where it starts in the buffer, and text is read to where
+			// the buffer is asked to take it.
+			EfsStreamWriter w = new EfsStreamWriter(efs);
+			w.Open(1);
+			w.WriteResource(Encoding.ASCII.GetBytes("--info"), 2, 4, 0);
+			w.Write("aardvark");
+			w.Close();
+			EfsStreamReader r = new EfsStreamReader(efs);
+			r.Open(1);
+			byte[] b = new byte[256];
+			r.ReadResource(b);
+			Assert.Equal("info", Encoding.ASCII.GetString(b, 0, 4));
+			b = new byte[11];
+			Assert.Equal(8, r.Read(b, 3, 8));
+			Assert.Equal("\0\0\0aardvark", Encoding.ASCII.GetString(b));
+			r.Close();
+
+			// Space left after the last file only is cut off.
+			Store(efs, 2, "badger", 100);
+			long length = new FileInfo(path).Length;
+			efs.Compress();
+			Assert.Equal(length - 100, new FileInfo(path).Length);
+			// A deleted file followed by a gap: both go, and the next file stays whole.
+			Store(efs, 3, "cormorant", 100);
+			Store(efs, 4, "dingo", 0);
+			efs.DeleteFile(3);
+			efs.Compress();
+			Assert.Equal("badger", Stored(efs, 2));
+			Assert.Equal("dingo", Stored(efs, 4));
+			Assert.Equal(length - 100 + "dingo\n".Length, new FileInfo(path).Length);
+			efs.Close();
+		}
+
+		[Fact]
 		public void AMissingIndexOrOneOfAnotherVersionIsReported()
 		{
 			MainForm g = Start();
