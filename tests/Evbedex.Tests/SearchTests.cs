@@ -136,6 +136,11 @@ namespace Evbedex.Tests
 		public void J2_APassIndexesEveryTypeOfTheChosenFolder()
 		{
 			Start();
+			// A .zip that cannot be read passes over itself only, not its folder's other files and
+			// folders.
+			Write("broken.zip", "This is not a zip archive.");
+			Directory.CreateDirectory(Path.Combine(folder, "lagoon"));
+			Write(Path.Combine("lagoon", "inner.txt"), "An okapi below.");
 			RunningProgram.IndexPass();
 
 			Assert.Equal("notes.txt", Find("zebrafinch"));
@@ -146,6 +151,7 @@ namespace Evbedex.Tests
 			Assert.Equal("song.mp3", Find("artist: ozymandias"));
 			Assert.Equal("pelican.txt", Find("pelican"));
 			Assert.Equal("giraffe.txt", Find("carousel"));
+			Assert.Equal("inner.txt", Find("okapi"));
 		}
 
 		[Fact]

@@ -1149,7 +1149,8 @@ namespace Evbedex
 							+ "\nSubject: " + of.ItemSubjectTrim;
 						info.BatchTotal = of.ItemCount;
 						info.BatchProgress = of.ItemIndex;
-						UpdateStatusBar.Invoke(this, info);
+						if (UpdateStatusBar != null)
+							UpdateStatusBar(this, info);
 
 						total_newly_set_for_idx +=
 							AddMail(DBW, Info, of, emailFolderOffset + oe.FolderIndex);
@@ -1413,20 +1414,26 @@ namespace Evbedex
 						return 0;
 
 
-					// Code here to support zip
-					if (System.Text.RegularExpressions.Regex.IsMatch(File.Name, @"\.zip$"))
+					// A file that is gone or cannot be read is passed over, not the rest of the
+					// directory.
+					try
 					{
-						if (FHMain.EBS.bZip)
+						// Code here to support zip
+						if (System.Text.RegularExpressions.Regex.IsMatch(File.Name, @"\.zip$"))
 						{
-							newsf += discoverArchive(DBW, Info, File.FullName,
-								level + 1, foldernum);
+							if (FHMain.EBS.bZip)
+							{
+								newsf += discoverArchive(DBW, Info, File.FullName,
+									level + 1, foldernum);
+							}
+						}
+						else
+						{
+							newsf += discoverFile(File, DBW, Info,
+								s_CurrentDir, foldernum);
 						}
 					}
-					else
-					{
-						newsf += discoverFile(File, DBW, Info,
-							s_CurrentDir, foldernum);
-					}
+					catch { }
 				}
 
 
@@ -1695,12 +1702,12 @@ namespace Evbedex
 
 			if (found != null)
 			{
-				if (found.Abandoned)
+				if (!found.Abandoned)
 				{
 					lastModified = Folder.LastWriteTime;
 					lastModified = lastModified.AddTicks(-lastModified.Ticks % 10000000);
-					// Folders are compared to their stored time only when abandoned. Otherwise
-					// they are looked up and nothing else is done.
+					// Folders are compared to their stored time only when not abandoned. An
+					// abandoned folder is looked up and nothing else is done.
 					if (lastModified != found.dtWhen && found.bIndexed)
 					{
 						// demote
@@ -2391,7 +2398,7 @@ namespace Evbedex
 				{
 					fi =
 						new System.IO.FileInfo(Regex.Replace(s_InfoE.sPath,
-						@"\\\\.*$", ""));
+						@"(?<=.)\\\\.*$", ""));
 				}
 				else
 				{

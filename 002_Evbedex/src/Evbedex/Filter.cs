@@ -685,22 +685,6 @@ namespace Evbedex
                             Log.Exception(s_InfoE.sPath + ": " + e.Message);
                         }
                         
-                        // Runs only for zip items, whose sAltPath was set on extraction; the temp
-                        // file is removed and the archive path restored.
-                        if (s_InfoE != null && s_InfoE.sAltPath != null)
-                        {
-                            try 
-                            {
-                                File.SetAttributes(Constants.sIndexData + @"\temp\" + s_InfoE.Filename, FileAttributes.Normal);
-                                File.Delete(Constants.sIndexData + @"\temp\" + s_InfoE.Filename);
-                            } 
-                            catch
-                            {
-                            }
-                            s_InfoE.sPath       = s_InfoE.sAltPath;
-                            s_InfoE.sAltPath    = null;
-                        }
-
                         // When no conversion wrote the metadata header, it is written here so
                         // every stored file starts with one, and the entry is marked with the
                         // attempt count of 3.
@@ -759,6 +743,22 @@ namespace Evbedex
                 }
             }
 
+            // Runs for every zip item whose sAltPath was set on extraction, filtered or not; the
+            // temp file is removed and the archive path restored.
+            if (s_InfoE != null && s_InfoE.sAltPath != null)
+            {
+                try 
+                {
+                    File.SetAttributes(Constants.sIndexData + @"\temp\" + s_InfoE.Filename, FileAttributes.Normal);
+                    File.Delete(Constants.sIndexData + @"\temp\" + s_InfoE.Filename);
+                } 
+                catch
+                {
+                }
+                s_InfoE.sPath       = s_InfoE.sAltPath;
+                s_InfoE.sAltPath    = null;
+            }
+
             // The extracted attachment is removed whether or not filtering succeeded; failures to
             // delete are ignored.
             if (s_InfoE.eType == InfoEntry.Type.Attachment) 
@@ -793,9 +793,9 @@ namespace Evbedex
 
         public static bool ExtractZip(string path, string outpath) 
         {
-            // The path holds the archive path and the entry name separated by a double backslash;
-            // s[1] must match the entry name in the archive exactly.
-            string[] s  = Regex.Split(path, @"\\\\");
+            // The path holds the archive path and the entry name separated by a double backslash
+            // (not the leading one of a share path); s[1] must match the entry name exactly.
+            string[] s  = Regex.Split(path, @"(?<=.)\\\\");
             
             ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
             ICSharpCode.SharpZipLib.Zip.ZipInputStream zipInStream;

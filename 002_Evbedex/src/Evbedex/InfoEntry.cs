@@ -166,9 +166,9 @@ namespace Evbedex
         {
             get
             {
-                // This strips everything from the first double backslash onward, so
-                // "C:\a.zip\\b\c.txt" gives "C:\a.zip".
-                return Regex.Replace(sPath, @"\\\\.*$", "");
+                // This strips everything from the first double backslash after the start onward,
+                // so "C:\a.zip\\b\c.txt" gives "C:\a.zip" and a share path keeps its leading one.
+                return Regex.Replace(sPath, @"(?<=.)\\\\.*$", "");
             }
         }
 
