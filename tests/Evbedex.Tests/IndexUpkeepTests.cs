@@ -33,6 +33,9 @@ namespace Evbedex.Tests
 			Start(docs, "txt");
 			Menu("mainMenu_Indexing_Status");
 			Assert.Contains("Indexing status is not available until the indexer has started.  To start the indexer, select Indexing | Start from the menu", Results());
+			// An empty log file is started again.
+			Directory.CreateDirectory((string)Constant("sIndexData"));
+			File.WriteAllText(Constant("sIndexData") + @"\fhs.log", "");
 			IndexPass();
 			Menu("mainMenu_Indexing_Status");
 			Assert.Contains(docs, Results());

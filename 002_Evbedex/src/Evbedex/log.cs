@@ -39,8 +39,8 @@ namespace Evbedex
 
                 if (File.Exists(Constants.sIndexData + @"\fhs.log"))
                 {
-                    // ReadLine returns null on an empty file, and Regex.IsMatch throws on null
-                    // input, so an empty log stops Open with an exception.
+                    // ReadLine returns null on an empty file, which is started again like a file
+                    // without the generation line.
                     TextReader input = File.OpenText(Constants.sIndexData + @"\fhs.log");
 
                     // get the current record
@@ -49,7 +49,7 @@ namespace Evbedex
 
                     // see if it conforms to the correct format
 
-                    if (Regex.IsMatch(s, "^[0-9][0-9]$"))
+                    if (s != null && Regex.IsMatch(s, "^[0-9][0-9]$"))
                     {
                         createLogFile = false;
 
