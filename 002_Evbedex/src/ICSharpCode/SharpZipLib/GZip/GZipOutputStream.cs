@@ -68,9 +68,8 @@ namespace ICSharpCode.SharpZipLib.GZip {
 		/// </summary>
 		private void WriteHeader()
 		{
-			// The gzip header stores modification time as 32-bit seconds, but this value is
-			// milliseconds since year 1 truncated to int, so it is not a Unix time.
-			int mod_time = (int)(DateTime.Now.Ticks / 10000); // ticks to ms
+			// The gzip header stores modification time as 32-bit seconds since 1970 (UTC).
+			int mod_time = (int)((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1).Ticks) / 10000000); // ticks to s
 	
 			// This is the fixed 10-byte gzip header: magic, method, flags, mtime, XFL and OS. OS
 			// 255 means "unknown".
@@ -145,7 +144,7 @@ namespace ICSharpCode.SharpZipLib.GZip {
         {
 			// Only the lower bound is checked here; levels above the maximum are left to the
 			// deflater.
-			if (level < Deflater.BEST_SPEED)
+			if (level < Deflater.NO_COMPRESSION)
 				throw new ArgumentOutOfRangeException("level");
 
 			deflater_.SetLevel(level);
