@@ -183,6 +183,28 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
+		public void J3_ARefinedSearchSendsEachQueryOnce()
+		{
+			MainForm g = Start();
+			RunningProgram.IndexPass();
+			// The edition that offers Refine: a search, then one within its results.
+			FieldInfo refine = typeof(FHMain).Assembly.GetType("Evbedex.Constants").GetField("Loafers");
+			refine.SetValue(null, true);
+			try
+			{
+				Call(g, "OnFHMainPanel_Search", null, new Midador.SearchArgs { SimpleQuery = "zebrafinch" });
+				((CheckBox)typeof(Evbedex.GUI.Panels.FHMainPanel).GetField("refineCheckBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Panel(g))).Checked = true;
+				Call(g, "OnFHMainPanel_Search", null, new Midador.SearchArgs { SimpleQuery = "walk" });
+				Assert.Equal("notes.txt", Shown());
+				Assert.Equal("FHSQ:all=zebrafinch&phrase=&any=&none=&items=&date=&name=&fm=;all=walk&phrase=&any=&none=&items=&date=&name=&fm=", UserPrefs.tabs.GetLastQuery());
+			}
+			finally
+			{
+				refine.SetValue(null, false);
+			}
+		}
+
+		[Fact]
 		public void J4_AResultShowsItsExtractThatMovesToTheNextTerm()
 		{
 			MainForm g = Start();
@@ -239,6 +261,42 @@ namespace Evbedex.Tests
 			string[] opened = File.ReadAllLines(shown);
 			Array.Sort(opened);
 			Assert.Equal(new string[] { folder + "/", Path.Combine(folder, "page.html") }, opened);
+		}
+
+		/// <summary>The text that link i of the results area covers, where the list places it.</summary>
+		static string LinkText(MainForm g, HyperlinkList links, int i)
+		{
+			return Body(g).Text.Substring(links.GetLinkLocation(i), links.GetLinkNumber(i).Length);
+		}
+
+		static int FirstLink(HyperlinkList links, LinkType type)
+		{
+			for (int i = 0; i < links.Count; i++)
+				if (links.GetLinkNumber(i).Type == type)
+					return i;
+			return -1;
+		}
+
+		[Fact]
+		public void J4_DeletingLinksLeavesTheLaterLinksOnTheirText()
+		{
+			MainForm g = Start();
+			RunningProgram.IndexPass();
+			Find("the");
+			LinkNavigation nav = (LinkNavigation)typeof(MainForm).GetField("bodyLinkNav", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
+			HyperlinkList links = (HyperlinkList)typeof(LinkNavigation).GetField("links", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nav);
+			Dictionary<Hyperlink, string> text = new Dictionary<Hyperlink, string>();
+			for (int i = 0; i < links.Count; i++)
+				text[links.GetLinkNumber(i)] = LinkText(g, links, i);
+
+			// A result's title link, with text between it and its extract link; then a zip
+			// member's title, extract and path links, with text between them and the next link.
+			Call(nav, "DeleteLink", FirstLink(links, LinkType.Open), false);
+			int member = FirstLink(links, LinkType.OArchiveItem);
+			Call(nav, "DeleteLinkRange", member, member + 2, false);
+			Assert.Equal(text.Count - 4, links.Count);
+			for (int i = 0; i < links.Count; i++)
+				Assert.Equal(text[links.GetLinkNumber(i)], LinkText(g, links, i));
 		}
 
 		[Fact]

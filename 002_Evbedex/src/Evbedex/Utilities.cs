@@ -117,7 +117,7 @@ namespace Evbedex
         {
             // convert any string of white space into a single space
 
-            s_InfoE.sTitle = Regex.Replace(s_InfoE.sTitle, @"[ \t]+", " ");
+            s_InfoE.sTitle = Regex.Replace(s_InfoE.sTitle == null ? "" : s_InfoE.sTitle, @"[ \t]+", " ");
 
             // title has been seen as null, so guard against that
 

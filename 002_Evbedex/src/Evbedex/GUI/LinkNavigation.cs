@@ -628,9 +628,9 @@ namespace Evbedex.GUI
 			rtfArea.ReadOnly = false;
 			rtfArea.SelectedText = "";
 			rtfArea.ReadOnly = true;
-			// The following link takes over the deleted link's Distance, so later locations do not
-			// move. With tonext, the text up to the next link is deleted as well.
-			extractLink.Distance = commandLink.Distance;
+			// The following link takes over the deleted link's Distance, plus the text left between
+			// them, so later locations do not move. With tonext, that text is deleted as well.
+			extractLink.Distance = commandLink.Distance + (tonext ? 0 : extractLink.Distance - len);
 
 			links.links.RemoveAt(linknum);
 		}
@@ -656,7 +656,7 @@ namespace Evbedex.GUI
 			rtfArea.ReadOnly = false;
 			rtfArea.SelectedText = "";
 			rtfArea.ReadOnly = true;
-			extractLink.Distance = startLink.Distance;
+			extractLink.Distance = startLink.Distance + (tonext ? 0 : extractLink.Distance - endLink.Length);
 
 			// Removing at linknum1 each time deletes the whole range, because the later entries
 			// shift down after every removal.

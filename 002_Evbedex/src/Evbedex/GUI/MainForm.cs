@@ -3790,7 +3790,7 @@ if (FHMain.EBS.bBuildRunning && !Constants.CancelBuild) {
                 {
                     if (AddToHistory)
                     {
-                        SearchArgs[1] += RefinePredicates +  tempStr;
+                        SearchArgs[1] += RefinePredicates;
                     }
                 }
                 SearchArgs[1] += tempStr;
