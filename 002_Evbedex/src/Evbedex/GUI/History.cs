@@ -30,7 +30,7 @@ namespace Evbedex.GUI
 			history.Add(Search);
 			// Trim the oldest entries, moving current down with them so it still indexes the added
 			// entry.
-			while (history.Count >= maxSize)
+			while (history.Count > maxSize)
 			{
 				history.RemoveAt(0);
 				current--;

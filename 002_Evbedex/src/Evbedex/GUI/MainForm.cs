@@ -1769,8 +1769,9 @@ namespace Evbedex.GUI {
 					break;
 			}
 
-			fhMainPanel.rtfArea.Rtf = fhMainPanel.rtfArea.Rtf.Replace(@"\fs" + OldNormal, @"\fs" + fontSize);
-			fhMainPanel.rtfArea.Rtf = fhMainPanel.rtfArea.Rtf.Replace(@"\fs" + OldSmall, @"\fs" + fontSizeSmall);
+			// Both sizes are rewritten in one pass, so a size written by one rewrite is not rewritten
+			// again by the other (Normal to Smaller turns \fs20 into \fs18 and \fs18 into \fs16).
+			fhMainPanel.rtfArea.Rtf = Regex.Replace(fhMainPanel.rtfArea.Rtf, @"\\fs(" + OldNormal + "|" + OldSmall + ")", m => @"\fs" + (m.Groups[1].Value == OldNormal.ToString() ? fontSize : fontSizeSmall));
 
 			if (fhMainPanelTop - fhMainPanel.Top > keyboardScrollMax) {
 				fhMainPanel.Top = this.DisplayRectangle.Height - statusBar.Height - fhMainPanel.Height;
@@ -2983,7 +2984,7 @@ namespace Evbedex.GUI {
 
 			fhMainPanel.rtfArea.ReadOnly = false;
 			fhMainPanel.rtfArea.SelectedText = "\t";
-			fhMainPanel.rtfArea.ReadOnly = false;
+			fhMainPanel.rtfArea.ReadOnly = true;
 			textLength++;
 		}
 		/// <summary>

@@ -15,6 +15,7 @@ namespace Evbedex.GUI
 		private SolidBrush FHBlueBrush = new SolidBrush( System.Drawing.Color.FromArgb( 185, 200, 220 ) );
 		private SolidBrush BlackBrush = new SolidBrush( System.Drawing.Color.FromArgb( 0, 0, 0 ) );
 		private StringFormat Trim = new StringFormat();
+		private StringFormat Plain = new StringFormat();
 		private StatusBarPanel iconPanel;
 		private StatusBarPanel leftPanel;
 		private StatusBarPanel rightPanel;
@@ -499,12 +500,12 @@ namespace Evbedex.GUI
 		}
 
 		/// <summary>
-		/// A new StringFormat is returned on each call. It is left-aligned and vertically centred,
-		/// unlike Trim, which uses path ellipsis.
+		/// The same StringFormat is returned on each call, as Trim is kept. It is left-aligned and
+		/// vertically centred, unlike Trim, which uses path ellipsis.
 		/// </summary>
 		private StringFormat GenStringFormat()
 		{
-			StringFormat format = new StringFormat();
+			StringFormat format = Plain;
 
 			format.Alignment = StringAlignment.Near;
 			format.LineAlignment = StringAlignment.Center;
@@ -550,7 +551,7 @@ namespace Evbedex.GUI
 
 			if (quips == null) return "";
 
-			int result = r.Next(quips.Length -1);
+			int result = r.Next(quips.Length);
 			s = quips[result];
 			return s;
 		}

@@ -48,18 +48,19 @@ namespace Evbedex.GUI
             {
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create("http://www.product-site.example/CurrentVersion.txt");
                 webRequest.UserAgent = "Midador Search " + Constants.VersionBuild;
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+                using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
+                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
+                {
+                    newVersion = reader.ReadLine();
 
-                StreamReader reader = new StreamReader(webResponse.GetResponseStream());
-                newVersion = reader.ReadLine();
+                    // An empty response makes ReadLine return null, so Trim throws and the catch
+                    // treats it as a connection failure; the reader and response are closed first.
+                    if (CompareVersionStrings(Constants.VersionBuild, newVersion.Trim()))
+                        updateAvailable = true;
 
-                // An empty response makes ReadLine return null, so Trim throws and the catch
-                // treats it as a connection failure.
-                if (CompareVersionStrings(Constants.VersionBuild, newVersion.Trim()))
-                    updateAvailable = true;
-
-                reader.Close();
-                webResponse.Close();
+                    reader.Close();
+                    webResponse.Close();
+                }
             }
             catch (Exception)
             {
