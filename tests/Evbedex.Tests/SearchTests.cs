@@ -278,6 +278,31 @@ namespace Evbedex.Tests
 			}
 		}
 
+		/// <summary>Multipart parts within a multipart: their boundary on the Content-Type line followed
+		/// by the blank line, or on a folded line as "Boundary="; each nested level closes before the
+		/// outer parts go on.</summary>
+		[Fact]
+		public void J2_AnMhtWithNestedMultipartsGivesOnlyItsTextParts()
+		{
+			Start();
+			Write("nested.mht", "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"outer\"\r\n\r\n"
+				+ "--outer\r\nContent-Type: multipart/alternative; boundary=\"inner1\"\r\n\r\n"
+				+ "--inner1\r\nContent-Type: text/plain\r\n\r\nThe aardvark naps.\r\n"
+				+ "--inner1\r\nContent-Type: image/png; name=\"walrusphoto.png\"\r\n\r\niVBORw0KGgo=\r\n--inner1--\r\n"
+				+ "--outer\r\nContent-Type: text/html\r\n\r\n<p>The narwhal juggles.</p>\r\n"
+				+ "--outer\r\nContent-Type: multipart/alternative;\r\n\tBoundary=\"inner2\"\r\n\r\n"
+				+ "--inner2\r\nContent-Type: text/plain\r\n\r\nThe quokka smiles.\r\n--inner2--\r\n"
+				+ "--outer\r\nContent-Type: application/octet-stream; name=\"ocelotfigures.bin\"\r\n\r\nocelotfigures\r\n--outer--\r\n");
+			RunningProgram.IndexPass();
+
+			Assert.Equal("nested.mht", Find("aardvark"));
+			Assert.Equal("nested.mht", Find("narwhal"));
+			Assert.Equal("nested.mht", Find("quokka"));
+			Assert.Equal("", Find("walrusphoto"));
+			Assert.Equal("", Find("ocelotfigures"));
+			Assert.Equal("", Find("inner1"));
+		}
+
 		[Fact]
 		public void LettersOfCodePage1252ReadBackFromTheIndexAndTheExtract()
 		{

@@ -307,6 +307,11 @@ namespace Evbedex
 			ContentType buff=new ContentType();
 			String line=null;
 			while((line=inStream.ReadBodyLine())!=null){
+				// A closing delimiter passed over here, after a part that is not text, ends its
+				// nested multipart level as it does at the end of a text part.
+				if(boundaries.Count>1&&line.StartsWith("--"+(String)boundaries.Peek()+"--")){
+					boundaries.Pop();
+				}
 				// While in content type section
 				if(Regex.Match(line, @"^Content-Type", RegexOptions.IgnoreCase).Success){
 					typeFound=true;
@@ -316,17 +321,17 @@ namespace Evbedex
 					}
 					buff.Type=s[1].Trim().Replace(";","");
 					if (Regex.Match(buff.Type, @"multipart/", RegexOptions.IgnoreCase).Success){
-						line=inStream.PeekLine();
-						if(line==null)break;
-						if(line.Length>1){
-							if(line[0]==' '||line[0]=='\t'){
-								// A nested boundary is read only from the folded line directly
-								// after Content-Type.
-								int index=line.IndexOf("boundary=");
-								buff.Boundary=line.Substring(index+9).Replace("\"","");
+						String next=inStream.PeekLine();
+						if(next==null)break;
+						if(next.Length>1){
+							if(next[0]==' '||next[0]=='\t'){
+								// A nested boundary is read from the Content-Type line or from
+								// the folded line directly after it.
+								line+=inStream.ReadBodyLine();
 							}
-							inStream.ReadBodyLine();
 						}
+						String[] parts=Regex.Split(line,@"boundary=",RegexOptions.IgnoreCase);
+						if(parts.Length>1)buff.Boundary=parts[1].Split(';')[0].Replace("\"","").Trim();
 					}
 				}else if(typeFound){ // If not in content type, and type found break
 					if(line.Trim()=="")break;
@@ -360,7 +365,7 @@ namespace Evbedex
 				// A delimiter line ends the part and returns null. A trailing "--" marks the final
 				// delimiter.
 				if(Regex.Match(line,"^--"+Regex.Escape(cType.Boundary??"")).Success){
-					if(Regex.Match(line,@"--$").Success){
+					if(Regex.Match(line,@"--\r\n$").Success){
 						boundaryEnd=true;
 					}
 					return null;
