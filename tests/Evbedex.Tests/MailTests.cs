@@ -251,6 +251,22 @@ namespace Evbedex.Tests
 			Assert.Equal("walrus numbers", File.ReadAllText(again).Trim());
 		}
 
+		/// <summary>An item that is gone from the running store, or of a kind that is not filtered, is
+		/// passed over, and the indexer's text file is left closed.</summary>
+		[Fact]
+		public void AnItemThatCannotBeFilteredIsPassedOverAndItsFileClosed()
+		{
+			string root = MakeStore();
+			StartProgram(root);
+			string file = Path.Combine(root, "t1.il");
+			foreach (string hint in new[] { "IPM.Note", "REPORT.IPM.Note.NDR" })
+			{
+				object[] args = { "00:00", hint, file, null, null };
+				Assert.False((bool)Call(Outlook(), "Filter", args));
+				new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+			}
+		}
+
 		[Fact]
 		public void WithoutOutlookMailStaysInTheIndexAndItsLinksSaySo()
 		{

@@ -108,7 +108,7 @@ namespace Evbedex
                 outlookApp.Quit();
                 return false;
             }
-            outlookApp.Quit();
+            // Attached to the user's running mail client, which stays open.
             return true;
         }
 
@@ -401,7 +401,7 @@ namespace Evbedex
         
         public bool Filter(string ID, string hint, string txt2Name, out string title, out string subtitle)
         {
-            StreamWriter outf = new StreamWriter(txt2Name, false,System.Text.Encoding.UTF8);
+            using StreamWriter outf = new StreamWriter(txt2Name, false,System.Text.Encoding.UTF8);
             Redemption.MessageItem msgItem = null;
             string entryID = ID.Substring(0, ID.LastIndexOf(':'));
             string storeID = ID.Substring(ID.LastIndexOf(':') + 1);
@@ -426,8 +426,8 @@ namespace Evbedex
                 {
                     mailOpened = false;
                     FHMain.EBS.OutlookEnabled = false;                   
-                    return false;
                 }
+                return false;
             }
 
             string msgClass = msgItem.MessageClass;
