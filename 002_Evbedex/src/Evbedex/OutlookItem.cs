@@ -36,6 +36,8 @@ namespace Evbedex
 		private Outlook.OlItemType m_itemType;
 		private bool m_isItemTypeInitialized;
 		private Type m_typeOlObjectClass;
+		// The type of an item that is none of the kinds ItemType tests: not mail, whose value is the default.
+		private const Outlook.OlItemType NoItemType = (Outlook.OlItemType)(-1);
 		#endregion
         
         // With filter
@@ -48,6 +50,7 @@ namespace Evbedex
 			m_args = new object[0];
 
 			m_isItemTypeInitialized = false;
+			m_itemType = NoItemType;
             this.storeID = storeID;
             this.folderName = folderName;
             this.folderID = folderID;
@@ -63,6 +66,7 @@ namespace Evbedex
             m_args = new object[0];
 
             m_isItemTypeInitialized = false;
+            m_itemType = NoItemType;
             storeID = null;
             folderName = null;
         }
