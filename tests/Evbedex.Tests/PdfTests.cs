@@ -188,6 +188,22 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
+		public void AToUnicodeRangeWrittenAsAnArrayRightAfterItsBracketMapsItsCodes()
+		{
+			string cmap = "begincmap\n1 beginbfrange\n<01> <05> [<006F><0074><0074><0065><0072>]\nendbfrange\nendcmap";
+			string pdf = Pdf("/Root 1 0 R",
+				"<</Type/Catalog/Pages 2 0 R>>",
+				"<</Type/Pages/Kids[3 0 R]/Count 1>>",
+				"<</Type/Page/Parent 2 0 R/Resources<</Font<</F1 5 0 R>>>>/Contents 4 0 R>>",
+				Stream("", "BT /F1 12 Tf 72 700 Td <0102030405> Tj ET"),
+				"<</Type/Font/Subtype/TrueType/BaseFont/ABCDEF+Serif/FirstChar 1/LastChar 5/Widths[500 500 500 500 500]/ToUnicode 6 0 R>>",
+				Stream("", cmap));
+
+			string title;
+			Assert.Contains("otter", Extract(pdf, out title));
+		}
+
+		[Fact]
 		public void TheStreamFiltersDecodeFlateAscii85AndLzwData()
 		{
 			Assert.Equal("Herons wait", Read(new FlateFilterStream(Raw(Zlib("Herons wait")))));

@@ -1554,9 +1554,9 @@ namespace PdfTools {
                 a = HexStringToUInt32(t);
                 b = HexStringToUInt32(t2);
                 t = ReadToken();
-                if (t == "[") {
+                if (t[0] == '[') {
                     d = a;
-                    t = ReadToken();
+                    t = (t.Length > 1) ? t.Substring(1) : ReadToken();    // "[<0041>" when no space follows the bracket
                     while (t != "]") {
                         if (d > b) {
                             throw(new Exception("bad cmap entry in file"));
