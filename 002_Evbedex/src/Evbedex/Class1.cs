@@ -110,10 +110,11 @@ namespace Evbedex
                 return;
             }
 
-            Key.Close();
+            // OpenSubKey gives null where the key is absent.
+            if (Key != null) Key.Close();
             try 
             {
-                Key.Close();
+                if (Key != null) Key.Close();
             }
             catch (Exception ex) 
             {
@@ -1778,7 +1779,7 @@ namespace Evbedex
             {
                 sReason += "  Please make these selections through the Options menu.";
             } 
-            else if (!(bBuildRunning)) 
+            else if (!(bBuildRunning) && (0 != FHMain.API.DBW.InfoCount)) 
             {
                 sReason += "  Please select Indexing >> Start from the menu.";
             } 
@@ -2268,11 +2269,13 @@ namespace Evbedex
             ReleaseUnallocatedFileNumbers(tInfo);
 
             // At the file limit with nothing deleted, the build stops here. The count is recorded,
-            // ReachedMaxFiles is set, and 0 is returned.
+            // ReachedMaxFiles is set, the build is ended as on a cancel, and 0 is returned.
             if (tInfo.IndexedTotalCount >= Constants.DEFAULT_WIDTH && tInfo.FilesDeleted <= 0) 
             {
                 this.Builder.IndexedFileCount = tInfo.IndexedTotalCount;
                 this.Builder.ReachedMaxFiles = true;
+                bBuildRunning = false;
+                Database.CleanupAppDir();
                 return 0;
             }
 

@@ -344,6 +344,11 @@ namespace Evbedex
 
 					if (nif.ShowDialog() == DialogResult.OK)
 					{
+						// In this edition OK only continues to the server choice; the index stays.
+						if (Constants.Loafers)
+						{
+							return true;
+						}
 						dbr.DeleteDatabase();
 						File.Delete(Constants.sIndexData + "\\midador.efs");
 						return true;
@@ -1143,8 +1148,7 @@ namespace Evbedex
 				// A thread that is suspended, or has a suspend request pending, must be resumed
 				// before Abort can take effect on it. The scheduler is aborted first, so nothing
 				// suspends the builder again after this resume.
-				if (tBuilder.ThreadState == ThreadState.Suspended ||
-					tBuilder.ThreadState == ThreadState.SuspendRequested)
+				if ((tBuilder.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
 				{
 					tBuilder.Resume();
 				}
@@ -1193,11 +1197,12 @@ namespace Evbedex
 
 		protected override void WndProc(ref Message m)
 		{
-			// WM_QUERYENDSESSION is handled by shutting down the app itself; the message does not
-			// reach the default handler.
+			// WM_QUERYENDSESSION is handled by shutting down the app itself and answering that the
+			// session may end; the message does not reach the default handler.
 			if (m.Msg == WM_QUERYENDSESSION)
 			{			
 				EBS.G.Shutdown();
+				m.Result = (IntPtr)1;
 				return;
 			}
 
