@@ -381,7 +381,7 @@ namespace Evbedex
 		/// <summary>
 		/// writes tab settings to a file
 		/// </summary>
-		public void WriteTabSettings() {
+		public bool WriteTabSettings() {
 			string s;
 			ClearStreamWriter writer=null;
 			try{
@@ -425,7 +425,9 @@ namespace Evbedex
 			}catch{
 					if(writer!=null)															// if the writer got opened..
 						writer.Close();															// close the writer
+					return false;
 			}
+			return true;
 		}
 
 		/// <summary>
@@ -436,8 +438,9 @@ namespace Evbedex
 			string oldFile = file;
 			file = newFile;																			// change the file to the new value
 			// The new file is written before the old one is deleted, so the settings exist in at
-			// least one file throughout.
-			WriteTabSettings();																		// write out all the settings to the new file
+			// least one file throughout; the old file stays where the write failed or names the same file.
+			if(!WriteTabSettings() || string.Compare(oldFile, file, true) == 0)						// write out all the settings to the new file
+				return;
 
 			try{
 				// Delete failures are ignored; the old file may remain.

@@ -168,6 +168,7 @@ namespace Evbedex
 
 			// default toolbar prefs
 			prefs.searchWhileTypingEnabled = false;													//search while typing is off
+			data = prefs;
 		}
 
 		/// <summary>
@@ -407,9 +408,9 @@ namespace Evbedex
 		/// </summary>
 		public bool ShowNotifyIcon{ get{ return !prefs.showNotifyIconNot; }
 		
-			// This setter writes without copying prefs back into data first, so the value may not
-			// reach the file until another setter copies it.
-			set{ prefs.showNotifyIconNot=!value; WritePrefs(); }			
+			set{ prefs.showNotifyIconNot=!value; 
+				data = prefs; 
+				WritePrefs(); }			
 		}
 
 		/// <summary>

@@ -68,6 +68,7 @@ namespace Evbedex
 			prefs.incFolders = new ArrayList();
 			prefs.excFolders = new ArrayList();
 			prefs.OutlookEnabled = false;
+			data = prefs;
 		}		
 		
 		/// <summary>

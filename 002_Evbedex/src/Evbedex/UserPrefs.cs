@@ -57,9 +57,11 @@ namespace Evbedex {
             string oldFile = file;
 
             file = newFile;
-            // The new file is written before the old one is removed, so the settings stay on disk
-            // if the write succeeds.
-            WritePrefs();
+            // The new file is written before the old one is removed, so the settings stay on disk;
+            // the old file stays where the write failed or names the same file.
+            if (!WritePrefs() || string.Compare(oldFile, file, true) == 0) {
+                return;
+            }
 
             try {
                 File.Delete(oldFile);
@@ -88,7 +90,7 @@ namespace Evbedex {
             return true;
         }
 
-        public void WritePrefs() {
+        public bool WritePrefs() {
             TextWriter writer;
 
             try {
@@ -101,7 +103,9 @@ namespace Evbedex {
                 writer.Close();
             }
             catch (System.Exception) {
+                return false;
             }
+            return true;
         }
     }
     ;
