@@ -81,6 +81,20 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
+		public void AFirstStartTakesTheDefaultPreferencesAndAMoveThatCannotWriteKeepsTheFile()
+		{
+			string dir = Folder("prefs-first");
+			UserPrefs.Init(Path.Combine(dir, "fhprefs.dat"), Path.Combine(dir, "emailprefs.dat"), Path.Combine(dir, "tabsettings.dat"));
+			Assert.True(UserPrefs.user.ShowTabs);
+			Assert.Equal(new System.Drawing.Size(672, 568), UserPrefs.user.ApplicationSize);
+			Assert.Equal(500, UserPrefs.user.LvDefaultExtractSize);
+
+			UserPrefs.user.ShowAboutBox = false;
+			UserPrefs.user.SetFile(Path.Combine(dir, "missing", "fhprefs.dat"));
+			Assert.True(File.Exists(Path.Combine(dir, "fhprefs.dat")), "the settings file stays");
+		}
+
+		[Fact]
 		public void ExtensionListsKeepUnknownTypesAndTextTypesMatchByTheLastPartOfAName()
 		{
 			Start(Folder("docs"), "txt");

@@ -96,6 +96,23 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
+		public void TheSearchEngineIsMadeWhenTheUsersKeyIsMissing()
+		{
+			TestSupport.FreshInstall();
+			TestSupport.Invoke(typeof(FHMain), "RegistryGood");
+			FHMain.API = new Midador.API();
+			Registry.CurrentUser.DeleteSubKeyTree(TestSupport.KEY, false);
+			try
+			{
+				Assert.False(new Class1().CaughtException);
+			}
+			finally
+			{
+				TestSupport.FreshInstall();
+			}
+		}
+
+		[Fact]
 		public void WithoutTheAcceptedLicenceTheInstallationIsBad()
 		{
 			TestSupport.FreshInstall();

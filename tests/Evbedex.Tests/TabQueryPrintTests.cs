@@ -169,7 +169,7 @@ namespace Evbedex.Tests
 			MainForm form = Start(true);
 			form.Show();
 			DraggableTabControl tabs = Field<DraggableTabControl>(form, "tabControl1");
-			Field<MenuItem>(form, "mainMenu_View_Tabs").PerformClick();
+			Assert.True(Field<MenuItem>(form, "mainMenu_View_Tabs").Checked, "a first start shows the tabs");
 			Assert.Equal(new[] { "Main" }, Names(tabs));
 			form.PerformSearch("apples");
 			Click(form, "TabMenu_Add", TabName("Pears"));
@@ -221,6 +221,19 @@ namespace Evbedex.Tests
 			Assert.Equal(new[] { "Main" }, Names(tabs));
 			UserPrefs.tabs.ReadTabSettings(tabs = new DraggableTabControl());
 			Assert.Equal(new[] { "Main" }, Names(tabs));
+		}
+
+		[Fact]
+		public void TabSettingsMovedWhereTheyCannotBeWrittenStayInTheirFile()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "tabquerytests-move");
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, "tabsettings.dat");
+			UserPrefs.Init(Path.Combine(dir, "fhprefs.dat"), Path.Combine(dir, "emailprefs.dat"), file);
+			UserPrefs.tabs.ReadTabSettings(new DraggableTabControl());
+			UserPrefs.tabs.WriteTabSettings();
+			UserPrefs.tabs.SetFile(Path.Combine(dir, "missing", "tabsettings.dat"));
+			Assert.True(File.Exists(file));
 		}
 
 		[Fact]

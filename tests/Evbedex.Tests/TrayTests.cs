@@ -46,6 +46,16 @@ namespace Evbedex.Tests
 			});
 		}
 
+		[Fact]
+		public void TheTrayIconChoiceIsReadBackAtTheNextStart()
+		{
+			Start(Folder("docs"), "txt");
+			UserPrefs.user.ShowNotifyIcon = false;
+			string data = Constant("sUserData") + "/";
+			UserPrefs.Init(data + "fhprefs.dat", data + "emailprefs.dat", data + "tabsettings.dat");
+			Assert.False(UserPrefs.user.ShowNotifyIcon);
+		}
+
 		static void Steps(MainForm main)
 		{
 			main.Hide();
