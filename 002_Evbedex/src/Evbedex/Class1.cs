@@ -1779,7 +1779,7 @@ namespace Evbedex
             {
                 sReason += "  Please make these selections through the Options menu.";
             } 
-            else if (!(bBuildRunning) && (0 != FHMain.API.DBW.InfoCount)) 
+            else if (!(bBuildRunning)) 
             {
                 sReason += "  Please select Indexing >> Start from the menu.";
             } 
