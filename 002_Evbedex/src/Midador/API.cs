@@ -387,6 +387,8 @@ namespace Midador
                     // word_count includes the phrase terms, so every phrase must also match for a
                     // file to survive.
                     int word_count = 0;
+                    htLastSearch = new Hashtable();
+                    terms = new ArrayList();
 
                     if(!dict["all"].Equals(""))
                     {
@@ -1256,8 +1258,9 @@ namespace Midador
                     // A clause without '=' leaves valsplit with one element, and the next line
                     // then throws. PerformSearch turns that exception into SEARCH_ERROR_BAD_ARGS.
                     valsplit = Regex.Split(val, @"=");
-                    // The term count comes from splitting on '+' before spaces are collapsed. For
-                    // example "red+socks" counts 2, and an empty value counts 0.
+                    // The term count comes from splitting on '+' (a decoded "%2b") before spaces
+                    // are collapsed. For example "socks+2" counts 2, "red socks" counts 1, and an
+                    // empty value counts 0.
                     valsplit2 = Regex.Split(valsplit[1], @"\+");
                     valsplit[1] = Regex.Replace(valsplit[1], " +", " ");
                     if(valsplit2[0].Equals(""))
@@ -1267,7 +1270,7 @@ namespace Midador
 
                     if(valsplit[0] == "date")
                     {
-                        valsplit[1] = valsplit[1].Replace("%2F", "/");
+                        valsplit[1] = valsplit[1].Replace("%2f", "/");
                     }
 
                     dict[valsplit[0]] = valsplit[1];
@@ -1291,34 +1294,34 @@ namespace Midador
             //convert all the encoded-chars to real-chars, so they don't freak out later
             string newSearch = Src;
 
-            newSearch.Replace("+", " ");
-            newSearch.Replace("%21", "!");
-            newSearch.Replace("%22", "\"");
-            newSearch.Replace("%23", "#");
-            newSearch.Replace("%24", "$");
-            newSearch.Replace("%26", "&");
-            newSearch.Replace("%27", "'");
-            newSearch.Replace("%2b", "+");
-            newSearch.Replace("%2c", ",");
-            newSearch.Replace("%2f", "/");
-            newSearch.Replace("%3a", ":");
-            newSearch.Replace("%3b", ";");
-            newSearch.Replace("%3c", "<");
-            newSearch.Replace("%3d", "=");
-            newSearch.Replace("%3e", ">");
-            newSearch.Replace("%28", "(");
-            newSearch.Replace("%29", ")");
-            newSearch.Replace("%40", "@");
-            newSearch.Replace("%5b", "[");
-            newSearch.Replace("%5c", @"\");
-            newSearch.Replace("%5d", "]");
-            newSearch.Replace("%5e", "^");
-            newSearch.Replace("%60", "`");
-            newSearch.Replace("%7b", "{");
-            newSearch.Replace("%7c", "|");
-            newSearch.Replace("%7d", "}");
-            newSearch.Replace("%7e", "~");
-            newSearch.Replace("%25", "%");
+            newSearch = newSearch.Replace("+", " ");
+            newSearch = newSearch.Replace("%21", "!");
+            newSearch = newSearch.Replace("%22", "\"");
+            newSearch = newSearch.Replace("%23", "#");
+            newSearch = newSearch.Replace("%24", "$");
+            newSearch = newSearch.Replace("%26", "&");
+            newSearch = newSearch.Replace("%27", "'");
+            newSearch = newSearch.Replace("%2b", "+");
+            newSearch = newSearch.Replace("%2c", ",");
+            newSearch = newSearch.Replace("%2f", "/");
+            newSearch = newSearch.Replace("%3a", ":");
+            newSearch = newSearch.Replace("%3b", ";");
+            newSearch = newSearch.Replace("%3c", "<");
+            newSearch = newSearch.Replace("%3d", "=");
+            newSearch = newSearch.Replace("%3e", ">");
+            newSearch = newSearch.Replace("%28", "(");
+            newSearch = newSearch.Replace("%29", ")");
+            newSearch = newSearch.Replace("%40", "@");
+            newSearch = newSearch.Replace("%5b", "[");
+            newSearch = newSearch.Replace("%5c", @"\");
+            newSearch = newSearch.Replace("%5d", "]");
+            newSearch = newSearch.Replace("%5e", "^");
+            newSearch = newSearch.Replace("%60", "`");
+            newSearch = newSearch.Replace("%7b", "{");
+            newSearch = newSearch.Replace("%7c", "|");
+            newSearch = newSearch.Replace("%7d", "}");
+            newSearch = newSearch.Replace("%7e", "~");
+            newSearch = newSearch.Replace("%25", "%");
 
             newSearch = Regex.Replace(newSearch, " +", " ");
 
