@@ -94,7 +94,9 @@ namespace Midador
 			{
 				if(Mode == SearchMode.Advanced)
 				{
-					ConstructSimpleQuery();
+					SearchArgs temp = new SearchArgs(this);
+					temp.ConstructSimpleQuery();
+					return temp.simpleQuery;
 				}
 				return simpleQuery;
 			}
@@ -342,7 +344,7 @@ namespace Midador
 			// which is what everything downstream expects
 
 			// split our query into words and operators
-			string[] words = regQueryLexer.Split(Regex.Replace(Search + " ~!~!~!", "-", " - "));
+			string[] words = regQueryLexer.Split(Regex.Replace(Search + " ~!~!~!", "(^|\\s)-", "$1 - "));
 
 			// set up strings separately for highlight filtering
 			string _tquery = "";
@@ -526,10 +528,6 @@ namespace Midador
 										AdvancedPhrase = AdvancedPhrase + p + " ";
 										state = parseState.Word;
 									}
-									else if (w.Substring(w.Length - 1) == ":")
-									{
-										state = parseState.Meta;
-									}
 									else
 									{
 										if(p[0] == Constants.ITEM_TYPE_CHAR)
@@ -541,6 +539,10 @@ namespace Midador
 											AdvancedAll = AdvancedAll + p + " ";
 										}
 										state = parseState.Word;
+									}
+									if (w.Substring(w.Length - 1) == ":")
+									{
+										state = parseState.Meta;
 									}
 									p = w;
 									break;

@@ -310,7 +310,7 @@ namespace Evbedex.GUI.Panels
 
 			if (simpleToo)
 			{
-				// The query is built on a copy, because building it changes the search.
+				// The query is built from a copy of the search.
 				simpleTextBox.Text = new Midador.SearchArgs(search).SimpleQuery;
 			}
 		}
