@@ -66,8 +66,9 @@ namespace Evbedex
             ArrayList words = new ArrayList();
 
 			// A leading quote marks an exact term, so the outer characters are stripped, for
-			// example "\"run\"" becomes "run". The closing quote is assumed rather than checked,
-			// and a term of two characters or fewer is kept as it stands.
+			// example "\"run\"" becomes "run", and the term is returned without expansion. The
+			// closing quote is assumed rather than checked, and a term of two characters or fewer
+			// is kept as it stands.
 			if (word.IndexOf('"') == 0)
 			{
                 if (word.Length > 2)
@@ -78,6 +79,7 @@ namespace Evbedex
                 {
                     words.Add(word);
                 }
+                return words;
 			}
 			else
 			{
