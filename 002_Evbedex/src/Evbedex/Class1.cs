@@ -352,10 +352,10 @@ namespace Evbedex
                                 // Terms are joined into one alternation with word boundaries, and
                                 // spaces inside a phrase may match any whitespace run. For
                                 // example, "foo" and "big cat" give \bfoo\b|\bbig\s+cat\b. Terms
-                                // are inserted as regex syntax, so characters such as "(" or "+"
-                                // in a term act as pattern operators.
+                                // are escaped, so characters such as "(" or "+" in a term match
+                                // themselves.
                                 sAssemblePattern += sOrItsAssemblePattern +
-                                @"\b" + Regex.Replace(sTerm, " ", @"\s+") + @"\b";
+                                @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
                                 sOrItsAssemblePattern = "|";
                             }
 
@@ -572,7 +572,7 @@ namespace Evbedex
                     foreach (string sTerm in FHMain.API.PD.lsHilite) 
                     {
                         sAssemblePattern += sOrItsAssemblePattern +
-                            @"\b" + Regex.Replace(sTerm, " ", @"\s+") + @"\b";
+                            @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
                         sOrItsAssemblePattern = "|";
                     }
 

@@ -244,7 +244,7 @@ namespace Midador
 							{
 								// Requiring a non-word character on both sides matches whole words
 								// only. IndexOf then moves from that character to the term itself.
-								string f = @"\W" + s + @"\W" ;
+								string f = @"\W" + Regex.Escape(s) + @"\W" ;
 								Match m = Regex.Match(lsTrimmed, f);
 								if(m.Success)
 								{
@@ -265,7 +265,7 @@ namespace Midador
 								string lsTrimmed = sTrimmed.ToLower();
 								if(s!="")
 								{
-									string f = @"\W" + s + @"\W" ;
+									string f = @"\W" + Regex.Escape(s) + @"\W" ;
 									Match m = Regex.Match(lsTrimmed, f);
 									if(m.Success)
 									{
@@ -668,7 +668,7 @@ namespace Midador
     				{
     					if(backwards)
     					{
-                            string f = @"\W" + term + @"\W";
+                            string f = @"\W" + Regex.Escape(term) + @"\W";
     						// RightToLeft returns the last match in the chunk, the one nearest the
     						// starting point of a backward search.
     						Match m = Regex.Match(sTrimmed, f, RegexOptions.RightToLeft);
@@ -684,7 +684,7 @@ namespace Midador
     					}
     					else
     					{
-    						string f = @"\W" + term + @"\W";
+    						string f = @"\W" + Regex.Escape(term) + @"\W";
     						Match m = Regex.Match(sTrimmed, f);
     						if(m.Length>0)
     						{
