@@ -103,6 +103,13 @@ namespace Evbedex.Tests
 			return Shown();
 		}
 
+		/// <summary>The names of the results of a search request, as a results page link hands it over.</summary>
+		static string Request(string query)
+		{
+			FHMain.EBS.service_request(new string[] { "GET", "search-1-10?" + query }, "", 0, 200, false);
+			return Shown();
+		}
+
 		static string Shown()
 		{
 			List<string> names = new List<string>();
@@ -178,6 +185,11 @@ namespace Evbedex.Tests
 			advanced.AdvancedModified = "today";
 			g.PerformSearch(advanced, true, true, true, true);
 			Assert.Equal("journal.log", Shown());
+			// A request with encoded characters, and one of two groups, each group narrowing the other.
+			Assert.Equal("journal.log notes.txt", Request("all=&phrase=&any=zebrafinch+walrus&none=&items=&date=&name=&fm="));
+			Assert.Equal("page.html", Request("all=&phrase=&any=&none=&items=&date=" + Uri.EscapeDataString(new DateTime(2020, 1, 1).ToShortDateString() + " to " + new DateTime(2020, 12, 31).ToShortDateString()).Replace("%20", "+") + "&name=&fm="));
+			Assert.Equal("journal.log", Request(new Midador.SearchArgs { AdvancedFilename = "journal" }.AdvancedQuery + ";" + new Midador.SearchArgs { AdvancedAll = "the" }.AdvancedQuery));
+			Assert.Equal("journal.log", Request(new Midador.SearchArgs { AdvancedAll = "walrus" }.AdvancedQuery + ";" + new Midador.SearchArgs { AdvancedPhrase = "expedition logbook" }.AdvancedQuery));
 			g.PerformSearch("");
 			Assert.Contains("Please enter some search terms.", Body(g).Text);
 		}
@@ -189,8 +201,9 @@ namespace Evbedex.Tests
 			// A term within the first 2,000 bytes, and terms more than a 2,000-byte step apart.
 			string tide = "";
 			for (int i = 1; i <= 200; i++)
-				tide += "Line " + i + (i == 5 || i == 35 || i == 110 || i == 200 ? " narwhal" : "") + " ripples cross a quiet lagoon.\n";
+				tide += "Line " + i + (i == 5 || i == 35 || i == 110 || i == 200 ? " narwhal" : "") + (i == 150 ? " c++" : "") + " ripples cross a quiet lagoon.\n";
 			Write("tide.txt", tide);
+			Write("backup.txt", "Backup notes.\n" + new StringBuilder().Insert(0, "Quantum marmalade is tasty today.\n", 20) + "Copies go to the folder: backups\\music\\pop, every night.\n");
 			RunningProgram.IndexPass();
 			Find("zebrafinch");
 			Assert.Contains("The zebrafinch sings", Body(g).Text);
@@ -216,6 +229,12 @@ namespace Evbedex.Tests
 				Call(nav, "OnToolButton_Click", LinkType.NavPrev, "");
 				Assert.Contains(terms[i], Body(g).Text);
 			}
+
+			// A word typed in the extract's search box, and a searched term, may hold regex characters.
+			Call(nav, "OnToolButton_Click", LinkType.NavNextSearch, "c++");
+			Assert.Contains("Line 150 c++", Body(g).Text);
+			Assert.Equal("backup.txt", Find("backups\\music\\pop"));
+			Assert.Contains("folder: backups\\music\\pop, every", Body(g).Text);
 
 			// A new search clears the moved extract.
 			Assert.Equal("journal.log", Find("walrus"));
@@ -296,6 +315,8 @@ namespace Evbedex.Tests
 				{ "zebrafinch \"lantern through\" -walrus", "all=zebrafinch &phrase=\"lantern through\" &any=&none=walrus &items=&date=&name=&fm=" },
 				{ "a OR b c", "all=c &phrase=&any=a b &none=&items=&date=&name=&fm=" },
 				{ "walrus #mp3", "all=walrus &phrase=&any=&none=&items=mp3 &date=&name=&fm=" },
+				{ "ice-cream \"well-known fact\" -walrus", "all=ice-cream &phrase=\"well-known fact\" &any=&none=walrus &items=&date=&name=&fm=" },
+				{ "walrus title: nocturne", "all=walrus &phrase=&any=title:nocturne &none=&items=&date=&name=&fm=" },
 			};
 			for (int i = 0; i < cases.GetLength(0); i++)
 			{
