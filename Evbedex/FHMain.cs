@@ -25,7 +25,7 @@ namespace Evbedex
 		#region Declarations
 
 		public static Midador.API API;
-		public static Class1 EBS;
+		public static SearchEngine EBS;
 
 		public static bool DeleteIndex;
 		public static bool MoveIndex;
@@ -133,7 +133,7 @@ namespace Evbedex
 			try
 			{
 				API = new Midador.API();
-				EBS = new Class1();
+				EBS = new SearchEngine();
 			}
 			catch (Exception err)
 			{

@@ -78,7 +78,7 @@ namespace Evbedex.Tests
 			Notes.Check();
 			Activator.CreateInstance(typeof(FHMain).Assembly.GetType("Evbedex.Constants"));
 			FHMain.API = new Midador.API();
-			FHMain.EBS = new Class1();
+			FHMain.EBS = new SearchEngine();
 			UserPrefs.Init(UserData + @"\fhprefs.dat", UserData + @"\emailprefs.dat", UserData + @"\tabsettings.dat");
 			MainForm form = FHMain.EBS.G = new MainForm(Notes.isBigEndian);
 			RunningProgram.IndexPass();

@@ -98,7 +98,7 @@ namespace Evbedex.Tests
 			FHMain.argsString = FHMain.ReadArgs(FHMain.commandLineArgs);
 			Activator.CreateInstance(Type("Constants"));
 			FHMain.API = new Midador.API();
-			FHMain.EBS = new Class1();
+			FHMain.EBS = new SearchEngine();
 			UserPrefs.Init(Data + @"\fhprefs.dat", Data + @"\emailprefs.dat", Data + @"\tabsettings.dat");
 			string said = string.Join("|", TestSupport.AnswerDialogs(delegate { FHMain.EBS.G = new MainForm(Notes.isBigEndian); }));
 			Assert.True(said == "", said);
@@ -129,7 +129,7 @@ namespace Evbedex.Tests
 			}
 		}
 
-		/// <summary>A query of the search box, as Class1.service_request runs it.</summary>
+		/// <summary>A query of the search box, as SearchEngine.service_request runs it.</summary>
 		static List<Midador.SearchResult> Search(string query)
 		{
 			if (!FHMain.API.DBW.ReaderIsOpen)

@@ -11,7 +11,7 @@ namespace Evbedex.Tests
 	/// <summary>
 	/// The program as FHMain.Main joins it, after a fresh install whose folders and types are chosen,
 	/// but without its own message loop and worker threads: a test drives the main window's menus and
-	/// plays the builder thread by running a pass (Class1.do_builder) on a thread where the program
+	/// plays the builder thread by running a pass (SearchEngine.do_builder) on a thread where the program
 	/// would wait for one, while the window's messages run.
 	/// </summary>
 	static class RunningProgram
@@ -62,7 +62,7 @@ namespace Evbedex.Tests
 			FHMain.commandLineArgs = new string[0];
 			FHMain.argsString = "";
 			FHMain.API = new Midador.API();
-			FHMain.EBS = new Class1();
+			FHMain.EBS = new SearchEngine();
 			string data = Constant("sUserData") + "/";
 			UserPrefs.Init(data + "fhprefs.dat", data + "emailprefs.dat", data + "tabsettings.dat");
 			if (before != null)

@@ -11,7 +11,7 @@ using Xunit;
 namespace Evbedex.Tests
 {
 	/// <summary>
-	/// J2-J5: a folder of each indexed type, indexed by the builder as Class1 runs a pass, searched
+	/// J2-J5: a folder of each indexed type, indexed by the builder as SearchEngine runs a pass, searched
 	/// through the main window as its search box does; then the rules they rest on.
 	/// </summary>
 	public class SearchTests : IDisposable
@@ -47,7 +47,7 @@ namespace Evbedex.Tests
 			FHMain.argsString = "";
 			Activator.CreateInstance(typeof(FHMain).Assembly.GetType("Evbedex.Constants"), true);
 			FHMain.API = new Midador.API();
-			FHMain.EBS = new Class1();
+			FHMain.EBS = new SearchEngine();
 			string app = Path.Combine(data, "MidadorSearch") + @"\";
 			UserPrefs.Init(app + "fhprefs.dat", app + "emailprefs.dat", app + "tabsettings.dat");
 			UserPrefs.user.TextIncSpec = "txt log";
@@ -113,7 +113,7 @@ namespace Evbedex.Tests
 		static string Shown()
 		{
 			List<string> names = new List<string>();
-			int found = (int)typeof(Class1).GetField("iFoundCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FHMain.EBS);
+			int found = (int)typeof(SearchEngine).GetField("iFoundCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FHMain.EBS);
 			for (int i = 1; i <= found; i++)
 			{
 				Midador.SearchResult r = FHMain.API.GetResult(i);

@@ -104,7 +104,7 @@ namespace Evbedex.Tests
 			Registry.CurrentUser.DeleteSubKeyTree(TestSupport.KEY, false);
 			try
 			{
-				Assert.False(new Class1().CaughtException);
+				Assert.False(new SearchEngine().CaughtException);
 			}
 			finally
 			{

@@ -93,7 +93,7 @@ namespace Evbedex.Tests
 			Notes.Check();
 			Activator.CreateInstance(constants);
 			FHMain.API = new Midador.API();
-			FHMain.EBS = new Class1();
+			FHMain.EBS = new SearchEngine();
 			UserPrefs.Init(userData + @"\fhprefs.dat", userData + @"\emailprefs.dat", userData + @"\tabsettings.dat");
 			MainForm form = FHMain.EBS.G = new MainForm(Notes.isBigEndian);
 			if (first)

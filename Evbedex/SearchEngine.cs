@@ -15,8 +15,8 @@ using Evbedex.GUI;
 
 namespace Evbedex
 {
-    /// <summary> Summary description for Class1 </summary>
-    public class Class1
+    /// <summary> The search engine: answers the search box's requests and runs the index builder's passes </summary>
+    public class SearchEngine
     {
         public string sExtensions;
         public bool bZip;
@@ -75,7 +75,7 @@ namespace Evbedex
         private string IMAGE = null;
         private EnumCmd CMD;
 
-        public Class1() 
+        public SearchEngine() 
         {
             Microsoft.Win32.RegistryKey Key = null;
             Builder = new Builder();
