@@ -111,16 +111,12 @@ namespace System.Windows.Forms {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void TreeViewFH_Click(object sender, EventArgs e) {
-			TreeView tv = this;
 			System.Drawing.Point pMouse = Control.MousePosition;
-			System.Drawing.Point pClient = tv.PointToClient(pMouse);
-			TreeNode tn = tv.GetNodeAt(pClient);
+			System.Drawing.Point pClient = this.PointToClient(pMouse);
+			TreeNode tn = this.GetNodeAt(pClient);
 			if (tn == null) return;
-			System.Drawing.Rectangle bTV = tv.Bounds;
-			int lTV = this.Left, rTV = this.Right, tTV = this.Top, bbTV = this.Bottom;
-            string s = tn.Text;
    			System.Drawing.Rectangle b = tn.Bounds;
-			int l = b.Left, r = b.Right, t = b.Top, bb = b.Bottom;
+			int l = b.Left;
 
             // let image not change on click
 			// icon-change
@@ -166,7 +162,7 @@ namespace System.Windows.Forms {
 				} else if (getImage(parent) == TreeImage.HALF) {
 					// A partly ticked parent turns OFF only when no node at or below it is still
 					// ON.
-					if (!lookoutBelow(parent)) {
+					if (!anyTickedBelow(parent)) {
 						setImage(parent, TreeImage.OFF);
 					}
 				} else {
@@ -220,11 +216,11 @@ namespace System.Windows.Forms {
 			}
 		}
 
-		private bool lookoutBelow(TreeNode n) {
+		private bool anyTickedBelow(TreeNode n) {
 			if (getImage(n) == TreeImage.ON) return true;
 			if (n.Nodes == null) return false;
 			foreach (TreeNode child in n.Nodes) {
-				if (lookoutBelow(child)) return true;
+				if (anyTickedBelow(child)) return true;
 			}
 			return false;
 		}
