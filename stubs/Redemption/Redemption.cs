@@ -1,7 +1,7 @@
 // Stand-in for the Redemption host library (a COM library over MAPI), over an .eml store:
 // Redemption is a host program that this machine does not have. Only the types and members that
 // the program calls are here, reading the mail store of stubs/Outlook/EmlStore.cs (root:
-// environment variable MIDADOR_MAILSTORE, default ~/MailStore). Part 001's _SafeItemClass (a COM
+// environment variable MIDADOR_MAILSTORE, default ~/MailStore). Redemption/_SafeItemClass.cs (a COM
 // class whose extern members only a registered COM server can run) implements _ISafeItem and
 // _SafeItem declared here; the program never creates one.
 using System;
