@@ -119,7 +119,7 @@ namespace Evbedex.GUI
 			}
 
 			// Files of an index already in the target would collide with the ones being moved.
-			if (File.Exists(Path.Combine(path, "midador.efs")) || File.Exists(Path.Combine(path, "primary.il")))
+			if (File.Exists(Path.Combine(path, Constants.EFS_FILENAME)) || File.Exists(Path.Combine(path, "primary.il")))
 			{
 				MessageBox.Show(this, "The folder " + path + " already holds an index.  Choose a different folder.", Text);
 				return;
