@@ -524,10 +524,10 @@ namespace Evbedex.GUI
 
 		public Quips()
 		{
-			string job = System.Windows.Forms.Application.ExecutablePath;
+			string exePath = System.Windows.Forms.Application.ExecutablePath;
 			// Removes the last backslash and the file name that follows it, which leaves the
 			// executable's folder.
-			string pfPath = Regex.Replace(job, @"[\\/][^\\/]+$", "") + "\\pf.txt";
+			string pfPath = Regex.Replace(exePath, @"[\\/][^\\/]+$", "") + "\\pf.txt";
 
 			ReadQuipsFromFile(pfPath);
 		}
@@ -537,11 +537,11 @@ namespace Evbedex.GUI
 			try {reader = new System.IO.StreamReader(filename);}
 			catch {return;}
 
-			string poop = reader.ReadToEnd();
+			string text = reader.ReadToEnd();
 			reader.Close();
 			// Each separator is two newlines, each preceded by one character of any kind, so those
 			// characters are lost at the split.
-			quips = Regex.Split(poop, @".\n.\n", RegexOptions.Multiline);
+			quips = Regex.Split(text, @".\n.\n", RegexOptions.Multiline);
 		}
 		public string randomQuip()
 		{
