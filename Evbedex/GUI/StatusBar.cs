@@ -378,7 +378,7 @@ namespace Evbedex.GUI
 		private void DrawIndexing( StatusBarDrawItemEventArgs sbdevent )
 		{
 			Rectangle barbounds = sbdevent.Bounds;
-			int barHeight, overallCurrent, overallMax;
+			int barHeight;
 
 			// Border for progress bars
 			barHeight = sbdevent.Bounds.Height / 2 - 2;
@@ -389,10 +389,8 @@ namespace Evbedex.GUI
 			barbounds.Y += 1;
 
 			// Overall progress bar (Total)
-			overallMax = batchTotal;
-			overallCurrent = batchProgress;
-			sbdevent.Graphics.FillRectangle( FHBlueBrush, GenBarBounds( overallMax, 
-																		overallCurrent, 
+			sbdevent.Graphics.FillRectangle( FHBlueBrush, GenBarBounds( batchTotal, 
+																		batchProgress, 
 																		barbounds ) );
 			// File progress bar (File)
 			barbounds.Y += barbounds.Height + 3;
@@ -547,13 +545,10 @@ namespace Evbedex.GUI
 		{
 			// A new Random is created on each call.
 			Random r = new Random();
-			string s = "";
 
 			if (quips == null) return "";
 
-			int result = r.Next(quips.Length);
-			s = quips[result];
-			return s;
+			return quips[r.Next(quips.Length)];
 		}
 	}
 }
