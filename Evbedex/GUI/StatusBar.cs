@@ -363,8 +363,8 @@ namespace Evbedex.GUI
 				return result;
 			}
 
-			pct = ((double)current / (double)max) * 100.0;
-			scale = (double)result.Width / 100.0;
+			pct = ((double)current / max) * 100.0;
+			scale = result.Width / 100.0;
 
 			result.Width = (int)( Math.Round( ( pct * scale ) ) );
 			return result;
