@@ -320,7 +320,7 @@ namespace Evbedex.GUI
 			for (Keys k = Keys.D0; k <= Keys.D9; k++)
 			{
 				keys.Add(k);
-				box.Items.Add(((int)(k - Keys.D0)).ToString());
+				box.Items.Add((k - Keys.D0).ToString());
 			}
 			for (Keys k = Keys.F1; k <= Keys.F12; k++)
 			{
