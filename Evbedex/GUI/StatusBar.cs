@@ -363,8 +363,8 @@ namespace Evbedex.GUI
 				return result;
 			}
 
-			pct = ((double)current / (double)max) * 100.0;
-			scale = (double)result.Width / 100.0;
+			pct = ((double)current / max) * 100.0;
+			scale = result.Width / 100.0;
 
 			result.Width = (int)( Math.Round( ( pct * scale ) ) );
 			return result;
@@ -378,7 +378,7 @@ namespace Evbedex.GUI
 		private void DrawIndexing( StatusBarDrawItemEventArgs sbdevent )
 		{
 			Rectangle barbounds = sbdevent.Bounds;
-			int barHeight, overallCurrent, overallMax;
+			int barHeight;
 
 			// Border for progress bars
 			barHeight = sbdevent.Bounds.Height / 2 - 2;
@@ -389,10 +389,8 @@ namespace Evbedex.GUI
 			barbounds.Y += 1;
 
 			// Overall progress bar (Total)
-			overallMax = batchTotal;
-			overallCurrent = batchProgress;
-			sbdevent.Graphics.FillRectangle( FHBlueBrush, GenBarBounds( overallMax, 
-																		overallCurrent, 
+			sbdevent.Graphics.FillRectangle( FHBlueBrush, GenBarBounds( batchTotal, 
+																		batchProgress, 
 																		barbounds ) );
 			// File progress bar (File)
 			barbounds.Y += barbounds.Height + 3;
@@ -524,10 +522,10 @@ namespace Evbedex.GUI
 
 		public Quips()
 		{
-			string job = System.Windows.Forms.Application.ExecutablePath;
+			string exePath = System.Windows.Forms.Application.ExecutablePath;
 			// Removes the last backslash and the file name that follows it, which leaves the
 			// executable's folder.
-			string pfPath = Regex.Replace(job, @"[\\/][^\\/]+$", "") + "\\pf.txt";
+			string pfPath = Regex.Replace(exePath, @"[\\/][^\\/]+$", "") + "\\pf.txt";
 
 			ReadQuipsFromFile(pfPath);
 		}
@@ -537,23 +535,20 @@ namespace Evbedex.GUI
 			try {reader = new System.IO.StreamReader(filename);}
 			catch {return;}
 
-			string poop = reader.ReadToEnd();
+			string text = reader.ReadToEnd();
 			reader.Close();
 			// Each separator is two newlines, each preceded by one character of any kind, so those
 			// characters are lost at the split.
-			quips = Regex.Split(poop, @".\n.\n", RegexOptions.Multiline);
+			quips = Regex.Split(text, @".\n.\n", RegexOptions.Multiline);
 		}
 		public string randomQuip()
 		{
 			// A new Random is created on each call.
 			Random r = new Random();
-			string s = "";
 
 			if (quips == null) return "";
 
-			int result = r.Next(quips.Length);
-			s = quips[result];
-			return s;
+			return quips[r.Next(quips.Length)];
 		}
 	}
 }
