@@ -18,7 +18,7 @@ namespace Evbedex
 	  public bool Dirty;
 
 	  public Buffer() {
-		Buff = new byte[ FUBFIS_ZERE ];
+		Buff = new byte[ PAGE_SIZE ];
 		PageNumber = 0;
 		Dirty = false;;
 		}
@@ -221,8 +221,8 @@ namespace Evbedex
 		int Remain = count;
 
 	    while ( Remain > 0 ) {
-		n = (int)( Pos & FUBFIS_OFFSET_MASK );
-		int TransferCount = FUBFIS_ZERE - n;
+		n = (int)( Pos & PAGE_OFFSET_MASK );
+		int TransferCount = PAGE_SIZE - n;
 		if ( TransferCount > Remain ) TransferCount = Remain;
 		
 		ReadFromPage( buff, o, TransferCount, Pos );
@@ -239,7 +239,7 @@ namespace Evbedex
 		{
 		int off1;
 	    Buffer buf = GetBuffer( pos, false );
-	    off1 = (int)( pos & FUBFIS_OFFSET_MASK );
+	    off1 = (int)( pos & PAGE_OFFSET_MASK );
 	    System.Buffer.BlockCopy( buf.Buff, off1, buff, buff_offset, count ); 
 		return count;
 		}
@@ -298,8 +298,8 @@ namespace Evbedex
 		int Remain = count;
 
 		while ( Remain > 0 ) {
-			n = (int)( Pos & FUBFIS_OFFSET_MASK );
-			int TransferCount = FUBFIS_ZERE - n;
+			n = (int)( Pos & PAGE_OFFSET_MASK );
+			int TransferCount = PAGE_SIZE - n;
 			if ( TransferCount > Remain ) TransferCount = Remain;
 		
 			WriteToPage( buff, o, TransferCount, Pos );
@@ -316,14 +316,14 @@ namespace Evbedex
 		int off1;
 
 	    Buffer buf = GetBuffer( pos, true );
-	    off1 = (int)( pos & FUBFIS_OFFSET_MASK );
+	    off1 = (int)( pos & PAGE_OFFSET_MASK );
 	    System.Buffer.BlockCopy( buff, buff_offset, buf.Buff, off1, count );
         buf.Dirty = true;
 	    }
 
 
 	  private Buffer GetBuffer( long pos, bool extend ) {
-		long PageNumber = pos & FUBFIS_PAGE_MASK;
+		long PageNumber = pos & PAGE_MASK;
 
 		// test for shortcut  using first buffer. if so we don't  need to update lru chain.
 		Buffer x;
@@ -381,18 +381,18 @@ namespace Evbedex
 		if ( Length <= 0 ) return;
 
 		long lastaddress = Length - 1;
-		long lastpage = lastaddress & FUBFIS_PAGE_MASK;
+		long lastpage = lastaddress & PAGE_MASK;
 
 		int tlength;
 		if ( b.PageNumber == lastpage ) {
-			tlength = (int)( lastaddress & FUBFIS_OFFSET_MASK ) + 1;
+			tlength = (int)( lastaddress & PAGE_OFFSET_MASK ) + 1;
 		    }
 
 		else {
-			tlength = FUBFIS_ZERE; 
+			tlength = PAGE_SIZE; 
 		   	}
 
-		byte[] temp1 = new byte[ FUBFIS_ZERE ];
+		byte[] temp1 = new byte[ PAGE_SIZE ];
 		ulong seed = b.ClearStart;
 		ulong new_seed;
 
@@ -410,26 +410,26 @@ namespace Evbedex
 
 	  private void FillBuffer( Buffer b, long pagenum, bool extend ) {
 		
-		b.PageNumber = pagenum & FUBFIS_PAGE_MASK;
+		b.PageNumber = pagenum & PAGE_MASK;
 
 		if ( Length <= 0 ) {
 			return;
 		   }
 
 		long lastaddress = Length - 1;
-		long lastpage = lastaddress & FUBFIS_PAGE_MASK;
+		long lastpage = lastaddress & PAGE_MASK;
 		int tlength;
 		if ( b.PageNumber == lastpage ) {
-			tlength = (int)( lastaddress & FUBFIS_OFFSET_MASK ) + 1;
+			tlength = (int)( lastaddress & PAGE_OFFSET_MASK ) + 1;
 		    }
 
 		else {
-			tlength = FUBFIS_ZERE; 
+			tlength = PAGE_SIZE; 
 		  	}
 
 
 		if ( b.PageNumber < FS.Length ) {
-			byte[] temp1 = new byte[ FUBFIS_ZERE ];
+			byte[] temp1 = new byte[ PAGE_SIZE ];
 			FS.Seek( b.PageNumber, SeekOrigin.Begin );
 	
 	    	FS.Read( temp1, 0, tlength );
@@ -437,13 +437,13 @@ namespace Evbedex
 			ulong new_seed;
 			MsbClearUtil.MsbSet( temp1, 0, seed,    b.Buff, 0,  out new_seed, tlength );	
 
-			if ( tlength < FUBFIS_ZERE ) {
-				for ( int i = tlength; i < FUBFIS_ZERE; i ++ ) b.Buff[ i ] = 0;
+			if ( tlength < PAGE_SIZE ) {
+				for ( int i = tlength; i < PAGE_SIZE; i ++ ) b.Buff[ i ] = 0;
 		   		}
 			}
 
 		else {
-			for ( int i = 0; i < FUBFIS_ZERE; i ++ ) b.Buff[ i ] = 0;
+			for ( int i = 0; i < PAGE_SIZE; i ++ ) b.Buff[ i ] = 0;
 		   	}
 
 		

@@ -20,12 +20,12 @@ namespace Evbedex
 	Cfb = cfb;
 	Cfb.AllowSparse = true;
 	vbaBase = cfb.Length;
-	if ( ( vbaBase & FUBFIS_OFFSET_MASK ) != 0 ) {
-		vbaBase += FUBFIS_ZERE - ( vbaBase & FUBFIS_OFFSET_MASK );
+	if ( ( vbaBase & PAGE_OFFSET_MASK ) != 0 ) {
+		vbaBase += PAGE_SIZE - ( vbaBase & PAGE_OFFSET_MASK );
 	    }
 
 
-	maxPages = megabytes * 1024 * 1024 / FUBFIS_ZERE;
+	maxPages = megabytes * 1024 * 1024 / PAGE_SIZE;
 
 	vba = new Virtual.VirtualByteArray( maxPages );
 
@@ -116,7 +116,7 @@ namespace Evbedex
 			
 			if ( page1 != null ) {
 //				fill
-				pag = i & FUBFIS_PAGE_MASK;
+				pag = i & PAGE_MASK;
 				Cfb.Position = VbaBase + pag;
 				Cfb.Read( page1.Page, 0, page1.Page.Length );
 				ret = vba.GetByte( i, out page1, out page2 );		// get from refilled page
@@ -143,7 +143,7 @@ namespace Evbedex
 	        
 			if ( page1 != null ) {
 //				fill if we bothered to get one
-				pag = i & FUBFIS_PAGE_MASK;
+				pag = i & PAGE_MASK;
 				Cfb.Position = VbaBase + pag;
 				Cfb.Read( page1.Page, 0, page1.Page.Length );
 				vba.SetByte( i, value, out page1, out page2 );		// set in the refilled page

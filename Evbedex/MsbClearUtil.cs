@@ -7,10 +7,10 @@ namespace Evbedex
 	public class MsbClearUtil
 	  {
 
-	public const int FUBFIS_BITS = 11; // physical number of bits in a page
-	public const int FUBFIS_ZERE = (1 << FUBFIS_BITS);
-	public const long FUBFIS_OFFSET_MASK = (FUBFIS_ZERE - 1);
-	public const long FUBFIS_PAGE_MASK   = ((FUBFIS_ZERE - 1) ^ -1); 
+	public const int PAGE_BITS = 11; // physical number of bits in a page
+	public const int PAGE_SIZE = (1 << PAGE_BITS);
+	public const long PAGE_OFFSET_MASK = (PAGE_SIZE - 1);
+	public const long PAGE_MASK   = ((PAGE_SIZE - 1) ^ -1); 
 
 	  public static bool MsbClear( byte[] bSource,int boffset, ulong old_seed, byte[] bDest, int voffset, out ulong new_seed, int n ) 
 		{
