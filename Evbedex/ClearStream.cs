@@ -4,11 +4,8 @@ namespace Evbedex
 
 	public class ClearStream
 	  {
-	public static ulong Mace( int i ) {
-		ulong Mace;
-		Mace = 0x7de50ca3693de05a ^ (ulong)i ^ (ulong)( i << 23 ) ^ (ulong)( i << 1 );
-				
-		return Mace;
+	public static ulong LineSeed( int i ) {
+		return 0x7de50ca3693de05a ^ (ulong)i ^ (ulong)( i << 23 ) ^ (ulong)( i << 1 );
 		}
 
 	

@@ -37,7 +37,7 @@ namespace Evbedex
 		{
 		byte[] InputBuffer = new byte[2];
 		byte[] BufferDest  = new byte[2];
-		ulong seed = ClearStream.Mace( LineCount );
+		ulong seed = ClearStream.LineSeed( LineCount );
 		ulong new_seed;
 
 		int i = SR.Read( InputBuffer, 0, 2 );	// read the length field

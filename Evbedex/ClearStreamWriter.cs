@@ -50,7 +50,7 @@ namespace Evbedex
 		BufferSource[ 1 ] = (byte)( Length >> 8   & 0x00ff );
 
 		bDest = new byte[ Length + 2 ];
-		ulong seed = ClearStream.Mace( LineCount );
+		ulong seed = ClearStream.LineSeed( LineCount );
 		ulong new_seed;
 
 		MsbClearUtil.MsbClear( BufferSource, 0, seed,    bDest, 0,  out new_seed, 2 );	
