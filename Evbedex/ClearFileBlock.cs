@@ -179,7 +179,7 @@ namespace Evbedex
 		return x[0];
 		}
 
-	  public int ReadByte( out long i ) {
+	  public int ReadLong( out long i ) {
 		i = 0;
 
 		if ( Position >= Length - 7 )  return -1;

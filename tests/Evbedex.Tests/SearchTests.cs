@@ -585,7 +585,7 @@ namespace Evbedex.Tests
 			Assert.Equal(2060, file.Length);
 			file.Position = 2044;
 			long l;
-			file.ReadByte(out l);
+			file.ReadLong(out l);
 			Assert.Equal(0x1122334455667788, l);
 			byte[] b = new byte[8];
 			file.Read(b, 0, 8);
