@@ -58,7 +58,7 @@ namespace Evbedex
 
 		page_number = vba.AllocatedPages;
 
-		tot_count = page_number / (long)100;
+		tot_count = page_number / 100;
 		batch_count = 0;
 		batch_num = 0;
 

@@ -44,7 +44,7 @@ namespace Evbedex
 		if ( i == 0 ) return null;
 		
 		MsbClearUtil.MsbSet( InputBuffer, 0, seed, BufferDest, 0, out new_seed, 2 );	
-		int Length = (int)( BufferDest[1] << 8 ) + (int)( BufferDest[0] );
+		int Length = ( BufferDest[1] << 8 ) + BufferDest[0];
 
 		byte[] bSource = new byte[ Length ];
 		SR.Read( bSource, 0, Length );

@@ -50,7 +50,7 @@ namespace Evbedex
 			{
 				// The byte is widened before shifting so the top byte sets the sign bit as
 				// expected.
-				retval |= ((int)((byte)(Value[3 - i + Offset]))) << (i << 3);
+				retval |= ((int)Value[3 - i + Offset]) << (i << 3);
 			}
 
 			return retval;

@@ -21,7 +21,7 @@ namespace Evbedex
         ulong NewByte;
 
 		for ( int i = 0; i < bSource.Length; i++ ) {
-			NewByte = ( old_seed & (ulong)0xff ) ^ bSource[ boffset + i ];
+			NewByte = ( old_seed & 0xff ) ^ bSource[ boffset + i ];
 			old_seed >>= 8;
 			old_seed |= NewByte << 36;
 			bDest[ voffset + i ] = (byte)NewByte;

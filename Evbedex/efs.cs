@@ -389,8 +389,8 @@ namespace Evbedex
 					{
 						// File numbers split into table number (high bits) and slot (low 13 bits),
 						// since TABLE_SIZE is 8192. Example: file 8200 is table 1, slot 8.
-						int fileTable = (int)nextfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						// remove a chunk of space for each table between these two files.
 						// this allows a correct final fd in a table to be moved and compressed
 						for (int i = (curTable + 1); i <= fileTable; i++)
@@ -425,7 +425,7 @@ namespace Evbedex
                     
 					if (fd.Number == firstFile)
 					{
-						firstFile = (int)fd.NextFile;
+						firstFile = fd.NextFile;
 						WriteHeader();
 					}//end if
 
@@ -491,8 +491,8 @@ namespace Evbedex
 				{
 					if(nextfd != null) // if there's another file after this table
 					{
-						int fileTable = (int)nextfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						for (int i = (curTable + 1); i <= fileTable; i++)
 						{
 							// Tables that sat between this file and the next in chain order are
@@ -503,7 +503,7 @@ namespace Evbedex
 					}
 					else // this was the last table in the file
 					{
-						MoveTable((int)fd.Number >> 13, movepoint);
+						MoveTable(fd.Number >> 13, movepoint);
 						movepoint += TABLE_SIZE * FILE_DESCRIPTOR_SIZE;
 					}//end else
 					if (nextfd != null)
@@ -845,8 +845,8 @@ namespace Evbedex
 					// add an extra tableSize out of possible hidden tables
 					if (fd.NextIsTable == true) // if the last file was second-to-last in a table
 					{
-						int fileTable = (int)lastfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = lastfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						for (int i = (curTable + 1); i <= fileTable; i++)
 						{
 							hole -= (long)TABLE_SIZE * (long)FILE_DESCRIPTOR_SIZE;
@@ -949,7 +949,7 @@ namespace Evbedex
 			// store write offset, to be updated
 			this.movingFile = true;
 
-			this.movingSourceFile = (int)sourceFile.Number;
+			this.movingSourceFile = sourceFile.Number;
 			this.movingNewLocation = newLocation;
 			this.movingCopyOffset = 0;
 			this.WriteHeader();
@@ -1023,7 +1023,7 @@ namespace Evbedex
 			// set move flags, etc.
 			this.movingTable = true;
 			this.movingCopyOffset = 0;
-			this.movingTableNumber = (int)tableNumber;
+			this.movingTableNumber = tableNumber;
 			this.movingNewLocation = newTableLocation;
 			this.WriteHeader();
 
