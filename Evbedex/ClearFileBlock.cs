@@ -25,9 +25,7 @@ namespace Evbedex
 
 	  public ulong ClearStart {
 	    get {
-			
-			long key = PageNumber ^ 0x7c7f35d8adf403e6;
-			return (ulong) key;
+			return (ulong)( PageNumber ^ 0x7c7f35d8adf403e6 );
 			}
 	    }
 

@@ -21,8 +21,7 @@ namespace Evbedex
 		public ArrayList MemberSet
 		{
 			get {
-                ArrayList memberset = (ArrayList)memberSet.Clone();
-				return (memberset);
+				return (ArrayList)memberSet.Clone();
 			}
 		}
 

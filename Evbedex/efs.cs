@@ -1242,9 +1242,7 @@ namespace Evbedex
 				throw new IOException("Can't write to file since EFS is compressing.");
 
 			byte[] buff = PdfTools.StandardFonts.GetBytes(s);
-			int written = this.Write(FileNumber, Location, Offset, ref FileSize, buff, 0, buff.Length, FileDescriptorLocation, efd, true, true);
-
-			return written;
+			return this.Write(FileNumber, Location, Offset, ref FileSize, buff, 0, buff.Length, FileDescriptorLocation, efd, true, true);
 		}//end Write
 
 		private int GetLastFile()
@@ -1266,7 +1264,6 @@ namespace Evbedex
 		private bool ReadHeader()
 		{
 			byte[] buff = new byte[EFS_HEADER_SIZE];
-			bool Succ = true;
 
 			// READ
 			lock(this.fs)
@@ -1317,7 +1314,7 @@ namespace Evbedex
 				this.lastFile = GetLastFile();
 				this.opened = false;
 			}//end if
-			return Succ;
+			return true;
 		}//end ReadHeader
         
 		private bool RecoverMoveFile()
