@@ -167,13 +167,13 @@ namespace Evbedex
 			get
 			{
 				// Four bits give at most 15 × 256 = 3840 bytes of fork.
-				return ((Flags & 0x3C) >> 2) * 256;
+				return ((Flags & 0x3C) >> 2) * Efs.RESOURCE_BLOCK_SIZE;
 			}
 			set
 			{
 				// Rounds up: 1..256 gives 1 unit, 257 gives 2. Values above 3840 overflow into
 				// other flag bits.
-				flags = (Flags & ~0x3C) | (((value + 256 - 1) / 256) << 2);
+				flags = (Flags & ~0x3C) | (((value + Efs.RESOURCE_BLOCK_SIZE - 1) / Efs.RESOURCE_BLOCK_SIZE) << 2);
 			}
 		}
 
@@ -220,9 +220,9 @@ namespace Evbedex
 			get
 			{
 				// Counts 4 KiB blocks, rounding up: 4097 bytes gives 2.
-				long retval = length/(4 * 1024);
+				long retval = length/Efs.STORAGE_BLOCK;
 
-				if((length % (4 * 1024)) != 0)
+				if((length % Efs.STORAGE_BLOCK) != 0)
 					return retval + 1;
 				else
 					return retval;

@@ -19,7 +19,7 @@ namespace Evbedex
 
 		public byte[] GetBytes()
 		{
-			byte[] bytes = new byte[8];
+			byte[] bytes = new byte[Efs.TABLE_ENTRY_SIZE];
 
 			EfsUtil.LTBA(pointer, bytes, 0);
 
@@ -28,7 +28,7 @@ namespace Evbedex
 
 		public static byte[] GetRandBytes()
 		{
-			byte[] bytes = new byte[8];
+			byte[] bytes = new byte[Efs.TABLE_ENTRY_SIZE];
 
 			// RNL is always non-positive, so filler entries read back as not Valid.
 			EfsUtil.LTBA(EfsUtil.RNL(), bytes, 0);

@@ -358,7 +358,7 @@ namespace Evbedex
                 }
 
                 // write out the info tag pair
-                byte[] pcBody1  = new byte[3840];
+                byte[] pcBody1  = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
                 string sInfo    =  s_InfoE.ToString();
                 // The info text is encoded starting at offset 2, leaving the first two bytes for a
                 // little-endian length prefix; the prefix is a 16-bit value, so lengths up to
@@ -692,7 +692,7 @@ namespace Evbedex
                         {
                             s_InfoE.iIndexAttempts  = 3;
                             
-                            byte[] pcBody1          = new byte[3840];
+                            byte[] pcBody1          = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
                             string sInfo            = s_InfoE.ToString();
                             int length              = PdfTools.StandardFonts.GetBytes (sInfo, 0, sInfo.Length, pcBody1, 2);
                             pcBody1[0]              = (byte) (length & 0xff);
