@@ -234,7 +234,7 @@ namespace Evbedex
         private bool convert_txt_to_txt2(InfoEntry info, FileInfo txt, EfsStreamWriter swTxt2, bool utf8)
         {
             // The out value is discarded and truncation is disabled for this overload.
-            return convert_txt_to_txt2(info, txt, swTxt2, utf8, false, out bool encoding);
+            return convert_txt_to_txt2(info, txt, swTxt2, utf8, false, out bool truncated);
         }
 
         private bool convert_txt_to_txt2(InfoEntry info, FileInfo txt, EfsStreamWriter swTxt2, bool utf8, out bool truncated)

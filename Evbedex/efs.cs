@@ -825,12 +825,12 @@ namespace Evbedex
 			buff = null;
             
 			EfsFileDescriptor fd = null;
-			EfsFileDescriptor lastfd = null;
+			EfsFileDescriptor nextfd = null;
 			fd = this.Lookup(firstFile, out tableFdLocation);
             
 			while (fd != null)
 			{
-				lastfd = this.Lookup(fd.NextFile, out tableFdLocation);
+				nextfd = this.Lookup(fd.NextFile, out tableFdLocation);
 
 				if (fd.Deleted)
 				{
@@ -839,13 +839,13 @@ namespace Evbedex
 
 				// Uses the same gap and table-skip arithmetic as Compress, so this total matches
 				// what Compress would trim.
-				if (lastfd != null)
+				if (nextfd != null)
 				{
-					hole = lastfd.Position - (fd.AllocatedSize + fd.Position);
+					hole = nextfd.Position - (fd.AllocatedSize + fd.Position);
 					// add an extra tableSize out of possible hidden tables
 					if (fd.NextIsTable == true) // if the last file was second-to-last in a table
 					{
-						int fileTable = lastfd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
 						int curTable = fd.Number >> 13; // 8192
 						for (int i = (curTable + 1); i <= fileTable; i++)
 						{
@@ -856,14 +856,14 @@ namespace Evbedex
 					if (hole > 0)
 						space += hole;
 				}//end if
-				else // lastfd is null, then the file is the last file;
+				else // nextfd is null, then the file is the last file;
 				{
 					hole = this.fs.Length - (fd.Position + fd.AllocatedSize);
 					if (hole > 0)
 						space += hole;
 				}//end if
                 
-				fd = lastfd;
+				fd = nextfd;
 			}//end while
 			return space;
 		}//end GetWastedSpace
