@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Evbedex {
 	/// <summary>
-	/// Summary description for WordPerfectFilter.
+	/// Writes the text of a WordPerfect document to a UTF-8 text file for the indexer.
 	/// </summary>
 	public class WordPerfectFilter {
 		private int buffPos;
