@@ -37,14 +37,14 @@ namespace Evbedex
 		{
 		byte[] InputBuffer = new byte[2];
 		byte[] BufferDest  = new byte[2];
-		ulong seed = ClearStream.Mace( LineCount );
+		ulong seed = ClearStream.LineSeed( LineCount );
 		ulong new_seed;
 
 		int i = SR.Read( InputBuffer, 0, 2 );	// read the length field
 		if ( i == 0 ) return null;
 		
 		MsbClearUtil.MsbSet( InputBuffer, 0, seed, BufferDest, 0, out new_seed, 2 );	
-		int Length = (int)( BufferDest[1] << 8 ) + (int)( BufferDest[0] );
+		int Length = ( BufferDest[1] << 8 ) + BufferDest[0];
 
 		byte[] bSource = new byte[ Length ];
 		SR.Read( bSource, 0, Length );

@@ -389,8 +389,8 @@ namespace Evbedex
 					{
 						// File numbers split into table number (high bits) and slot (low 13 bits),
 						// since TABLE_SIZE is 8192. Example: file 8200 is table 1, slot 8.
-						int fileTable = (int)nextfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						// remove a chunk of space for each table between these two files.
 						// this allows a correct final fd in a table to be moved and compressed
 						for (int i = (curTable + 1); i <= fileTable; i++)
@@ -425,7 +425,7 @@ namespace Evbedex
                     
 					if (fd.Number == firstFile)
 					{
-						firstFile = (int)fd.NextFile;
+						firstFile = fd.NextFile;
 						WriteHeader();
 					}//end if
 
@@ -491,8 +491,8 @@ namespace Evbedex
 				{
 					if(nextfd != null) // if there's another file after this table
 					{
-						int fileTable = (int)nextfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						for (int i = (curTable + 1); i <= fileTable; i++)
 						{
 							// Tables that sat between this file and the next in chain order are
@@ -503,7 +503,7 @@ namespace Evbedex
 					}
 					else // this was the last table in the file
 					{
-						MoveTable((int)fd.Number >> 13, movepoint);
+						MoveTable(fd.Number >> 13, movepoint);
 						movepoint += TABLE_SIZE * FILE_DESCRIPTOR_SIZE;
 					}//end else
 					if (nextfd != null)
@@ -825,12 +825,12 @@ namespace Evbedex
 			buff = null;
             
 			EfsFileDescriptor fd = null;
-			EfsFileDescriptor lastfd = null;
+			EfsFileDescriptor nextfd = null;
 			fd = this.Lookup(firstFile, out tableFdLocation);
             
 			while (fd != null)
 			{
-				lastfd = this.Lookup(fd.NextFile, out tableFdLocation);
+				nextfd = this.Lookup(fd.NextFile, out tableFdLocation);
 
 				if (fd.Deleted)
 				{
@@ -839,14 +839,14 @@ namespace Evbedex
 
 				// Uses the same gap and table-skip arithmetic as Compress, so this total matches
 				// what Compress would trim.
-				if (lastfd != null)
+				if (nextfd != null)
 				{
-					hole = lastfd.Position - (fd.AllocatedSize + fd.Position);
+					hole = nextfd.Position - (fd.AllocatedSize + fd.Position);
 					// add an extra tableSize out of possible hidden tables
 					if (fd.NextIsTable == true) // if the last file was second-to-last in a table
 					{
-						int fileTable = (int)lastfd.Number >> 13; // 8192
-						int curTable = (int)fd.Number >> 13; // 8192
+						int fileTable = nextfd.Number >> 13; // 8192
+						int curTable = fd.Number >> 13; // 8192
 						for (int i = (curTable + 1); i <= fileTable; i++)
 						{
 							hole -= (long)TABLE_SIZE * (long)FILE_DESCRIPTOR_SIZE;
@@ -856,14 +856,14 @@ namespace Evbedex
 					if (hole > 0)
 						space += hole;
 				}//end if
-				else // lastfd is null, then the file is the last file;
+				else // nextfd is null, then the file is the last file;
 				{
 					hole = this.fs.Length - (fd.Position + fd.AllocatedSize);
 					if (hole > 0)
 						space += hole;
 				}//end if
                 
-				fd = lastfd;
+				fd = nextfd;
 			}//end while
 			return space;
 		}//end GetWastedSpace
@@ -949,7 +949,7 @@ namespace Evbedex
 			// store write offset, to be updated
 			this.movingFile = true;
 
-			this.movingSourceFile = (int)sourceFile.Number;
+			this.movingSourceFile = sourceFile.Number;
 			this.movingNewLocation = newLocation;
 			this.movingCopyOffset = 0;
 			this.WriteHeader();
@@ -1023,7 +1023,7 @@ namespace Evbedex
 			// set move flags, etc.
 			this.movingTable = true;
 			this.movingCopyOffset = 0;
-			this.movingTableNumber = (int)tableNumber;
+			this.movingTableNumber = tableNumber;
 			this.movingNewLocation = newTableLocation;
 			this.WriteHeader();
 
@@ -1242,9 +1242,7 @@ namespace Evbedex
 				throw new IOException("Can't write to file since EFS is compressing.");
 
 			byte[] buff = PdfTools.StandardFonts.GetBytes(s);
-			int written = this.Write(FileNumber, Location, Offset, ref FileSize, buff, 0, buff.Length, FileDescriptorLocation, efd, true, true);
-
-			return written;
+			return this.Write(FileNumber, Location, Offset, ref FileSize, buff, 0, buff.Length, FileDescriptorLocation, efd, true, true);
 		}//end Write
 
 		private int GetLastFile()
@@ -1266,7 +1264,6 @@ namespace Evbedex
 		private bool ReadHeader()
 		{
 			byte[] buff = new byte[EFS_HEADER_SIZE];
-			bool Succ = true;
 
 			// READ
 			lock(this.fs)
@@ -1317,7 +1314,7 @@ namespace Evbedex
 				this.lastFile = GetLastFile();
 				this.opened = false;
 			}//end if
-			return Succ;
+			return true;
 		}//end ReadHeader
         
 		private bool RecoverMoveFile()
