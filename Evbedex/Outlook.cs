@@ -449,14 +449,14 @@ namespace Evbedex
             }
             else if (MCTypes[1] == "Contact")
             {
-                outf.WriteLine(Evbedex.Filter.makeTag("Name", msgItem.get_Fields(0x3A06001E) + " " + msgItem.get_Fields(0x3A11001E)));
-                outf.WriteLine(Evbedex.Filter.makeTag("Email", msgItem.get_Fields(0x3003001E).ToString()));
-                outf.WriteLine(Evbedex.Filter.makeTag("Company", msgItem.get_Fields(0x3A16001E).ToString()));
+                outf.WriteLine(Evbedex.Filter.makeTag("Name", msgItem.get_Fields(MAPIProperties.PR_GIVEN_NAME) + " " + msgItem.get_Fields(MAPIProperties.PR_SURNAME)));
+                outf.WriteLine(Evbedex.Filter.makeTag("Email", msgItem.get_Fields(MAPIProperties.PR_EMAIL_ADDRESS).ToString()));
+                outf.WriteLine(Evbedex.Filter.makeTag("Company", msgItem.get_Fields(MAPIProperties.PR_COMPANY_NAME).ToString()));
                 outf.WriteLine(Evbedex.Filter.makeTag("HomeAddress", msgItem.get_Fields(unchecked((int)0x802B001E)).ToString()));
                 outf.WriteLine(Evbedex.Filter.makeTag("BusinessAddress", msgItem.get_Fields(unchecked((int)0x802C001E)).ToString()));
                 outf.WriteLine("[{%_item}contact{%}] ");
-                title = ":[Outlook Contact]" + msgItem.get_Fields(0x3A06001E).ToString() + " " + msgItem.get_Fields(0x3A11001E).ToString() + ", " + msgItem.get_Fields(0x3A16001E).ToString() + " " + msgItem.get_Fields(0x3003001E).ToString() + " Primary phone:" + msgItem.get_Fields(0x3A1A001E).ToString();
-                subtitle = "Primary phone:" + msgItem.get_Fields(0x3A1A001E).ToString();
+                title = ":[Outlook Contact]" + msgItem.get_Fields(MAPIProperties.PR_GIVEN_NAME).ToString() + " " + msgItem.get_Fields(MAPIProperties.PR_SURNAME).ToString() + ", " + msgItem.get_Fields(MAPIProperties.PR_COMPANY_NAME).ToString() + " " + msgItem.get_Fields(MAPIProperties.PR_EMAIL_ADDRESS).ToString() + " Primary phone:" + msgItem.get_Fields(MAPIProperties.PR_PRIMARY_TELEPHONE_NUMBER).ToString();
+                subtitle = "Primary phone:" + msgItem.get_Fields(MAPIProperties.PR_PRIMARY_TELEPHONE_NUMBER).ToString();
             }
             else if (MCTypes[1] == "StickyNote")
             {
@@ -726,13 +726,13 @@ namespace Evbedex
         
         private int[] Columns = new int[7]
 		{
-			/* Folder Entry ID */   	268370178
-		   ,/* Folder Store ID */  		268108034
-		   ,/* Display Name */ 			805371934	  
-		   ,/* Container Class */ 		907214878
-		   ,/* Content Count */			906100739
-		   ,/* Subfolders */  			906625035
-		   ,							1718616322
+			MAPIProperties.PR_ENTRYID
+		   ,MAPIProperties.PR_STORE_ENTRYID
+		   ,MAPIProperties.PR_DISPLAY_NAME
+		   ,MAPIProperties.PR_CONTAINER_CLASS
+		   ,MAPIProperties.PR_CONTENT_COUNT
+		   ,MAPIProperties.PR_SUBFOLDERS
+		   ,MAPIProperties.PR_LONGTERM_ENTRYID_FROM_TABLE
 		};
        
         private object MAPITableRows;

@@ -143,8 +143,8 @@ namespace Evbedex
 
 			// The row getters below read these columns by position, so changing the order or count
 			// here means updating every GetValue index.
-			Object columns = new int[] { 268370178, 268108034, 3604510, 235405315,
-			                             236650507, 805765184, 1703966};
+			Object columns = new int[] { MAPIProperties.PR_ENTRYID, MAPIProperties.PR_STORE_ENTRYID, MAPIProperties.PR_SUBJECT, MAPIProperties.PR_MESSAGE_SIZE,
+			                             MAPIProperties.PR_HASATTACH, MAPIProperties.PR_CREATION_TIME, MAPIProperties.PR_MESSAGE_CLASS};
 
 			mapiTable.Columns = columns;
 
