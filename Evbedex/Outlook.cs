@@ -161,7 +161,7 @@ namespace Evbedex
 				    folderIndex.Push(currentFolderIndex);
 					currentFolderIndex = 0;
 				    currentFolderList = nextFolderList;
-				    foundFolder = (Outlook.MAPIFolder)nextFolderList[1];
+				    foundFolder = nextFolderList[1];
 					level++;
 				}
 				else 
@@ -316,7 +316,7 @@ namespace Evbedex
                 tempID = ID.Split(':');
                 entryID = tempID[0];
                 storeID = tempID[1];
-                msgItem = (MessageItem)Utils.GetItemFromID(entryID, storeID);
+                msgItem = Utils.GetItemFromID(entryID, storeID);
                 atts = msgItem.Attachments;
             }
 			
@@ -348,7 +348,7 @@ namespace Evbedex
 
             try
             {
-                msgItem = (MessageItem)Utils.GetItemFromID(storeID, entryID);
+                msgItem = Utils.GetItemFromID(storeID, entryID);
             }
 			
 			catch(Exception ex)
@@ -360,7 +360,7 @@ namespace Evbedex
             msgAttach = msgItem.Attachments[attach];
             
             string fileName = Constants.sIndexData + "\\temp\\";
-            string baseFileName = Path.GetFileName(((Redemption.Attachment)msgAttach).FileName);
+            string baseFileName = Path.GetFileName(msgAttach.FileName);
             string attachFileName = baseFileName;
             int index = baseFileName.LastIndexOf(".");
             if (index < 0)
@@ -380,7 +380,7 @@ namespace Evbedex
                 Log.Exception("Attachment file name does not resolve inside the temp folder: " + attachFileName);
                 return "";
             }
-            ((Redemption.Attachment)msgAttach).SaveAsFile(fileName + attachFileName);
+            msgAttach.SaveAsFile(fileName + attachFileName);
             System.IO.FileInfo fileInfo = new FileInfo(fileName + attachFileName);
             fileInfo.Attributes = fileInfo.Attributes | System.IO.FileAttributes.ReadOnly;
             
@@ -418,7 +418,7 @@ namespace Evbedex
 
             try
             {
-                msgItem = (Redemption.MessageItem) Utils.GetItemFromID(entryID, storeID);
+                msgItem = Utils.GetItemFromID(entryID, storeID);
             }
             catch 
             {
