@@ -580,8 +580,7 @@ namespace Evbedex
 
         private void treefolders(OutlookFolders folders, int level, TreeNodeCollection ftree)
         {
-            int f = folders.Count;
-            if (f == 0)
+            if (folders.Count == 0)
             {
                 return;
             }
@@ -642,9 +641,7 @@ namespace Evbedex
             int index = -1;
             foreach (FHMailFolder f in includeFolders)
             {
-                OutlookFolder o = (OutlookFolder)n.Tag;
-                string s = o.EntryID;
-                if (s == f.otheruid)
+                if (((OutlookFolder)n.Tag).EntryID == f.otheruid)
                 {
                     incFolders.Add(n);
                     index = includeFolders.IndexOf(f);

@@ -68,13 +68,11 @@ namespace Evbedex
         private string getPST()
         {
             byte[] store = new byte[500];
-            string result = "";
             for (int i = 57; i < StoreIDBytes_.Length; i++)
             {
                 store.SetValue((byte)StoreIDBytes_.GetValue(i), i - 57);
             }
-            result = System.Text.Encoding.ASCII.GetString(store);
-            return result;
+            return System.Text.Encoding.ASCII.GetString(store);
         }
 
 		/// <summary>
@@ -292,8 +290,7 @@ namespace Evbedex
 
 		public Attachments GetAttachments()
 		{
-			Attachments attachments = GetItem().Attachments;
-			return attachments;
+			return GetItem().Attachments;
 		}
 
 		public DateTime ItemCreationTime

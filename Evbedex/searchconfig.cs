@@ -44,8 +44,7 @@ namespace Evbedex
 		/// </summary>
 		public SearchConfig()
 		{
-			string job = System.Windows.Forms.Application.ExecutablePath;
-			configPath = Regex.Replace(job, @"[\\/][^\\/]+$", "") + "\\config";
+			configPath = Regex.Replace(System.Windows.Forms.Application.ExecutablePath, @"[\\/][^\\/]+$", "") + "\\config";
 
 			synonymWords = new Hashtable();
 			phraseWords = new Hashtable();
