@@ -152,7 +152,7 @@ namespace Evbedex
 			// defaults for general
 			prefs.searchFileNameEnabled = false;													// don't start with this option on
 			prefs.searchFolderNameEnabled = false;													// don't start with this option on
-			prefs.logging = 0;																		// no logging by default
+			prefs.logging = NormalLogging;															// normal logging by default
 
 			// defaults for index filter prefs
 			prefs.iFilterFirstOn = false;															// if the file has to pass the iFilter test (if one exists) before being searched with the text filter.
