@@ -15,8 +15,6 @@ using MSOutN =    Microsoft.Office.Interop.Outlook;
 
 
 using Redemption;
-using Evbedex;
-using Evbedex.GUI;
 namespace Evbedex
 {
 	//**********************************************
