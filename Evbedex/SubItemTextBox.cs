@@ -1,4 +1,0 @@
-using System.Windows.Forms;
-
-namespace Evbedex {
-}
