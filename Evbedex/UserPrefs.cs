@@ -1,6 +1,6 @@
 /*=================================
  *
- * Class for stuff
+ * Settings files, read and written with XmlSerializer
  *
  *=================================*/
 
