@@ -161,7 +161,7 @@ namespace Evbedex
 				    folderIndex.Push(currentFolderIndex);
 					currentFolderIndex = 0;
 				    currentFolderList = nextFolderList;
-				    foundFolder = (Outlook.MAPIFolder)nextFolderList[1];
+				    foundFolder = nextFolderList[1];
 					level++;
 				}
 				else 
@@ -316,7 +316,7 @@ namespace Evbedex
                 tempID = ID.Split(':');
                 entryID = tempID[0];
                 storeID = tempID[1];
-                msgItem = (MessageItem)Utils.GetItemFromID(entryID, storeID);
+                msgItem = Utils.GetItemFromID(entryID, storeID);
                 atts = msgItem.Attachments;
             }
 			
@@ -348,7 +348,7 @@ namespace Evbedex
 
             try
             {
-                msgItem = (MessageItem)Utils.GetItemFromID(storeID, entryID);
+                msgItem = Utils.GetItemFromID(storeID, entryID);
             }
 			
 			catch(Exception ex)
@@ -360,7 +360,7 @@ namespace Evbedex
             msgAttach = msgItem.Attachments[attach];
             
             string fileName = Constants.sIndexData + "\\temp\\";
-            string baseFileName = Path.GetFileName(((Redemption.Attachment)msgAttach).FileName);
+            string baseFileName = Path.GetFileName(msgAttach.FileName);
             string attachFileName = baseFileName;
             int index = baseFileName.LastIndexOf(".");
             if (index < 0)
@@ -380,7 +380,7 @@ namespace Evbedex
                 Log.Exception("Attachment file name does not resolve inside the temp folder: " + attachFileName);
                 return "";
             }
-            ((Redemption.Attachment)msgAttach).SaveAsFile(fileName + attachFileName);
+            msgAttach.SaveAsFile(fileName + attachFileName);
             System.IO.FileInfo fileInfo = new FileInfo(fileName + attachFileName);
             fileInfo.Attributes = fileInfo.Attributes | System.IO.FileAttributes.ReadOnly;
             
@@ -418,7 +418,7 @@ namespace Evbedex
 
             try
             {
-                msgItem = (Redemption.MessageItem) Utils.GetItemFromID(entryID, storeID);
+                msgItem = Utils.GetItemFromID(entryID, storeID);
             }
             catch 
             {
@@ -449,14 +449,14 @@ namespace Evbedex
             }
             else if (MCTypes[1] == "Contact")
             {
-                outf.WriteLine(Evbedex.Filter.makeTag("Name", msgItem.get_Fields(0x3A06001E) + " " + msgItem.get_Fields(0x3A11001E)));
-                outf.WriteLine(Evbedex.Filter.makeTag("Email", msgItem.get_Fields(0x3003001E).ToString()));
-                outf.WriteLine(Evbedex.Filter.makeTag("Company", msgItem.get_Fields(0x3A16001E).ToString()));
+                outf.WriteLine(Evbedex.Filter.makeTag("Name", msgItem.get_Fields(MAPIProperties.PR_GIVEN_NAME) + " " + msgItem.get_Fields(MAPIProperties.PR_SURNAME)));
+                outf.WriteLine(Evbedex.Filter.makeTag("Email", msgItem.get_Fields(MAPIProperties.PR_EMAIL_ADDRESS).ToString()));
+                outf.WriteLine(Evbedex.Filter.makeTag("Company", msgItem.get_Fields(MAPIProperties.PR_COMPANY_NAME).ToString()));
                 outf.WriteLine(Evbedex.Filter.makeTag("HomeAddress", msgItem.get_Fields(unchecked((int)0x802B001E)).ToString()));
                 outf.WriteLine(Evbedex.Filter.makeTag("BusinessAddress", msgItem.get_Fields(unchecked((int)0x802C001E)).ToString()));
                 outf.WriteLine("[{%_item}contact{%}] ");
-                title = ":[Outlook Contact]" + msgItem.get_Fields(0x3A06001E).ToString() + " " + msgItem.get_Fields(0x3A11001E).ToString() + ", " + msgItem.get_Fields(0x3A16001E).ToString() + " " + msgItem.get_Fields(0x3003001E).ToString() + " Primary phone:" + msgItem.get_Fields(0x3A1A001E).ToString();
-                subtitle = "Primary phone:" + msgItem.get_Fields(0x3A1A001E).ToString();
+                title = ":[Outlook Contact]" + msgItem.get_Fields(MAPIProperties.PR_GIVEN_NAME).ToString() + " " + msgItem.get_Fields(MAPIProperties.PR_SURNAME).ToString() + ", " + msgItem.get_Fields(MAPIProperties.PR_COMPANY_NAME).ToString() + " " + msgItem.get_Fields(MAPIProperties.PR_EMAIL_ADDRESS).ToString() + " Primary phone:" + msgItem.get_Fields(MAPIProperties.PR_PRIMARY_TELEPHONE_NUMBER).ToString();
+                subtitle = "Primary phone:" + msgItem.get_Fields(MAPIProperties.PR_PRIMARY_TELEPHONE_NUMBER).ToString();
             }
             else if (MCTypes[1] == "StickyNote")
             {
@@ -580,8 +580,7 @@ namespace Evbedex
 
         private void treefolders(OutlookFolders folders, int level, TreeNodeCollection ftree)
         {
-            int f = folders.Count;
-            if (f == 0)
+            if (folders.Count == 0)
             {
                 return;
             }
@@ -642,9 +641,7 @@ namespace Evbedex
             int index = -1;
             foreach (FHMailFolder f in includeFolders)
             {
-                OutlookFolder o = (OutlookFolder)n.Tag;
-                string s = o.EntryID;
-                if (s == f.otheruid)
+                if (((OutlookFolder)n.Tag).EntryID == f.otheruid)
                 {
                     incFolders.Add(n);
                     index = includeFolders.IndexOf(f);
@@ -726,13 +723,13 @@ namespace Evbedex
         
         private int[] Columns = new int[7]
 		{
-			/* Folder Entry ID */   	268370178
-		   ,/* Folder Store ID */  		268108034
-		   ,/* Display Name */ 			805371934	  
-		   ,/* Container Class */ 		907214878
-		   ,/* Content Count */			906100739
-		   ,/* Subfolders */  			906625035
-		   ,							1718616322
+			MAPIProperties.PR_ENTRYID
+		   ,MAPIProperties.PR_STORE_ENTRYID
+		   ,MAPIProperties.PR_DISPLAY_NAME
+		   ,MAPIProperties.PR_CONTAINER_CLASS
+		   ,MAPIProperties.PR_CONTENT_COUNT
+		   ,MAPIProperties.PR_SUBFOLDERS
+		   ,MAPIProperties.PR_LONGTERM_ENTRYID_FROM_TABLE
 		};
        
         private object MAPITableRows;

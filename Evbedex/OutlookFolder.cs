@@ -68,13 +68,11 @@ namespace Evbedex
         private string getPST()
         {
             byte[] store = new byte[500];
-            string result = "";
             for (int i = 57; i < StoreIDBytes_.Length; i++)
             {
                 store.SetValue((byte)StoreIDBytes_.GetValue(i), i - 57);
             }
-            result = System.Text.Encoding.ASCII.GetString(store);
-            return result;
+            return System.Text.Encoding.ASCII.GetString(store);
         }
 
 		/// <summary>
@@ -143,8 +141,8 @@ namespace Evbedex
 
 			// The row getters below read these columns by position, so changing the order or count
 			// here means updating every GetValue index.
-			Object columns = new int[] { 268370178, 268108034, 3604510, 235405315,
-			                             236650507, 805765184, 1703966};
+			Object columns = new int[] { MAPIProperties.PR_ENTRYID, MAPIProperties.PR_STORE_ENTRYID, MAPIProperties.PR_SUBJECT, MAPIProperties.PR_MESSAGE_SIZE,
+			                             MAPIProperties.PR_HASATTACH, MAPIProperties.PR_CREATION_TIME, MAPIProperties.PR_MESSAGE_CLASS};
 
 			mapiTable.Columns = columns;
 
@@ -292,8 +290,7 @@ namespace Evbedex
 
 		public Attachments GetAttachments()
 		{
-			Attachments attachments = GetItem().Attachments;
-			return attachments;
+			return GetItem().Attachments;
 		}
 
 		public DateTime ItemCreationTime
