@@ -25,9 +25,9 @@ namespace Evbedex
 
         public static void Open()
         {
-            // Logging level 1 turns logging off entirely; level 2 turns on the extra "G" and
+            // NoLogging turns logging off entirely; ExtendedLogging turns on the extra "G" and
             // extended messages.
-            if (UserPrefs.user.Logging == 1)
+            if (UserPrefs.user.Logging == UserPrefs.NoLogging)
                 return;
 
             lock (Resource)
@@ -145,7 +145,7 @@ namespace Evbedex
         /// </summary>
         public static void Append()
         {
-            if (UserPrefs.user.Logging == 1)
+            if (UserPrefs.user.Logging == UserPrefs.NoLogging)
                return;
 
             logfile = File.AppendText(Constants.sIndexData + @"\fhs.log");
@@ -243,7 +243,7 @@ namespace Evbedex
 
         public static void ScanningFolder(string folder)
         {
-            if (UserPrefs.user.Logging != 2)
+            if (UserPrefs.user.Logging != UserPrefs.ExtendedLogging)
                return;
 
             Msg("G", true, "scanning \"" + folder + "\"");
@@ -251,7 +251,7 @@ namespace Evbedex
 
         private static void Msg(string type, bool flush, string msg)
         {
-            if (UserPrefs.user.Logging == 1)
+            if (UserPrefs.user.Logging == UserPrefs.NoLogging)
                     return;
 
             lock (Resource)
@@ -289,7 +289,7 @@ namespace Evbedex
 
         public static void ExtendedMsg(string type, string msg)
         {
-            if (UserPrefs.user.Logging != 2)
+            if (UserPrefs.user.Logging != UserPrefs.ExtendedLogging)
                return;
 
             Msg(type, true, msg);
