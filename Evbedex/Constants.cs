@@ -3,7 +3,7 @@ using System;
 namespace Evbedex
 {
 	/// <summary>
-	/// Description of Constants.
+	/// Fixed names, limits and defaults of the program, and the folders found at startup.
 	/// </summary>
 	internal class Constants
 	{

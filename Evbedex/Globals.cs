@@ -3,7 +3,7 @@ using System;
 namespace Evbedex
 {
 	/// <summary>
-	/// Description of Progress.
+	/// The search configuration that the API sets up and the index builder reads.
 	/// </summary>
 	public class Globals
 	{
