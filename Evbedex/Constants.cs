@@ -23,7 +23,7 @@ namespace Evbedex
 		public const float PAUSE_THRESSHOLD = 0.15f; //threshold at which to activate pause
 		public const float PAUSE_RESUME = 0.25f; //threshold at which animation will resume
 
-		//if gbl.textExtractor doesn't ask us to load files bigger than this, prefilter them ourselves.
+		//if the indexer doesn't ask us to load files bigger than this, prefilter them ourselves.
 		public const long SECONDARY_MERGE_LIMIT = 20971520; //20MB
 
 		//this is how much the search configuration panel is scaled to fit in the sidebar
@@ -85,7 +85,7 @@ namespace Evbedex
 		public static string ERROR_PHASE = "";
 		public const int MAKE_HASTE = 30;
 
-		// given a file, will tell us if blorb can load this
+		// given a file, will tell us if the filter can load this
 		public static System.Text.RegularExpressions.Regex regSupportedContent = new System.Text.RegularExpressions.Regex(@"(\.txt|\.ppt|\.pot|\.pdf|\.doc|\.dot|\.xls|\.xlt|\.wpd|\.mp3|\.html|\.htm|\.mht)$", 
 																						 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 		public static System.Text.RegularExpressions.Regex regTxtFile = new System.Text.RegularExpressions.Regex(@"\.txt$", 
@@ -128,7 +128,7 @@ namespace Evbedex
 		// name of the main thread
 		public const string MAIN_THREAD_NAME = "Main";
 
-		// number of msec gbl.textExtractor sleeps between waking up, after not working.
+		// number of msec the indexer sleeps between waking up, after not working.
 		// should be 0 if it's mostly local.
 		// 150 usec is good for heavy net usage
 		public const int DEFAULT_NETWORK_ACCESS_DELAY_MSEC = 0;
