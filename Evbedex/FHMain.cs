@@ -150,7 +150,7 @@ namespace Evbedex
 			RegistryKey key;
 			try 
 			{
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 			} 
 			catch (Exception err)
 			{
@@ -485,7 +485,7 @@ namespace Evbedex
 			lock (Registry.CurrentUser)
 			{
 				RegistryKey key;
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 				IntPtr hWnd = new IntPtr((int) key.GetValue("MainWindowHandle"));
 
 				if (!Maximize)
@@ -504,7 +504,7 @@ namespace Evbedex
 		public static bool MainWindowHandleExists()
 		{
 			RegistryKey key;
-			key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+			key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 			int handle = (int) key.GetValue("MainWindowHandle");
 			key.Close();
 
@@ -531,7 +531,7 @@ namespace Evbedex
 			try 
 			{
 				RegistryKey key;
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch", true);
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);
 				// Each value is read only to prove it exists; a missing value throws and triggers
 				// the reinstall message. s1 ends up holding Folders.
 				s2 = key.GetValue("ApplicationData").ToString();
@@ -671,7 +671,7 @@ namespace Evbedex
 				//set build allowed to false
 				lock (Registry.CurrentUser)
 				{
-					key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					// Building is turned off in the registry so that it does not start again from the
 					// deleted index.
 					key.SetValue("AllowBuild", "false");
@@ -719,7 +719,7 @@ namespace Evbedex
 					lock (Registry.CurrentUser)
 					{
 						RegistryKey key;
-						key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+						key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
 						Database.CleanupAppDir();
 					
@@ -1299,7 +1299,7 @@ namespace Evbedex
 			Constants.EFS_PATH = Constants.sIndexData + @"\midador.efs";
 
 			RegistryKey key;
-			key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch", true);
+			key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);
 			try
 			{
 				key.SetValue("IndexData", dir);

@@ -85,7 +85,7 @@ namespace Evbedex
             CaughtException = false;
             try 
             {
-                Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+                Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
             }
             catch (Exception ex) 
             {

@@ -78,7 +78,7 @@ namespace Evbedex
             DirectoryInfo di;
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
                 // This throws if the key or the ApplicationData value is missing. Only the top
                 // directory is counted, not its subfolders.
                 di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
@@ -129,7 +129,7 @@ namespace Evbedex
         {
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
                 string folders = (string) rk.GetValue("Folders", "");
                 string[] folder_array;
 
@@ -153,7 +153,7 @@ namespace Evbedex
 
                 string sFolders = "";
 
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
                 foreach (string temp_folder in folders)
                     sFolders += temp_folder + '|';
@@ -174,7 +174,7 @@ namespace Evbedex
         {
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
                 // The value is stored as text. Any value other than "true" or "false" makes
                 // Boolean.Parse throw.
                 bool allow_build = Boolean.Parse((string) rk.GetValue("AllowBuild", "true"));
