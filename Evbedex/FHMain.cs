@@ -79,7 +79,7 @@ namespace Evbedex
 			MoveIndex = false;
 			ExitInProgress = false;
 
-			Thread.CurrentThread.Name = "Main";
+			Thread.CurrentThread.Name = Constants.MAIN_THREAD_NAME;
 
 			if (!this.Running2kOrXP())
 			{
@@ -1130,7 +1130,7 @@ namespace Evbedex
 		{
 			// ThreadExit fires for every UI thread that exits, including the About dialog thread.
 			// Only the exit of the "Main" thread tears down the workers.
-			if (Thread.CurrentThread.Name != "Main")
+			if (Thread.CurrentThread.Name != Constants.MAIN_THREAD_NAME)
 			{
 				return;
 			}
