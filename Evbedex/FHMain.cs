@@ -350,7 +350,7 @@ namespace Evbedex
 							return true;
 						}
 						dbr.DeleteDatabase();
-						File.Delete(Constants.sIndexData + "\\midador.efs");
+						File.Delete(Constants.sIndexData + "\\" + Constants.EFS_FILENAME);
 						return true;
 					}
 					else
@@ -581,7 +581,7 @@ namespace Evbedex
 
 			sFolders = s1;
 			Constants.sInstallFolder = s3;
-			Constants.sHelpPath = s3 + "\\FH Help.chm";
+			Constants.sHelpPath = s3 + "\\" + Constants.HELPFILE;
 
 			return true;
 		}
@@ -735,8 +735,8 @@ namespace Evbedex
 							API.DBW.MoveDatabase(MoveLocation);
 
 							EBS.G.Invoke(MoveInfo, new object[] { @"Moving other database files...", false });
-							File.Move(Constants.EFS_PATH, MoveLocation + @"\midador.efs");
-							Constants.EFS_PATH = MoveLocation + @"\midador.efs";
+							File.Move(Constants.EFS_PATH, MoveLocation + @"\" + Constants.EFS_FILENAME);
+							Constants.EFS_PATH = MoveLocation + @"\" + Constants.EFS_FILENAME;
 						
 							EBS.Builder.IndexDirPath = MoveLocation;
 
@@ -1296,7 +1296,7 @@ namespace Evbedex
 			CloseRemoteIndex();
 
 			Constants.sIndexData = dir;
-			Constants.EFS_PATH = Constants.sIndexData + @"\midador.efs";
+			Constants.EFS_PATH = Constants.sIndexData + @"\" + Constants.EFS_FILENAME;
 
 			RegistryKey key;
 			key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);

@@ -100,7 +100,7 @@ namespace Evbedex
             {
                 // The index data path is taken from the constants; the registry key opened above
                 // is only closed afterwards.
-                Constants.EFS_PATH = Constants.sIndexData + "\\midador.efs";
+                Constants.EFS_PATH = Constants.sIndexData + "\\" + Constants.EFS_FILENAME;
             }
             catch (Exception ex) 
             {
