@@ -255,7 +255,7 @@ namespace Evbedex
                         } 
                         else 
                         {
-                            G.Indent(.6);
+                            G.Indent(Constants.COL2_INDENT);
                         }
                         G.BeginLink("extract-" + res.ExtractParameters, LinkType.Extract);
                         G.BeginSmall();
@@ -1686,11 +1686,11 @@ namespace Evbedex
             G.BeginFont(FontFamily.Swiss);
             G.Linebreak();
             G.BeginEm();
-            if (FHMain.API.PD.LargestPhrase > 4)
+            if (FHMain.API.PD.LargestPhrase > Constants.MAX_PHRASE)
             {
                 G.Write(
                     "Phrases may not contain more than " + 
-                    4 + " words.");
+                    Constants.MAX_PHRASE + " words.");
             }
             else
             {
