@@ -195,7 +195,7 @@ namespace Evbedex
 
             extended_msg = Regex.Replace(extended_msg, "\n", "\r\n");
 
-            Evbedex.GUI.InformationForm InfoForm = new Evbedex.GUI.InformationForm(extended_msg, "Midador Search Problem");
+            Evbedex.GUI.InformationForm InfoForm = new Evbedex.GUI.InformationForm(extended_msg, Constants.ERROR_TITLE);
             InfoForm.ShowDialog();
         }
     }
