@@ -23,17 +23,17 @@ namespace Evbedex
             // gives "1.5G". The K range shows no decimals.
             if (i > 1073741824)
             {
-                n = (double) i / 1073741824.0;
+                n = i / 1073741824.0;
                 suffix = 'G';
             }
             else if (i > 1048576)
             {
-                n = (double) i / 1048576.0;
+                n = i / 1048576.0;
                 suffix = 'M';
             }
             else
             {
-                n = (double) i / 1024.0;
+                n = i / 1024.0;
                 suffix = 'K';
             }
 
