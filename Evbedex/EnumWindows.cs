@@ -63,11 +63,7 @@ namespace Evbedex {
 
 		public void Add(IntPtr hWnd) {
 
-			EnumWindowsItem item;
-
-			item = new EnumWindowsItem(hWnd);
-
-			InnerList.Add ( item );
+			InnerList.Add ( new EnumWindowsItem(hWnd) );
 		}
 
 		public EnumWindowsItem this[int index] {

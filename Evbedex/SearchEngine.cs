@@ -169,7 +169,6 @@ namespace Evbedex
         /// </summary>
         private string[] GetHiliteTerms(string query) 
         {
-            string[] args;
             string hiliteterms = query.ToLower();
             hiliteterms = Regex.Replace(hiliteterms, "^[^=]+=", "");
             hiliteterms = Regex.Replace(hiliteterms, "&none.*$", "");
@@ -178,8 +177,7 @@ namespace Evbedex
             hiliteterms = Regex.Replace(hiliteterms, "^ +", "");
             hiliteterms = Regex.Replace(hiliteterms, " +$", "");
             hiliteterms = Regex.Replace(hiliteterms, " *- *", "");
-            args = Regex.Split(hiliteterms, " +");
-            return args;
+            return Regex.Split(hiliteterms, " +");
         }
 
         public bool insert_extract_alt(string cmd) 
@@ -690,8 +688,7 @@ namespace Evbedex
 
         private string hilite_match(Match m) 
         {
-            string s = m.ToString();
-            return "<b>" + s + "</b>";
+            return "<b>" + m.ToString() + "</b>";
         }
 
         private void show_result_links(int iLo, int iHi, int iMax) 
@@ -2532,8 +2529,7 @@ namespace Evbedex
                 } 
                 else 
                 {
-                    string PreGetReasonString = GetReason();
-                    G.WriteLine(PreGetReasonString);
+                    G.WriteLine(GetReason());
                 }
             }
             G.WriteResponseTrailer();
