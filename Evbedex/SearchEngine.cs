@@ -2280,8 +2280,7 @@ namespace Evbedex
             // example, 201 deletions out of 1000 entries triggers it. Otherwise the caller's flag
             // decides.
             bool compress = tInfo.FilesDeleted > (tInfo.Count / 5)
-                ? true
-                : forcecompress;
+                || forcecompress;
 
             // The build runs only when folders were found or compression is due.
             if (numfolders > 0 || compress) 
