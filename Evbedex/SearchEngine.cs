@@ -322,7 +322,7 @@ namespace Evbedex
 
                         {
                             string sAssemblePattern = "";
-                            string sOrItsAssemblePattern = "";
+                            string sSeparator = "";
 
                             ArrayList sFullTermSet;
                             // Without per-result terms, the shared last-hilite list is used
@@ -353,9 +353,9 @@ namespace Evbedex
                                 // example, "foo" and "big cat" give \bfoo\b|\bbig\s+cat\b. Terms
                                 // are escaped, so characters such as "(" or "+" in a term match
                                 // themselves.
-                                sAssemblePattern += sOrItsAssemblePattern +
+                                sAssemblePattern += sSeparator +
                                 @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
-                                sOrItsAssemblePattern = "|";
+                                sSeparator = "|";
                             }
 
                             // An empty term set gives an empty pattern, which matches zero
@@ -564,15 +564,15 @@ namespace Evbedex
                     }
 
                     string sAssemblePattern = "";
-                    string sOrItsAssemblePattern = "";
+                    string sSeparator = "";
 
                     // This is the same alternation pattern as in insert_extract_alt. Here it is
                     // built from the current search's hilite terms only.
                     foreach (string sTerm in FHMain.API.PD.lsHilite) 
                     {
-                        sAssemblePattern += sOrItsAssemblePattern +
+                        sAssemblePattern += sSeparator +
                             @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
-                        sOrItsAssemblePattern = "|";
+                        sSeparator = "|";
                     }
 
                     if (G.WebView) 
