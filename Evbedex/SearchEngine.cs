@@ -450,7 +450,7 @@ namespace Evbedex
         /// </summary>
         private int insert_extract(Midador.SearchResult result, int ExtractSizeRequested)
         {
-            int iDefaultReturnValue = -1;
+            int iFirstHilite = -1;
             {
                 bool begin, end;
                 long fl;
@@ -481,7 +481,7 @@ namespace Evbedex
                         // If the result is not indexed, the stored text is missing, or the result
                         // is abandoned, this returns -1 without writing anything. The explanatory
                         // messages at the end are reached only when no extract was produced.
-                        return iDefaultReturnValue;
+                        return iFirstHilite;
                     }
 
                     // Fields 4 and 5 of the dash-separated parameters are the extract start and
@@ -604,9 +604,9 @@ namespace Evbedex
                             G.Write(extract_r.Substring(from, m.Index - from));
                             // Only the caret position of the first match is kept.
                             // display_listview_extract scrolls there.
-                            if (iDefaultReturnValue < 0) 
+                            if (iFirstHilite < 0) 
                             {
-                                iDefaultReturnValue = G.SelectionStart;
+                                iFirstHilite = G.SelectionStart;
                             }
                             G.BeginHilite();
                             G.Write(m.ToString());
@@ -624,7 +624,7 @@ namespace Evbedex
                     G.Write(" ");
                     G.Linebreak();
                     G.EndSmall();
-                    return iDefaultReturnValue;
+                    return iFirstHilite;
                 }
             }
             G.BeginSmall();
@@ -650,7 +650,7 @@ namespace Evbedex
             G.EndEm();
             G.EndSmall();
             G.Linebreak();
-            return iDefaultReturnValue;
+            return iFirstHilite;
         }
 
         /// <summary>
