@@ -17,8 +17,8 @@ namespace Evbedex
 	public class FHMain : System.Windows.Forms.Control
 	{
 		#region Constants
-		private const int WS_SHOWNORMAL = 1;
-		private const int WS_SHOWMAXIMIZED = 3;
+		private const int SW_SHOWNORMAL = 1;
+		private const int SW_SHOWMAXIMIZED = 3;
 		private const int WM_QUERYENDSESSION = 0x11;
 		#endregion
 
@@ -475,7 +475,7 @@ namespace Evbedex
 			}
 			else
 			{
-				ShowWindowAsync(instance.MainWindowHandle, WS_SHOWNORMAL);
+				ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
 				SetForegroundWindow(instance.MainWindowHandle);
 			}
 		}
@@ -490,11 +490,11 @@ namespace Evbedex
 
 				if (!Maximize)
 				{
-					ShowWindowAsync(hWnd, WS_SHOWNORMAL);
+					ShowWindowAsync(hWnd, SW_SHOWNORMAL);
 				}
 				else
 				{
-					ShowWindowAsync(hWnd, WS_SHOWMAXIMIZED);
+					ShowWindowAsync(hWnd, SW_SHOWMAXIMIZED);
 				}
 				SetForegroundWindow(hWnd);
 				key.Close();
