@@ -525,23 +525,23 @@ namespace Evbedex
 
 		private static bool RegistryGood()
 		{
-			string s1;
-			string s2;
-			string s3;
+			string sValue;
+			string sAppData;
+			string sInstallFolder;
 			try 
 			{
 				RegistryKey key;
 				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);
 				// Each value is read only to prove it exists; a missing value throws and triggers
-				// the reinstall message. s1 ends up holding Folders.
-				s2 = key.GetValue("ApplicationData").ToString();
-				s1 = key.GetValue("Extensions").ToString();
-				s1 = key.GetValue("AllowBuild").ToString();
-				s1 = key.GetValue("NavigatorNag").ToString();
-				s1 = key.GetValue("Folders").ToString();
-				s3 = key.GetValue("InstallFolder").ToString();
+				// the reinstall message. sValue ends up holding Folders.
+				sAppData = key.GetValue("ApplicationData").ToString();
+				sValue = key.GetValue("Extensions").ToString();
+				sValue = key.GetValue("AllowBuild").ToString();
+				sValue = key.GetValue("NavigatorNag").ToString();
+				sValue = key.GetValue("Folders").ToString();
+				sInstallFolder = key.GetValue("InstallFolder").ToString();
 
-				Constants.sUserData = s2;
+				Constants.sUserData = sAppData;
 				if (Constants.Sandals)
 				{
 					try
@@ -579,9 +579,9 @@ namespace Evbedex
 				return false;
 			}
 
-			sFolders = s1;
-			Constants.sInstallFolder = s3;
-			Constants.sHelpPath = s3 + "\\" + Constants.HELPFILE;
+			sFolders = sValue;
+			Constants.sInstallFolder = sInstallFolder;
+			Constants.sHelpPath = sInstallFolder + "\\" + Constants.HELPFILE;
 
 			return true;
 		}
