@@ -461,8 +461,8 @@ namespace Evbedex
 
 		private void Single_WriteHandleKey(IntPtr handle, string registryKey)
 		{
-			RegistryKey rk2 = Registry.CurrentUser.CreateSubKey(registryKey);
-			rk2.SetValue("MainWindowHandle", (int)handle);
+			RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryKey);
+			rk.SetValue("MainWindowHandle", (int)handle);
 		}
 
 		static void Single_HandleRunningInstance(Diagnostics.Process instance)
