@@ -17,8 +17,8 @@ namespace Evbedex
 	public class FHMain : System.Windows.Forms.Control
 	{
 		#region Constants
-		private const int WS_SHOWNORMAL = 1;
-		private const int WS_SHOWMAXIMIZED = 3;
+		private const int SW_SHOWNORMAL = 1;
+		private const int SW_SHOWMAXIMIZED = 3;
 		private const int WM_QUERYENDSESSION = 0x11;
 		#endregion
 
@@ -79,7 +79,7 @@ namespace Evbedex
 			MoveIndex = false;
 			ExitInProgress = false;
 
-			Thread.CurrentThread.Name = "Main";
+			Thread.CurrentThread.Name = Constants.MAIN_THREAD_NAME;
 
 			if (!this.Running2kOrXP())
 			{
@@ -150,7 +150,7 @@ namespace Evbedex
 			RegistryKey key;
 			try 
 			{
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 			} 
 			catch (Exception err)
 			{
@@ -350,7 +350,7 @@ namespace Evbedex
 							return true;
 						}
 						dbr.DeleteDatabase();
-						File.Delete(Constants.sIndexData + "\\midador.efs");
+						File.Delete(Constants.sIndexData + "\\" + Constants.EFS_FILENAME);
 						return true;
 					}
 					else
@@ -461,8 +461,8 @@ namespace Evbedex
 
 		private void Single_WriteHandleKey(IntPtr handle, string registryKey)
 		{
-			RegistryKey rk2 = Registry.CurrentUser.CreateSubKey(registryKey);
-			rk2.SetValue("MainWindowHandle", (int)handle);
+			RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryKey);
+			rk.SetValue("MainWindowHandle", (int)handle);
 		}
 
 		static void Single_HandleRunningInstance(Diagnostics.Process instance)
@@ -475,7 +475,7 @@ namespace Evbedex
 			}
 			else
 			{
-				ShowWindowAsync(instance.MainWindowHandle, WS_SHOWNORMAL);
+				ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
 				SetForegroundWindow(instance.MainWindowHandle);
 			}
 		}
@@ -485,16 +485,16 @@ namespace Evbedex
 			lock (Registry.CurrentUser)
 			{
 				RegistryKey key;
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 				IntPtr hWnd = new IntPtr((int) key.GetValue("MainWindowHandle"));
 
 				if (!Maximize)
 				{
-					ShowWindowAsync(hWnd, WS_SHOWNORMAL);
+					ShowWindowAsync(hWnd, SW_SHOWNORMAL);
 				}
 				else
 				{
-					ShowWindowAsync(hWnd, WS_SHOWMAXIMIZED);
+					ShowWindowAsync(hWnd, SW_SHOWMAXIMIZED);
 				}
 				SetForegroundWindow(hWnd);
 				key.Close();
@@ -504,7 +504,7 @@ namespace Evbedex
 		public static bool MainWindowHandleExists()
 		{
 			RegistryKey key;
-			key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+			key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
 			int handle = (int) key.GetValue("MainWindowHandle");
 			key.Close();
 
@@ -525,23 +525,23 @@ namespace Evbedex
 
 		private static bool RegistryGood()
 		{
-			string s1;
-			string s2;
-			string s3;
+			string sValue;
+			string sAppData;
+			string sInstallFolder;
 			try 
 			{
 				RegistryKey key;
-				key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch", true);
+				key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);
 				// Each value is read only to prove it exists; a missing value throws and triggers
-				// the reinstall message. s1 ends up holding Folders.
-				s2 = key.GetValue("ApplicationData").ToString();
-				s1 = key.GetValue("Extensions").ToString();
-				s1 = key.GetValue("AllowBuild").ToString();
-				s1 = key.GetValue("NavigatorNag").ToString();
-				s1 = key.GetValue("Folders").ToString();
-				s3 = key.GetValue("InstallFolder").ToString();
+				// the reinstall message. sValue ends up holding Folders.
+				sAppData = key.GetValue("ApplicationData").ToString();
+				sValue = key.GetValue("Extensions").ToString();
+				sValue = key.GetValue("AllowBuild").ToString();
+				sValue = key.GetValue("NavigatorNag").ToString();
+				sValue = key.GetValue("Folders").ToString();
+				sInstallFolder = key.GetValue("InstallFolder").ToString();
 
-				Constants.sUserData = s2;
+				Constants.sUserData = sAppData;
 				if (Constants.Sandals)
 				{
 					try
@@ -579,9 +579,9 @@ namespace Evbedex
 				return false;
 			}
 
-			sFolders = s1;
-			Constants.sInstallFolder = s3;
-			Constants.sHelpPath = s3 + "\\FH Help.chm";
+			sFolders = sValue;
+			Constants.sInstallFolder = sInstallFolder;
+			Constants.sHelpPath = sInstallFolder + "\\" + Constants.HELPFILE;
 
 			return true;
 		}
@@ -671,7 +671,7 @@ namespace Evbedex
 				//set build allowed to false
 				lock (Registry.CurrentUser)
 				{
-					key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					// Building is turned off in the registry so that it does not start again from the
 					// deleted index.
 					key.SetValue("AllowBuild", "false");
@@ -719,7 +719,7 @@ namespace Evbedex
 					lock (Registry.CurrentUser)
 					{
 						RegistryKey key;
-						key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+						key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
 						Database.CleanupAppDir();
 					
@@ -735,8 +735,8 @@ namespace Evbedex
 							API.DBW.MoveDatabase(MoveLocation);
 
 							EBS.G.Invoke(MoveInfo, new object[] { @"Moving other database files...", false });
-							File.Move(Constants.EFS_PATH, MoveLocation + @"\midador.efs");
-							Constants.EFS_PATH = MoveLocation + @"\midador.efs";
+							File.Move(Constants.EFS_PATH, MoveLocation + @"\" + Constants.EFS_FILENAME);
+							Constants.EFS_PATH = MoveLocation + @"\" + Constants.EFS_FILENAME;
 						
 							EBS.Builder.IndexDirPath = MoveLocation;
 
@@ -1130,7 +1130,7 @@ namespace Evbedex
 		{
 			// ThreadExit fires for every UI thread that exits, including the About dialog thread.
 			// Only the exit of the "Main" thread tears down the workers.
-			if (Thread.CurrentThread.Name != "Main")
+			if (Thread.CurrentThread.Name != Constants.MAIN_THREAD_NAME)
 			{
 				return;
 			}
@@ -1296,10 +1296,10 @@ namespace Evbedex
 			CloseRemoteIndex();
 
 			Constants.sIndexData = dir;
-			Constants.EFS_PATH = Constants.sIndexData + @"\midador.efs";
+			Constants.EFS_PATH = Constants.sIndexData + @"\" + Constants.EFS_FILENAME;
 
 			RegistryKey key;
-			key = Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch", true);
+			key = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY, true);
 			try
 			{
 				key.SetValue("IndexData", dir);

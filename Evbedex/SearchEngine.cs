@@ -85,7 +85,7 @@ namespace Evbedex
             CaughtException = false;
             try 
             {
-                Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Midador\\MidadorSearch");
+                Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
             }
             catch (Exception ex) 
             {
@@ -100,7 +100,7 @@ namespace Evbedex
             {
                 // The index data path is taken from the constants; the registry key opened above
                 // is only closed afterwards.
-                Constants.EFS_PATH = Constants.sIndexData + "\\midador.efs";
+                Constants.EFS_PATH = Constants.sIndexData + "\\" + Constants.EFS_FILENAME;
             }
             catch (Exception ex) 
             {
@@ -169,7 +169,6 @@ namespace Evbedex
         /// </summary>
         private string[] GetHiliteTerms(string query) 
         {
-            string[] args;
             string hiliteterms = query.ToLower();
             hiliteterms = Regex.Replace(hiliteterms, "^[^=]+=", "");
             hiliteterms = Regex.Replace(hiliteterms, "&none.*$", "");
@@ -178,8 +177,7 @@ namespace Evbedex
             hiliteterms = Regex.Replace(hiliteterms, "^ +", "");
             hiliteterms = Regex.Replace(hiliteterms, " +$", "");
             hiliteterms = Regex.Replace(hiliteterms, " *- *", "");
-            args = Regex.Split(hiliteterms, " +");
-            return args;
+            return Regex.Split(hiliteterms, " +");
         }
 
         public bool insert_extract_alt(string cmd) 
@@ -255,7 +253,7 @@ namespace Evbedex
                         } 
                         else 
                         {
-                            G.Indent(.6);
+                            G.Indent(Constants.COL2_INDENT);
                         }
                         G.BeginLink("extract-" + res.ExtractParameters, LinkType.Extract);
                         G.BeginSmall();
@@ -324,7 +322,7 @@ namespace Evbedex
 
                         {
                             string sAssemblePattern = "";
-                            string sOrItsAssemblePattern = "";
+                            string sSeparator = "";
 
                             ArrayList sFullTermSet;
                             // Without per-result terms, the shared last-hilite list is used
@@ -355,9 +353,9 @@ namespace Evbedex
                                 // example, "foo" and "big cat" give \bfoo\b|\bbig\s+cat\b. Terms
                                 // are escaped, so characters such as "(" or "+" in a term match
                                 // themselves.
-                                sAssemblePattern += sOrItsAssemblePattern +
+                                sAssemblePattern += sSeparator +
                                 @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
-                                sOrItsAssemblePattern = "|";
+                                sSeparator = "|";
                             }
 
                             // An empty term set gives an empty pattern, which matches zero
@@ -452,7 +450,7 @@ namespace Evbedex
         /// </summary>
         private int insert_extract(Midador.SearchResult result, int ExtractSizeRequested)
         {
-            int iDefaultReturnValue = -1;
+            int iFirstHilite = -1;
             {
                 bool begin, end;
                 long fl;
@@ -483,7 +481,7 @@ namespace Evbedex
                         // If the result is not indexed, the stored text is missing, or the result
                         // is abandoned, this returns -1 without writing anything. The explanatory
                         // messages at the end are reached only when no extract was produced.
-                        return iDefaultReturnValue;
+                        return iFirstHilite;
                     }
 
                     // Fields 4 and 5 of the dash-separated parameters are the extract start and
@@ -566,15 +564,15 @@ namespace Evbedex
                     }
 
                     string sAssemblePattern = "";
-                    string sOrItsAssemblePattern = "";
+                    string sSeparator = "";
 
                     // This is the same alternation pattern as in insert_extract_alt. Here it is
                     // built from the current search's hilite terms only.
                     foreach (string sTerm in FHMain.API.PD.lsHilite) 
                     {
-                        sAssemblePattern += sOrItsAssemblePattern +
+                        sAssemblePattern += sSeparator +
                             @"\b" + Regex.Replace(Regex.Escape(sTerm), @"\\ ", @"\s+") + @"\b";
-                        sOrItsAssemblePattern = "|";
+                        sSeparator = "|";
                     }
 
                     if (G.WebView) 
@@ -606,9 +604,9 @@ namespace Evbedex
                             G.Write(extract_r.Substring(from, m.Index - from));
                             // Only the caret position of the first match is kept.
                             // display_listview_extract scrolls there.
-                            if (iDefaultReturnValue < 0) 
+                            if (iFirstHilite < 0) 
                             {
-                                iDefaultReturnValue = G.SelectionStart;
+                                iFirstHilite = G.SelectionStart;
                             }
                             G.BeginHilite();
                             G.Write(m.ToString());
@@ -626,7 +624,7 @@ namespace Evbedex
                     G.Write(" ");
                     G.Linebreak();
                     G.EndSmall();
-                    return iDefaultReturnValue;
+                    return iFirstHilite;
                 }
             }
             G.BeginSmall();
@@ -652,7 +650,7 @@ namespace Evbedex
             G.EndEm();
             G.EndSmall();
             G.Linebreak();
-            return iDefaultReturnValue;
+            return iFirstHilite;
         }
 
         /// <summary>
@@ -690,8 +688,7 @@ namespace Evbedex
 
         private string hilite_match(Match m) 
         {
-            string s = m.ToString();
-            return "<b>" + s + "</b>";
+            return "<b>" + m.ToString() + "</b>";
         }
 
         private void show_result_links(int iLo, int iHi, int iMax) 
@@ -1686,11 +1683,11 @@ namespace Evbedex
             G.BeginFont(FontFamily.Swiss);
             G.Linebreak();
             G.BeginEm();
-            if (FHMain.API.PD.LargestPhrase > 4)
+            if (FHMain.API.PD.LargestPhrase > Constants.MAX_PHRASE)
             {
                 G.Write(
                     "Phrases may not contain more than " + 
-                    4 + " words.");
+                    Constants.MAX_PHRASE + " words.");
             }
             else
             {
@@ -2283,8 +2280,7 @@ namespace Evbedex
             // example, 201 deletions out of 1000 entries triggers it. Otherwise the caller's flag
             // decides.
             bool compress = tInfo.FilesDeleted > (tInfo.Count / 5)
-                ? true
-                : forcecompress;
+                || forcecompress;
 
             // The build runs only when folders were found or compression is due.
             if (numfolders > 0 || compress) 
@@ -2532,8 +2528,7 @@ namespace Evbedex
                 } 
                 else 
                 {
-                    string PreGetReasonString = GetReason();
-                    G.WriteLine(PreGetReasonString);
+                    G.WriteLine(GetReason());
                 }
             }
             G.WriteResponseTrailer();

@@ -23,17 +23,17 @@ namespace Evbedex
             // gives "1.5G". The K range shows no decimals.
             if (i > 1073741824)
             {
-                n = (double) i / 1073741824.0;
+                n = i / 1073741824.0;
                 suffix = 'G';
             }
             else if (i > 1048576)
             {
-                n = (double) i / 1048576.0;
+                n = i / 1048576.0;
                 suffix = 'M';
             }
             else
             {
-                n = (double) i / 1024.0;
+                n = i / 1024.0;
                 suffix = 'K';
             }
 
@@ -78,7 +78,7 @@ namespace Evbedex
             DirectoryInfo di;
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_KEY);
                 // This throws if the key or the ApplicationData value is missing. Only the top
                 // directory is counted, not its subfolders.
                 di = new DirectoryInfo((string) rk.GetValue("ApplicationData"));
@@ -129,7 +129,7 @@ namespace Evbedex
         {
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
                 string folders = (string) rk.GetValue("Folders", "");
                 string[] folder_array;
 
@@ -153,7 +153,7 @@ namespace Evbedex
 
                 string sFolders = "";
 
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
                 foreach (string temp_folder in folders)
                     sFolders += temp_folder + '|';
@@ -174,7 +174,7 @@ namespace Evbedex
         {
             lock (Microsoft.Win32.Registry.CurrentUser)
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Midador\MidadorSearch");
+                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
                 // The value is stored as text. Any value other than "true" or "false" makes
                 // Boolean.Parse throw.
                 bool allow_build = Boolean.Parse((string) rk.GetValue("AllowBuild", "true"));
@@ -195,7 +195,7 @@ namespace Evbedex
 
             extended_msg = Regex.Replace(extended_msg, "\n", "\r\n");
 
-            Evbedex.GUI.InformationForm InfoForm = new Evbedex.GUI.InformationForm(extended_msg, "Midador Search Problem");
+            Evbedex.GUI.InformationForm InfoForm = new Evbedex.GUI.InformationForm(extended_msg, Constants.ERROR_TITLE);
             InfoForm.ShowDialog();
         }
     }
