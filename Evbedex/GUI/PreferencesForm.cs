@@ -198,7 +198,7 @@ namespace Evbedex.GUI
 				if (firstTime)
 				{
 					Constants.sIndexData = dlg.SelectedPath;
-					RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					key.SetValue("IndexData", dlg.SelectedPath);
 					key.Close();
 				}
