@@ -10,7 +10,7 @@ using Evbedex;
 namespace Midador
 {
     /// <summary>
-    /// Summary description for API.
+    /// Searches an index: opens its database and efs, runs queries and hands out their results.
     /// </summary>
     public class API
     {
