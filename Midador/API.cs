@@ -155,7 +155,7 @@ namespace Midador
                 DBW = new DatabaseWrapper();
                 string s;
                 DBW.OpenDatabaseReader(null, out s);
-                Constants.EFS_PATH = Constants.sIndexData + "\\midador.efs";
+                Constants.EFS_PATH = Constants.sIndexData + "\\" + Constants.EFS_FILENAME;
                 Efs = new Efs();
                 this.OpenEfs();
                 // Any exception while opening yields false. Success means the primary database is
@@ -473,7 +473,7 @@ namespace Midador
                                         // A name match is weighted 100 times a content match. The
                                         // multiplication changes the record returned by Lookup in
                                         // place before it is copied or added.
-                                        ws.score *= 100.0f;
+                                        ws.score *= Constants.FILENAME_SEARCH_BOOST;
                                         s = ws.filenum.ToString();
                                         if(!htTermHits.ContainsKey(s))
                                         {
@@ -502,7 +502,7 @@ namespace Midador
                                     this.PD.lsPnHilite.Add(text_string);
                                     foreach(IndexRecord ws in records)
                                     {
-                                        ws.score *= 100.0f;
+                                        ws.score *= Constants.PATHNAME_SEARCH_BOOST;
                                         s = ws.filenum.ToString();
                                         if(!htTermHits.ContainsKey(s))
                                         {
@@ -670,7 +670,7 @@ namespace Midador
                                 this.PD.lsFnHilite.Add(text_string);
                                 foreach(IndexRecord ws in records)
                                 {
-                                    ws.score *= 100.0f;
+                                    ws.score *= Constants.FILENAME_SEARCH_BOOST;
                                     s = ws.filenum.ToString();
                                     if(htLastSearch.ContainsKey(s))
                                     {
@@ -705,7 +705,7 @@ namespace Midador
                                 this.PD.lsPnHilite.Add(text_string);
                                 foreach(IndexRecord ws in records)
                                 {
-                                    ws.score *= 100.0f;
+                                    ws.score *= Constants.PATHNAME_SEARCH_BOOST;
                                     s = ws.filenum.ToString();
                                     if(htLastSearch.ContainsKey(s))
                                     {
@@ -1094,7 +1094,7 @@ namespace Midador
             int iResultCount = htThisSearch.Count;
 
             //Now, do we want to return an error message?
-            if(PD.LargestPhrase > 4)
+            if(PD.LargestPhrase > Constants.MAX_PHRASE)
             {
                 return SEARCH_ERROR_LARGE_PHRASE; //means it was just a character count error
             }
