@@ -264,8 +264,6 @@ namespace Midador
                     return null;
                 }
 
-                SearchResult sr;
-
                 IndexRecord ir;
                 // The offset comes from this search's record when one exists, and is 0 otherwise.
                 if(this.PD.hIndexRecords.Contains(fi.iNum.ToString()))
@@ -278,14 +276,12 @@ namespace Midador
                     offset = 0;
                 }
 
-                sr = new SearchResult(score,
+                return new SearchResult(score,
                     offset,
                     fi,
                     result_number,
                     this.Efs,
                     this.PD);
-
-                return sr;
             }
             catch
             {

@@ -454,12 +454,10 @@ namespace PdfTools {
             int i = 0;
             n = "";
             c = PeekChar();
-            UInt16 t = Convert.ToUInt16(c);
             while (!regPdfDelim.IsMatch(c.ToString())) {
                 n += c;
                 ReadChar();
                 c = PeekChar();
-                t = Convert.ToUInt16(c);
                 if (i++ > 1000) throw(new Exception("stream failure while parsing operator"));
             }
             return n;
@@ -591,8 +589,7 @@ namespace PdfTools {
                 if (ParseInt(out j)) {
                     ParseWhiteSpace();
                     if (Expect('R')) {
-                        ObjRef r = new ObjRef(i, 0, j);
-                        return r;
+                        return new ObjRef(i, 0, j);
                     }
                 }
             }
@@ -957,7 +954,6 @@ namespace PdfTools {
         }
         ObjRef LookupObject(ObjRef oref) {
             XrefEntry xr;
-            ObjRef r;
             if (!m_Xref.Contains(oref.Number)) {
                 throw(new Exception("Object not found in cross reference: " + oref.Number + " " + oref.Generation));
             }
@@ -968,8 +964,7 @@ namespace PdfTools {
             if (xr.Flag != 'n') {
                 throw(new Exception("Object in cross reference has wrong flag " + oref.Number + " " + oref.Generation + " " + xr.Flag));
             }
-            r = new ObjRef(xr.Number,xr.Offset,xr.Generation);
-            return r;
+            return new ObjRef(xr.Number,xr.Offset,xr.Generation);
         }
         ObjRef SeekToObject(ObjRef oref) {
             bool ok;
@@ -996,8 +991,7 @@ namespace PdfTools {
             SeekToObject(dref);
             string qvalue;
             if (GetDictEntry(ename, out qvalue)) {
-                ObjRef r = ObjRef.FromString(qvalue);
-                return r;
+                return ObjRef.FromString(qvalue);
             }
             return null;
         }
@@ -1535,8 +1529,7 @@ namespace PdfTools {
             if (s.Length > 6) {
                 throw(new Exception("bad cmap character code in file"));
             }
-            uint r = Convert.ToUInt32(s.Substring(1,s.Length - 1),16);
-            return r;
+            return Convert.ToUInt32(s.Substring(1,s.Length - 1),16);
         }
         void ProcessBfrange(uint n, FontInfo fi) {
             string t;
