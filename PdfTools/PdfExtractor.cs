@@ -358,19 +358,19 @@ namespace PdfTools {
                 }
                 else if (BacksSlash) {
                     if (c == 'n') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 'r') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 't') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 'b') {
                         BacksSlash = false;
                     }
                     else if (c == 'f') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == '(') {
                         c = '(';
@@ -381,7 +381,7 @@ namespace PdfTools {
                     else if (c == '\\') {
                         c = '\\';
                     }
-                    i = (int)c;
+                    i = c;
                     BacksSlash = false;
                 }
                 else if (c == '\r') {
@@ -389,7 +389,7 @@ namespace PdfTools {
                         ReadChar();
                     }
                     c = '\n';
-                    i = (int)c;
+                    i = c;
                     BacksSlash = false;
                 }
                 else if (c == '\\') {
@@ -1689,7 +1689,7 @@ namespace PdfTools {
                     else {
                         fontname = null;
                     }
-                    curfont = m_Fab14.FontInfo(symname, fontname, (short)qf, (short)ql, false, 0, w);
+                    curfont = m_Fab14.FontInfo(symname, fontname, qf, ql, false, 0, w);
                     m_Fonts.Add(name,curfont);
                 }
                 else if (ht.Contains("/BaseFont")) {
