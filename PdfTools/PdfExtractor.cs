@@ -328,7 +328,7 @@ namespace PdfTools {
         string ParsePdfString() {
             string s;
             char c;
-            bool BacksSlash = false;
+            bool BackSlash = false;
             c = ReadChar();
             int d = 0, i;
             int a = 0;
@@ -337,12 +337,12 @@ namespace PdfTools {
             while (m_StreamRemaining > 0) {
                 i = ReadByte();
                 c = System.Convert.ToChar(i);
-                if (BacksSlash && c >= '0' && c <= '7') {
+                if (BackSlash && c >= '0' && c <= '7') {
                     a = (a << 3) + Convert.ToInt32(c) - Convert.ToInt32('0');
                     k++;
                     if (k == 3) {
                         k = 0;
-                        BacksSlash = false;
+                        BackSlash = false;
                         i = a;
                     }
                     else {
@@ -351,12 +351,12 @@ namespace PdfTools {
                 }
                 else if (k > 0) {
                     k = 0;
-                    BacksSlash = false;
+                    BackSlash = false;
                     if (a != 0) {
                         s += m_Font.GetText(a);
                     }
                 }
-                else if (BacksSlash) {
+                else if (BackSlash) {
                     if (c == 'n') {
                         c = ' ';
                     }
@@ -367,7 +367,7 @@ namespace PdfTools {
                         c = ' ';
                     }
                     else if (c == 'b') {
-                        BacksSlash = false;
+                        BackSlash = false;
                     }
                     else if (c == 'f') {
                         c = ' ';
@@ -382,7 +382,7 @@ namespace PdfTools {
                         c = '\\';
                     }
                     i = c;
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
                 else if (c == '\r') {
                     if (PeekChar() == '\n') {
@@ -390,10 +390,10 @@ namespace PdfTools {
                     }
                     c = '\n';
                     i = c;
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
                 else if (c == '\\') {
-                    BacksSlash = true;
+                    BackSlash = true;
                     a = 0;
                     k = 0;
                     continue;
@@ -544,10 +544,10 @@ namespace PdfTools {
         string ParsePdfAngleThing() {
             string s;
             char c;
-            bool BacksSlash;
+            bool BackSlash;
             int i;
             int j = 0;
-            BacksSlash = false;
+            BackSlash = false;
             c = ReadChar();
             i = 0;
             s = "<";
@@ -557,14 +557,14 @@ namespace PdfTools {
                     s += '\n';
                     c = PeekChar();
                     if (c == '\n') ReadChar();
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
-                else if (BacksSlash) {
+                else if (BackSlash) {
                     s += c;
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
                 else if (c == '\\') {
-                    BacksSlash = true;
+                    BackSlash = true;
                     s += c;
                 }
                 else if (c == '>') {
@@ -1158,44 +1158,44 @@ namespace PdfTools {
         string DecodeWinString(string s) {
             string a = "";
             if (s[0] == '(') {
-                bool BacksSlash = false;
+                bool BackSlash = false;
                 int ii;
                 char c, d;
                 int o = 0, q = 0;
                 for (ii = 1; ii < s.Length - 1; ii++) {
                     c = s[ii];
                     d = '\0';
-                    if (BacksSlash) {
+                    if (BackSlash) {
                         if (c == 'n') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'r') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 't') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'b') {
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'f') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == '(') {
                             d = '(';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == ')') {
                             d = ')';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == '\\') {
                             d = '\\';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else {
                             if (Char.IsDigit(c) && c != '8' && c != '9') {
@@ -1203,20 +1203,20 @@ namespace PdfTools {
                                 q = 255 & ((q << 3) + c - '0');
                                 if (o == 3) {
                                     d = StandardFonts.GetWinChar(Convert.ToByte(q));
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                             }
                             else if (o > 0) {
                                 d = StandardFonts.GetWinChar(Convert.ToByte(q));
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else {
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                         }
                     }
                     else if (c == '\\') {
-                        BacksSlash = true;
+                        BackSlash = true;
                         o = 0;
                         q = 0;
                     }
@@ -2319,7 +2319,7 @@ namespace PdfTools {
                 int ix;
                 string rs;
                 string s2;
-                bool BacksSlash;
+                bool BackSlash;
                 int i;
                 int o,
                     q;
@@ -2372,42 +2372,42 @@ namespace PdfTools {
                 }
                 else {
                     s2 = "";
-                    BacksSlash = false;
+                    BackSlash = false;
                     ix = first;
                     for (i = first + 1; i < s.Length; i++) {
                         c = s[i];
                         d = '\0';
-                        if (BacksSlash) {
+                        if (BackSlash) {
                             if (c == 'n') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'r') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 't') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'b') {
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'f') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == '(') {
                                 d = '(';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == ')') {
                                 d = ')';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == '\\') {
                                 d = '\\';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else {
                                 if (Char.IsDigit(c) && c != '8' && c != '9') {
@@ -2415,20 +2415,20 @@ namespace PdfTools {
                                     q = (q << 3) + c - '0';
                                     if (o == 3) {
                                         d = m_Font.GetChar(q);
-                                        BacksSlash = false;
+                                        BackSlash = false;
                                     }
                                 }
                                 else if (o > 0) {
                                     d = m_Font.GetChar(q);
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                                 else {
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                             }
                         }
                         else if (c == '\\') {
-                            BacksSlash = true;
+                            BackSlash = true;
                             o = 0;
                             q = 0;
                         }
