@@ -27,7 +27,7 @@ namespace PdfTools {
         private ObjRef m_InfoObjRef;
         private ObjRef m_PagesObjRef;
         FontInfo m_Font;
-        Hashtable DCA;
+        Hashtable m_WantedKeys;
         ArrayList m_Args;
         Hashtable m_Fonts;
         StandardFonts m_Fab14;
@@ -49,19 +49,19 @@ namespace PdfTools {
         }
 
         void Init() {
-            DCA = new Hashtable();
-            DCA.Add("/Length", true);
-            DCA.Add("/Filter", true);
-            DCA.Add("/Encoding", true);
-            DCA.Add("/FirstChar", true);
-            DCA.Add("/LastChar", true);
-            DCA.Add("/Widths", true);
-            DCA.Add("/BaseFont", true);
-            DCA.Add("/Type", true);
-            DCA.Add("/Page", true);
-            DCA.Add("/Pages", true);
-            DCA.Add("/Kids", true);
-            DCA.Add("/ToUnicode", true);
+            m_WantedKeys = new Hashtable();
+            m_WantedKeys.Add("/Length", true);
+            m_WantedKeys.Add("/Filter", true);
+            m_WantedKeys.Add("/Encoding", true);
+            m_WantedKeys.Add("/FirstChar", true);
+            m_WantedKeys.Add("/LastChar", true);
+            m_WantedKeys.Add("/Widths", true);
+            m_WantedKeys.Add("/BaseFont", true);
+            m_WantedKeys.Add("/Type", true);
+            m_WantedKeys.Add("/Page", true);
+            m_WantedKeys.Add("/Pages", true);
+            m_WantedKeys.Add("/Kids", true);
+            m_WantedKeys.Add("/ToUnicode", true);
             m_Fonts = new Hashtable();
             m_Fab14 = new StandardFonts();
             m_CurrentPageNumber = 0;
@@ -1070,7 +1070,7 @@ namespace PdfTools {
                     b = b.Trim();
                 }
                 ParseWhiteSpace();
-                if (DCA.Contains(a) || loadall) {
+                if (m_WantedKeys.Contains(a) || loadall) {
                     h.Add(a,b);
                 }
                 if (i++ > 1000000) throw(new Exception("stream failure while reading dictionary"));
