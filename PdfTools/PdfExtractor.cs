@@ -30,7 +30,7 @@ namespace PdfTools {
         Hashtable m_WantedKeys;
         ArrayList m_Args;
         Hashtable m_Fonts;
-        StandardFonts m_Fab14;
+        StandardFonts m_StandardFonts;
         Hashtable m_PageFonts;
         ViewerForm m_View;
 
@@ -63,7 +63,7 @@ namespace PdfTools {
             m_WantedKeys.Add("/Kids", true);
             m_WantedKeys.Add("/ToUnicode", true);
             m_Fonts = new Hashtable();
-            m_Fab14 = new StandardFonts();
+            m_StandardFonts = new StandardFonts();
             m_CurrentPageNumber = 0;
             m_Args = new ArrayList();
             m_TextLength = 0;
@@ -1689,13 +1689,13 @@ namespace PdfTools {
                     else {
                         fontname = null;
                     }
-                    curfont = m_Fab14.FontInfo(symname, fontname, qf, ql, false, 0, w);
+                    curfont = m_StandardFonts.FontInfo(symname, fontname, qf, ql, false, 0, w);
                     m_Fonts.Add(name,curfont);
                 }
                 else if (ht.Contains("/BaseFont")) {
                     fontname = (string)ht["/BaseFont"];
                     fontname = fontname.Substring(1, fontname.Length - 1);
-                    curfont = m_Fab14.FontInfo(symname, fontname);
+                    curfont = m_StandardFonts.FontInfo(symname, fontname);
                     if (curfont != null) {
                         m_Fonts.Add(name, curfont);
                     }
@@ -1711,7 +1711,7 @@ namespace PdfTools {
                             }
                             SeekToObject(er);
                             if (GetDictEntry("/Differences", out qvalue)) {
-                                m_Fab14.SetEncoding(curfont, qvalue);
+                                m_StandardFonts.SetEncoding(curfont, qvalue);
                             }
                         }
                         else if (Regex.IsMatch(encstring,"^/")) {
