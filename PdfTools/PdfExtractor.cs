@@ -2309,8 +2309,8 @@ namespace PdfTools {
                         }
                         while (i < s.Length && Char.IsWhiteSpace(s[i])) {i++;}
                         while (i < s.Length && (Char.IsDigit(s,i) || s[i] == '.')) {i++;n++;}
-                        float thisdog = System.Convert.ToSingle(s.Substring(ip,n),NumberFormatInfo.InvariantInfo);
-                        dx = -thisdog / 1000 * tmfsh;
+                        float adjustment = System.Convert.ToSingle(s.Substring(ip,n),NumberFormatInfo.InvariantInfo);
+                        dx = -adjustment / 1000 * tmfsh;
                         tmx = tmx + dx;
                     }
                 }
@@ -2327,13 +2327,13 @@ namespace PdfTools {
                 float width, widthnw;
                 float dx;
                 int skb = 0;
-                float topthows_y = tmfsh * tfs;
+                float fontSize = tmfsh * tfs;
                 o = 0;
                 q = 0;
                 if (s[first] == '<') {
                     s2 = "";
                     bool DoubleChar = true;
-                    int koo = 0;
+                    int code = 0;
                     ix = s.Length;
                     for (i = first + 1; i < s.Length; i++) {
                         c = s[i];
@@ -2343,28 +2343,28 @@ namespace PdfTools {
                         }
                         if (DoubleChar) {
                             if (Char.IsDigit(c)) {
-                                koo = (c - '0') << 4;
+                                code = (c - '0') << 4;
                             }
                             else if ('a' <= c && c <= 'f') {
-                                koo = (c - 'a' + 10) << 4;
+                                code = (c - 'a' + 10) << 4;
                             }
                             else if ('A' <= c && c <= 'F') {
-                                koo = (c - 'A' + 10) << 4;
+                                code = (c - 'A' + 10) << 4;
                             }
                             DoubleChar = false;
                         }
                         else {
                             if (Char.IsDigit(c)) {
-                                koo = koo + c - '0';
+                                code = code + c - '0';
                             }
                             else if ('a' <= c && c <= 'f') {
-                                koo = koo + c - 'a' + 10;
+                                code = code + c - 'a' + 10;
                             }
                             else if ('A' <= c && c <= 'F') {
-                                koo = koo + c - 'A' + 10;
+                                code = code + c - 'A' + 10;
                             }
-                            if (koo != 0) {
-                                s2 += m_Font.GetText(koo);
+                            if (code != 0) {
+                                s2 += m_Font.GetText(code);
                             }
                             DoubleChar = true;
                         }
@@ -2455,7 +2455,7 @@ namespace PdfTools {
                         }
                     }
                 }
-                    DrawString(s2, tmx, tmy,m_Font,topthows_y,tmfsh,tc,tw,th,out dx,out width,out rs);
+                    DrawString(s2, tmx, tmy,m_Font,fontSize,tmfsh,tc,tw,th,out dx,out width,out rs);
                     float tm_dx = Abs(tmx - tmx_last);
                     float tm_dy = Abs(tmy - tmy_last);
                     ScriptDirection d2;
@@ -2472,11 +2472,11 @@ namespace PdfTools {
                         EndTextChunk(m_Direction);
                         m_Direction = d2;
                     }
-                    else if (tm_dy > topthows_y) {
+                    else if (tm_dy > fontSize) {
                         WriteText(" ");
                         EndTextChunk(m_Direction);
                     }
-                    else if (tm_dy > topthows_y * 0.66f) {
+                    else if (tm_dy > fontSize * 0.66f) {
                         if (tm_dx < 20) {
                             WriteText(" ");
                         }
@@ -2494,7 +2494,7 @@ namespace PdfTools {
                         }
                     }
                     WriteText(rs);
-                    boxes.LineOType(tmx,tmy,width,topthows_y);
+                    boxes.LineOType(tmx,tmy,width,fontSize);
                     tmx = tmx + dx;
                     tmx_last = tmx;
                     tmy_last = tmy;
