@@ -280,29 +280,29 @@ namespace Midador
 						{
 							start = IE/2;
 						}
-						// The names are reversed: Ending is the left edge and Beginning the right
-						// edge of a window IE wide around start. For example, start 300 and IE 200
-						// give 200..400, which is then narrowed to whitespace.
-						Ending = start - IE/2;
-						if(Ending<0) Ending = 0;
-						Beginning = start+IE/2;
-						if(Beginning >= sTrimmed.Length) Beginning = sTrimmed.Length - 1;
-						if(Ending != 0)
+						// Beginning is the left edge and Ending the right edge of a window IE wide
+						// around start. For example, start 300 and IE 200 give 200..400, which is
+						// then narrowed to whitespace.
+						Beginning = start - IE/2;
+						if(Beginning<0) Beginning = 0;
+						Ending = start+IE/2;
+						if(Ending >= sTrimmed.Length) Ending = sTrimmed.Length - 1;
+						if(Beginning != 0)
 						{
-							while(!Char.IsWhiteSpace(sTrimmed[Ending]) && Ending < Beginning)
+							while(!Char.IsWhiteSpace(sTrimmed[Beginning]) && Beginning < Ending)
 							{
-								Ending++;
+								Beginning++;
 							}
 						}
-						if(Beginning != sTrimmed.Length-1)
+						if(Ending != sTrimmed.Length-1)
 						{
-							while(!Char.IsWhiteSpace(sTrimmed[Beginning]) && Ending < Beginning)
+							while(!Char.IsWhiteSpace(sTrimmed[Ending]) && Beginning < Ending)
 							{
-								Beginning--;
+								Ending--;
 							}
 						}
-						Extract.StringOffset = Ending;
-						Extract.Text = sTrimmed.Substring(Ending, Beginning - Ending);
+						Extract.StringOffset = Beginning;
+						Extract.Text = sTrimmed.Substring(Beginning, Ending - Beginning);
 						Extract.StringLength = Extract.Text.Length;
 					}
 				}
@@ -311,14 +311,14 @@ namespace Midador
 					Extract.StringOffset = 0;
 					if(sTrimmed.Length > IE)
 					{
-						Beginning = IE-1;
+						Ending = IE-1;
 						// The backtrack to whitespace stops at 100, so a long run with no spaces
 						// still yields at least 100 characters.
-						while(!Char.IsWhiteSpace(sTrimmed[Beginning]) && Beginning > 100)
+						while(!Char.IsWhiteSpace(sTrimmed[Ending]) && Ending > 100)
 						{
-							Beginning--;
+							Ending--;
 						}
-						Extract.Text = sTrimmed.Substring(0, Beginning);
+						Extract.Text = sTrimmed.Substring(0, Ending);
 					}
 					else
 					{
