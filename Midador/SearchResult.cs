@@ -451,10 +451,10 @@ namespace Midador
                 string search = sar[1].Trim();
                 SearchArgs a = new SearchArgs();
                 a.ParseSimpleQuery(search);
-                string[] termmsAll = Regex.Split(a.AdvancedAll.Trim(), " ");
-                foreach (string terms in termmsAll)
+                string[] termsAll = Regex.Split(a.AdvancedAll.Trim(), " ");
+                foreach (string term in termsAll)
                 {
-                    string s = terms.ToLower().Trim();
+                    string s = term.ToLower().Trim();
                     if (s.Length > 0)
                         lsTerms.Add(s.ToLower());
                 }
@@ -467,9 +467,9 @@ namespace Midador
                 if (a.AdvancedPhrase.Length > 2)
                 {
                     lstTerms = API.get_terms(a.AdvancedPhrase, PD);
-                    foreach (string terms in lstTerms)
+                    foreach (string term in lstTerms)
                     {
-                        string s = terms.ToLower().Trim();
+                        string s = term.ToLower().Trim();
                         s = s.Replace("\"", "");
                         if (s.Length > 0)
                             lsTerms.Add(s.ToLower());
