@@ -854,14 +854,14 @@ namespace Midador
                     s = (string)dict["name"];
                     terms = get_terms(s, this.PD);
 
-                    string tmp;
+                    string sKey;
 
                     if(dict["fm"].Equals("file") || dict["fm"].Equals("path"))
                     {
                         foreach(string text_string in terms)
                         {
-                            tmp = "{%_f}" + text_string;
-                            if((lsExec = this.DBW.Lookup(tmp)) != null)
+                            sKey = "{%_f}" + text_string;
+                            if((lsExec = this.DBW.Lookup(sKey)) != null)
                             {
                                 this.PD.lsFnHilite.Add(text_string);
                                 foreach(IndexRecord w in lsExec)
@@ -897,8 +897,8 @@ namespace Midador
                     {
                         foreach(string text_string in terms)
                         {
-                            tmp = "{%_p}" + text_string;
-                            if((lsExec = this.DBW.Lookup(tmp)) != null)
+                            sKey = "{%_p}" + text_string;
+                            if((lsExec = this.DBW.Lookup(sKey)) != null)
                             {
                                 this.PD.lsPnHilite.Add(text_string);
                                 foreach(IndexRecord w in lsExec)
@@ -1329,7 +1329,7 @@ namespace Midador
         public static ArrayList get_terms(string s, PersistentData pd)
         {
             string pid;
-            ArrayList tmp = new ArrayList();
+            ArrayList terms = new ArrayList();
 
             // Hyphens surrounded by spaces are removed before splitting, so "my - phrase" becomes
             // "my phrase". Hyphens inside words are then spaced out, so "e-mail" is split as "e -
@@ -1416,7 +1416,7 @@ namespace Midador
                     {
                         continue;
                     }
-                    tmp.Add(sTm);
+                    terms.Add(sTm);
 
                     // The first weight given to a term wins. A later repeat of the same term with
                     // another weight leaves hBoost unchanged.
@@ -1428,7 +1428,7 @@ namespace Midador
                 }
             }
 
-            return tmp;
+            return terms;
         }
 
         private void add_hilite(string w)
