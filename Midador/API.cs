@@ -1031,7 +1031,7 @@ namespace Midador
                         
 						
 						Int32 tn;
-						string ts2;
+						string sFileNum;
                         // Slot 0 of FileIndexedFlags is never taken as a file number, and only
                         // entries whose flag is set and whose InfoEntry reports bIndexed become
                         // candidates.
@@ -1043,11 +1043,11 @@ namespace Midador
                                 if(fi != null && fi.bIndexed)
                                 {
 									
-                                    ts2 = fi.iNum.ToString();
+                                    sFileNum = fi.iNum.ToString();
                                     htThisSearch[fi.iNum.ToString()] = 1;
-                                    if(!this.PD.hIndexRecords.ContainsKey(ts2))
+                                    if(!this.PD.hIndexRecords.ContainsKey(sFileNum))
                                     {
-                                        this.PD.hIndexRecords[ts2] = new IndexRecord(fi.iNum, 0, 0);
+                                        this.PD.hIndexRecords[sFileNum] = new IndexRecord(fi.iNum, 0, 0);
                                     }
                                 }
                             }
@@ -1057,7 +1057,7 @@ namespace Midador
                     s = (string)dict["none"];
                     terms = get_terms(s, this.PD);
 					
-					string ts3;
+					string sExcludedNum;
                     foreach(string tl in terms)
                     {
                         // Excluded words are looked up exactly as given, with no synonym or stem
@@ -1067,11 +1067,11 @@ namespace Midador
                         {
                             foreach(IndexRecord ti in lsExec)
                             {
-                                ts3 = ti.filenum.ToString();
-                                if(htThisSearch.ContainsKey(ts3))
+                                sExcludedNum = ti.filenum.ToString();
+                                if(htThisSearch.ContainsKey(sExcludedNum))
                                 {
-                                    htThisSearch.Remove(ts3);
-                                    this.PD.hIndexRecords.Remove(ts3);
+                                    htThisSearch.Remove(sExcludedNum);
+                                    this.PD.hIndexRecords.Remove(sExcludedNum);
                                 }
                             }
                         }
