@@ -535,7 +535,7 @@ namespace Midador
                         }
                     }
 
-                    //Now, go through each "filename" item and count a0
+                    //Now, go through each "filename" item and count a
                     //a "hit" for having the same filename
 
                     //So if a filename appeared once when searching for "socks",
