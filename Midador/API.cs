@@ -10,7 +10,7 @@ using Evbedex;
 namespace Midador
 {
     /// <summary>
-    /// Summary description for API.
+    /// Searches an index: opens its database and efs, runs queries and hands out their results.
     /// </summary>
     public class API
     {
@@ -155,7 +155,7 @@ namespace Midador
                 DBW = new DatabaseWrapper();
                 string s;
                 DBW.OpenDatabaseReader(null, out s);
-                Constants.EFS_PATH = Constants.sIndexData + "\\midador.efs";
+                Constants.EFS_PATH = Constants.sIndexData + "\\" + Constants.EFS_FILENAME;
                 Efs = new Efs();
                 this.OpenEfs();
                 // Any exception while opening yields false. Success means the primary database is
@@ -264,8 +264,6 @@ namespace Midador
                     return null;
                 }
 
-                SearchResult sr;
-
                 IndexRecord ir;
                 // The offset comes from this search's record when one exists, and is 0 otherwise.
                 if(this.PD.hIndexRecords.Contains(fi.iNum.ToString()))
@@ -278,14 +276,12 @@ namespace Midador
                     offset = 0;
                 }
 
-                sr = new SearchResult(score,
+                return new SearchResult(score,
                     offset,
                     fi,
                     result_number,
                     this.Efs,
                     this.PD);
-
-                return sr;
             }
             catch
             {
@@ -473,7 +469,7 @@ namespace Midador
                                         // A name match is weighted 100 times a content match. The
                                         // multiplication changes the record returned by Lookup in
                                         // place before it is copied or added.
-                                        ws.score *= 100.0f;
+                                        ws.score *= Constants.FILENAME_SEARCH_BOOST;
                                         s = ws.filenum.ToString();
                                         if(!htTermHits.ContainsKey(s))
                                         {
@@ -502,7 +498,7 @@ namespace Midador
                                     this.PD.lsPnHilite.Add(text_string);
                                     foreach(IndexRecord ws in records)
                                     {
-                                        ws.score *= 100.0f;
+                                        ws.score *= Constants.PATHNAME_SEARCH_BOOST;
                                         s = ws.filenum.ToString();
                                         if(!htTermHits.ContainsKey(s))
                                         {
@@ -539,7 +535,7 @@ namespace Midador
                         }
                     }
 
-                    //Now, go through each "filename" item and count a0
+                    //Now, go through each "filename" item and count a
                     //a "hit" for having the same filename
 
                     //So if a filename appeared once when searching for "socks",
@@ -670,7 +666,7 @@ namespace Midador
                                 this.PD.lsFnHilite.Add(text_string);
                                 foreach(IndexRecord ws in records)
                                 {
-                                    ws.score *= 100.0f;
+                                    ws.score *= Constants.FILENAME_SEARCH_BOOST;
                                     s = ws.filenum.ToString();
                                     if(htLastSearch.ContainsKey(s))
                                     {
@@ -705,7 +701,7 @@ namespace Midador
                                 this.PD.lsPnHilite.Add(text_string);
                                 foreach(IndexRecord ws in records)
                                 {
-                                    ws.score *= 100.0f;
+                                    ws.score *= Constants.PATHNAME_SEARCH_BOOST;
                                     s = ws.filenum.ToString();
                                     if(htLastSearch.ContainsKey(s))
                                     {
@@ -858,14 +854,14 @@ namespace Midador
                     s = (string)dict["name"];
                     terms = get_terms(s, this.PD);
 
-                    string tmp;
+                    string sKey;
 
                     if(dict["fm"].Equals("file") || dict["fm"].Equals("path"))
                     {
                         foreach(string text_string in terms)
                         {
-                            tmp = "{%_f}" + text_string;
-                            if((lsExec = this.DBW.Lookup(tmp)) != null)
+                            sKey = "{%_f}" + text_string;
+                            if((lsExec = this.DBW.Lookup(sKey)) != null)
                             {
                                 this.PD.lsFnHilite.Add(text_string);
                                 foreach(IndexRecord w in lsExec)
@@ -901,8 +897,8 @@ namespace Midador
                     {
                         foreach(string text_string in terms)
                         {
-                            tmp = "{%_p}" + text_string;
-                            if((lsExec = this.DBW.Lookup(tmp)) != null)
+                            sKey = "{%_p}" + text_string;
+                            if((lsExec = this.DBW.Lookup(sKey)) != null)
                             {
                                 this.PD.lsPnHilite.Add(text_string);
                                 foreach(IndexRecord w in lsExec)
@@ -1035,7 +1031,7 @@ namespace Midador
                         
 						
 						Int32 tn;
-						string ts2;
+						string sFileNum;
                         // Slot 0 of FileIndexedFlags is never taken as a file number, and only
                         // entries whose flag is set and whose InfoEntry reports bIndexed become
                         // candidates.
@@ -1047,11 +1043,11 @@ namespace Midador
                                 if(fi != null && fi.bIndexed)
                                 {
 									
-                                    ts2 = fi.iNum.ToString();
+                                    sFileNum = fi.iNum.ToString();
                                     htThisSearch[fi.iNum.ToString()] = 1;
-                                    if(!this.PD.hIndexRecords.ContainsKey(ts2))
+                                    if(!this.PD.hIndexRecords.ContainsKey(sFileNum))
                                     {
-                                        this.PD.hIndexRecords[ts2] = new IndexRecord(fi.iNum, 0, 0);
+                                        this.PD.hIndexRecords[sFileNum] = new IndexRecord(fi.iNum, 0, 0);
                                     }
                                 }
                             }
@@ -1061,7 +1057,7 @@ namespace Midador
                     s = (string)dict["none"];
                     terms = get_terms(s, this.PD);
 					
-					string ts3;
+					string sExcludedNum;
                     foreach(string tl in terms)
                     {
                         // Excluded words are looked up exactly as given, with no synonym or stem
@@ -1071,11 +1067,11 @@ namespace Midador
                         {
                             foreach(IndexRecord ti in lsExec)
                             {
-                                ts3 = ti.filenum.ToString();
-                                if(htThisSearch.ContainsKey(ts3))
+                                sExcludedNum = ti.filenum.ToString();
+                                if(htThisSearch.ContainsKey(sExcludedNum))
                                 {
-                                    htThisSearch.Remove(ts3);
-                                    this.PD.hIndexRecords.Remove(ts3);
+                                    htThisSearch.Remove(sExcludedNum);
+                                    this.PD.hIndexRecords.Remove(sExcludedNum);
                                 }
                             }
                         }
@@ -1094,7 +1090,7 @@ namespace Midador
             int iResultCount = htThisSearch.Count;
 
             //Now, do we want to return an error message?
-            if(PD.LargestPhrase > 4)
+            if(PD.LargestPhrase > Constants.MAX_PHRASE)
             {
                 return SEARCH_ERROR_LARGE_PHRASE; //means it was just a character count error
             }
@@ -1333,7 +1329,7 @@ namespace Midador
         public static ArrayList get_terms(string s, PersistentData pd)
         {
             string pid;
-            ArrayList tmp = new ArrayList();
+            ArrayList terms = new ArrayList();
 
             // Hyphens surrounded by spaces are removed before splitting, so "my - phrase" becomes
             // "my phrase". Hyphens inside words are then spaced out, so "e-mail" is split as "e -
@@ -1420,7 +1416,7 @@ namespace Midador
                     {
                         continue;
                     }
-                    tmp.Add(sTm);
+                    terms.Add(sTm);
 
                     // The first weight given to a term wins. A later repeat of the same term with
                     // another weight leaves hBoost unchanged.
@@ -1432,7 +1428,7 @@ namespace Midador
                 }
             }
 
-            return tmp;
+            return terms;
         }
 
         private void add_hilite(string w)

@@ -27,10 +27,10 @@ namespace PdfTools {
         private ObjRef m_InfoObjRef;
         private ObjRef m_PagesObjRef;
         FontInfo m_Font;
-        Hashtable DCA;
+        Hashtable m_WantedKeys;
         ArrayList m_Args;
         Hashtable m_Fonts;
-        StandardFonts m_Fab14;
+        StandardFonts m_StandardFonts;
         Hashtable m_PageFonts;
         ViewerForm m_View;
 
@@ -49,21 +49,21 @@ namespace PdfTools {
         }
 
         void Init() {
-            DCA = new Hashtable();
-            DCA.Add("/Length", true);
-            DCA.Add("/Filter", true);
-            DCA.Add("/Encoding", true);
-            DCA.Add("/FirstChar", true);
-            DCA.Add("/LastChar", true);
-            DCA.Add("/Widths", true);
-            DCA.Add("/BaseFont", true);
-            DCA.Add("/Type", true);
-            DCA.Add("/Page", true);
-            DCA.Add("/Pages", true);
-            DCA.Add("/Kids", true);
-            DCA.Add("/ToUnicode", true);
+            m_WantedKeys = new Hashtable();
+            m_WantedKeys.Add("/Length", true);
+            m_WantedKeys.Add("/Filter", true);
+            m_WantedKeys.Add("/Encoding", true);
+            m_WantedKeys.Add("/FirstChar", true);
+            m_WantedKeys.Add("/LastChar", true);
+            m_WantedKeys.Add("/Widths", true);
+            m_WantedKeys.Add("/BaseFont", true);
+            m_WantedKeys.Add("/Type", true);
+            m_WantedKeys.Add("/Page", true);
+            m_WantedKeys.Add("/Pages", true);
+            m_WantedKeys.Add("/Kids", true);
+            m_WantedKeys.Add("/ToUnicode", true);
             m_Fonts = new Hashtable();
-            m_Fab14 = new StandardFonts();
+            m_StandardFonts = new StandardFonts();
             m_CurrentPageNumber = 0;
             m_Args = new ArrayList();
             m_TextLength = 0;
@@ -328,7 +328,7 @@ namespace PdfTools {
         string ParsePdfString() {
             string s;
             char c;
-            bool BacksSlash = false;
+            bool BackSlash = false;
             c = ReadChar();
             int d = 0, i;
             int a = 0;
@@ -337,12 +337,12 @@ namespace PdfTools {
             while (m_StreamRemaining > 0) {
                 i = ReadByte();
                 c = System.Convert.ToChar(i);
-                if (BacksSlash && c >= '0' && c <= '7') {
+                if (BackSlash && c >= '0' && c <= '7') {
                     a = (a << 3) + Convert.ToInt32(c) - Convert.ToInt32('0');
                     k++;
                     if (k == 3) {
                         k = 0;
-                        BacksSlash = false;
+                        BackSlash = false;
                         i = a;
                     }
                     else {
@@ -351,26 +351,26 @@ namespace PdfTools {
                 }
                 else if (k > 0) {
                     k = 0;
-                    BacksSlash = false;
+                    BackSlash = false;
                     if (a != 0) {
                         s += m_Font.GetText(a);
                     }
                 }
-                else if (BacksSlash) {
+                else if (BackSlash) {
                     if (c == 'n') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 'r') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 't') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == 'b') {
-                        BacksSlash = false;
+                        BackSlash = false;
                     }
                     else if (c == 'f') {
-                        c = System.Convert.ToChar(' ');
+                        c = ' ';
                     }
                     else if (c == '(') {
                         c = '(';
@@ -381,19 +381,19 @@ namespace PdfTools {
                     else if (c == '\\') {
                         c = '\\';
                     }
-                    i = (int)c;
-                    BacksSlash = false;
+                    i = c;
+                    BackSlash = false;
                 }
                 else if (c == '\r') {
                     if (PeekChar() == '\n') {
                         ReadChar();
                     }
                     c = '\n';
-                    i = (int)c;
-                    BacksSlash = false;
+                    i = c;
+                    BackSlash = false;
                 }
                 else if (c == '\\') {
-                    BacksSlash = true;
+                    BackSlash = true;
                     a = 0;
                     k = 0;
                     continue;
@@ -454,12 +454,10 @@ namespace PdfTools {
             int i = 0;
             n = "";
             c = PeekChar();
-            UInt16 t = Convert.ToUInt16(c);
             while (!regPdfDelim.IsMatch(c.ToString())) {
                 n += c;
                 ReadChar();
                 c = PeekChar();
-                t = Convert.ToUInt16(c);
                 if (i++ > 1000) throw(new Exception("stream failure while parsing operator"));
             }
             return n;
@@ -546,10 +544,10 @@ namespace PdfTools {
         string ParsePdfAngleThing() {
             string s;
             char c;
-            bool BacksSlash;
+            bool BackSlash;
             int i;
             int j = 0;
-            BacksSlash = false;
+            BackSlash = false;
             c = ReadChar();
             i = 0;
             s = "<";
@@ -559,14 +557,14 @@ namespace PdfTools {
                     s += '\n';
                     c = PeekChar();
                     if (c == '\n') ReadChar();
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
-                else if (BacksSlash) {
+                else if (BackSlash) {
                     s += c;
-                    BacksSlash = false;
+                    BackSlash = false;
                 }
                 else if (c == '\\') {
-                    BacksSlash = true;
+                    BackSlash = true;
                     s += c;
                 }
                 else if (c == '>') {
@@ -591,8 +589,7 @@ namespace PdfTools {
                 if (ParseInt(out j)) {
                     ParseWhiteSpace();
                     if (Expect('R')) {
-                        ObjRef r = new ObjRef(i, 0, j);
-                        return r;
+                        return new ObjRef(i, 0, j);
                     }
                 }
             }
@@ -957,7 +954,6 @@ namespace PdfTools {
         }
         ObjRef LookupObject(ObjRef oref) {
             XrefEntry xr;
-            ObjRef r;
             if (!m_Xref.Contains(oref.Number)) {
                 throw(new Exception("Object not found in cross reference: " + oref.Number + " " + oref.Generation));
             }
@@ -968,8 +964,7 @@ namespace PdfTools {
             if (xr.Flag != 'n') {
                 throw(new Exception("Object in cross reference has wrong flag " + oref.Number + " " + oref.Generation + " " + xr.Flag));
             }
-            r = new ObjRef(xr.Number,xr.Offset,xr.Generation);
-            return r;
+            return new ObjRef(xr.Number,xr.Offset,xr.Generation);
         }
         ObjRef SeekToObject(ObjRef oref) {
             bool ok;
@@ -996,8 +991,7 @@ namespace PdfTools {
             SeekToObject(dref);
             string qvalue;
             if (GetDictEntry(ename, out qvalue)) {
-                ObjRef r = ObjRef.FromString(qvalue);
-                return r;
+                return ObjRef.FromString(qvalue);
             }
             return null;
         }
@@ -1076,7 +1070,7 @@ namespace PdfTools {
                     b = b.Trim();
                 }
                 ParseWhiteSpace();
-                if (DCA.Contains(a) || loadall) {
+                if (m_WantedKeys.Contains(a) || loadall) {
                     h.Add(a,b);
                 }
                 if (i++ > 1000000) throw(new Exception("stream failure while reading dictionary"));
@@ -1164,44 +1158,44 @@ namespace PdfTools {
         string DecodeWinString(string s) {
             string a = "";
             if (s[0] == '(') {
-                bool BacksSlash = false;
+                bool BackSlash = false;
                 int ii;
                 char c, d;
                 int o = 0, q = 0;
                 for (ii = 1; ii < s.Length - 1; ii++) {
                     c = s[ii];
                     d = '\0';
-                    if (BacksSlash) {
+                    if (BackSlash) {
                         if (c == 'n') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'r') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 't') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'b') {
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == 'f') {
                             d = ' ';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == '(') {
                             d = '(';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == ')') {
                             d = ')';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else if (c == '\\') {
                             d = '\\';
-                            BacksSlash = false;
+                            BackSlash = false;
                         }
                         else {
                             if (Char.IsDigit(c) && c != '8' && c != '9') {
@@ -1209,20 +1203,20 @@ namespace PdfTools {
                                 q = 255 & ((q << 3) + c - '0');
                                 if (o == 3) {
                                     d = StandardFonts.GetWinChar(Convert.ToByte(q));
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                             }
                             else if (o > 0) {
                                 d = StandardFonts.GetWinChar(Convert.ToByte(q));
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else {
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                         }
                     }
                     else if (c == '\\') {
-                        BacksSlash = true;
+                        BackSlash = true;
                         o = 0;
                         q = 0;
                     }
@@ -1535,8 +1529,7 @@ namespace PdfTools {
             if (s.Length > 6) {
                 throw(new Exception("bad cmap character code in file"));
             }
-            uint r = Convert.ToUInt32(s.Substring(1,s.Length - 1),16);
-            return r;
+            return Convert.ToUInt32(s.Substring(1,s.Length - 1),16);
         }
         void ProcessBfrange(uint n, FontInfo fi) {
             string t;
@@ -1696,13 +1689,13 @@ namespace PdfTools {
                     else {
                         fontname = null;
                     }
-                    curfont = m_Fab14.FontInfo(symname, fontname, (short)qf, (short)ql, false, 0, w);
+                    curfont = m_StandardFonts.FontInfo(symname, fontname, qf, ql, false, 0, w);
                     m_Fonts.Add(name,curfont);
                 }
                 else if (ht.Contains("/BaseFont")) {
                     fontname = (string)ht["/BaseFont"];
                     fontname = fontname.Substring(1, fontname.Length - 1);
-                    curfont = m_Fab14.FontInfo(symname, fontname);
+                    curfont = m_StandardFonts.FontInfo(symname, fontname);
                     if (curfont != null) {
                         m_Fonts.Add(name, curfont);
                     }
@@ -1718,7 +1711,7 @@ namespace PdfTools {
                             }
                             SeekToObject(er);
                             if (GetDictEntry("/Differences", out qvalue)) {
-                                m_Fab14.SetEncoding(curfont, qvalue);
+                                m_StandardFonts.SetEncoding(curfont, qvalue);
                             }
                         }
                         else if (Regex.IsMatch(encstring,"^/")) {
@@ -2316,8 +2309,8 @@ namespace PdfTools {
                         }
                         while (i < s.Length && Char.IsWhiteSpace(s[i])) {i++;}
                         while (i < s.Length && (Char.IsDigit(s,i) || s[i] == '.')) {i++;n++;}
-                        float thisdog = System.Convert.ToSingle(s.Substring(ip,n),NumberFormatInfo.InvariantInfo);
-                        dx = -thisdog / 1000 * tmfsh;
+                        float adjustment = System.Convert.ToSingle(s.Substring(ip,n),NumberFormatInfo.InvariantInfo);
+                        dx = -adjustment / 1000 * tmfsh;
                         tmx = tmx + dx;
                     }
                 }
@@ -2326,7 +2319,7 @@ namespace PdfTools {
                 int ix;
                 string rs;
                 string s2;
-                bool BacksSlash;
+                bool BackSlash;
                 int i;
                 int o,
                     q;
@@ -2334,13 +2327,13 @@ namespace PdfTools {
                 float width, widthnw;
                 float dx;
                 int skb = 0;
-                float topthows_y = tmfsh * tfs;
+                float fontSize = tmfsh * tfs;
                 o = 0;
                 q = 0;
                 if (s[first] == '<') {
                     s2 = "";
                     bool DoubleChar = true;
-                    int koo = 0;
+                    int code = 0;
                     ix = s.Length;
                     for (i = first + 1; i < s.Length; i++) {
                         c = s[i];
@@ -2350,28 +2343,28 @@ namespace PdfTools {
                         }
                         if (DoubleChar) {
                             if (Char.IsDigit(c)) {
-                                koo = (c - '0') << 4;
+                                code = (c - '0') << 4;
                             }
                             else if ('a' <= c && c <= 'f') {
-                                koo = (c - 'a' + 10) << 4;
+                                code = (c - 'a' + 10) << 4;
                             }
                             else if ('A' <= c && c <= 'F') {
-                                koo = (c - 'A' + 10) << 4;
+                                code = (c - 'A' + 10) << 4;
                             }
                             DoubleChar = false;
                         }
                         else {
                             if (Char.IsDigit(c)) {
-                                koo = koo + c - '0';
+                                code = code + c - '0';
                             }
                             else if ('a' <= c && c <= 'f') {
-                                koo = koo + c - 'a' + 10;
+                                code = code + c - 'a' + 10;
                             }
                             else if ('A' <= c && c <= 'F') {
-                                koo = koo + c - 'A' + 10;
+                                code = code + c - 'A' + 10;
                             }
-                            if (koo != 0) {
-                                s2 += m_Font.GetText(koo);
+                            if (code != 0) {
+                                s2 += m_Font.GetText(code);
                             }
                             DoubleChar = true;
                         }
@@ -2379,42 +2372,42 @@ namespace PdfTools {
                 }
                 else {
                     s2 = "";
-                    BacksSlash = false;
+                    BackSlash = false;
                     ix = first;
                     for (i = first + 1; i < s.Length; i++) {
                         c = s[i];
                         d = '\0';
-                        if (BacksSlash) {
+                        if (BackSlash) {
                             if (c == 'n') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'r') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 't') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'b') {
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == 'f') {
                                 d = ' ';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == '(') {
                                 d = '(';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == ')') {
                                 d = ')';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else if (c == '\\') {
                                 d = '\\';
-                                BacksSlash = false;
+                                BackSlash = false;
                             }
                             else {
                                 if (Char.IsDigit(c) && c != '8' && c != '9') {
@@ -2422,20 +2415,20 @@ namespace PdfTools {
                                     q = (q << 3) + c - '0';
                                     if (o == 3) {
                                         d = m_Font.GetChar(q);
-                                        BacksSlash = false;
+                                        BackSlash = false;
                                     }
                                 }
                                 else if (o > 0) {
                                     d = m_Font.GetChar(q);
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                                 else {
-                                    BacksSlash = false;
+                                    BackSlash = false;
                                 }
                             }
                         }
                         else if (c == '\\') {
-                            BacksSlash = true;
+                            BackSlash = true;
                             o = 0;
                             q = 0;
                         }
@@ -2462,7 +2455,7 @@ namespace PdfTools {
                         }
                     }
                 }
-                    DrawString(s2, tmx, tmy,m_Font,topthows_y,tmfsh,tc,tw,th,out dx,out width,out rs);
+                    DrawString(s2, tmx, tmy,m_Font,fontSize,tmfsh,tc,tw,th,out dx,out width,out rs);
                     float tm_dx = Abs(tmx - tmx_last);
                     float tm_dy = Abs(tmy - tmy_last);
                     ScriptDirection d2;
@@ -2479,11 +2472,11 @@ namespace PdfTools {
                         EndTextChunk(m_Direction);
                         m_Direction = d2;
                     }
-                    else if (tm_dy > topthows_y) {
+                    else if (tm_dy > fontSize) {
                         WriteText(" ");
                         EndTextChunk(m_Direction);
                     }
-                    else if (tm_dy > topthows_y * 0.66f) {
+                    else if (tm_dy > fontSize * 0.66f) {
                         if (tm_dx < 20) {
                             WriteText(" ");
                         }
@@ -2501,7 +2494,7 @@ namespace PdfTools {
                         }
                     }
                     WriteText(rs);
-                    boxes.LineOType(tmx,tmy,width,topthows_y);
+                    boxes.LineOType(tmx,tmy,width,fontSize);
                     tmx = tmx + dx;
                     tmx_last = tmx;
                     tmy_last = tmy;
