@@ -361,10 +361,10 @@ namespace Evbedex
 					return true;
 				}
 
-				if (batch_size < 5000)
+				if (batch_size < Constants.MAX_BATCH_SIZE)
 					batch_size *= 2;
 				else
-					batch_size = 5000;
+					batch_size = Constants.MAX_BATCH_SIZE;
 
 				if (compress_all)
 				{
@@ -415,7 +415,7 @@ namespace Evbedex
 					long sfsize = Database.GetLength("secondary");
 					// After the last batch, the two are also merged when the secondary exceeds 20
 					// MB (20 × 1024 × 1024 bytes) or the user has merging turned on.
-					if (sfsize > pfsize || sfsize > (20L * 1024 * 1024)
+					if (sfsize > pfsize || sfsize > Constants.SECONDARY_MERGE_LIMIT
 						|| UserPrefs.user.IndexMergeOn)
 					{
 						show_rewrite_status();
@@ -3087,15 +3087,15 @@ namespace Evbedex
 
 									// files made mostly of unique terms get no phrases,
 									// and indexing stops early for the worst of them
-									if (word_count == 1000 && (double) new_terms / (double) word_count > 0.75)
+									if (word_count == Constants.INDEX_TRASH_1_SAMPLE && (double) new_terms / (double) word_count > Constants.INDEX_TRASH_1_RATIO)
 									{
 										index_phrases = false;
 									}
-									if (word_count == 2000 && (double) new_terms / (double) word_count > 0.6)
+									if (word_count == Constants.INDEX_TRASH_2_SAMPLE && (double) new_terms / (double) word_count > Constants.INDEX_TRASH_2_RATIO)
 									{
 										keep_indexing = false;
 										index_phrases = false;
-										s_InfoE.iIndexAttempts = 3;
+										s_InfoE.iIndexAttempts = Constants.MAX_INDEX_ATTEMPTS;
 										Info.UpdateAttempts(s_InfoE);
 									}
 
@@ -3530,8 +3530,8 @@ namespace Evbedex
 						score_divisor = ((float) ib.WordCount(dap.file)) / ((float) weight);
 						score = ((float)dap.score) / score_divisor;
 						if (oskey.S.IndexOf(' ') < 0
-							? score > 0.000000001
-							: score > 0.001)
+							? score > Constants.INDEX_CUTOFF_WORD
+							: score > Constants.INDEX_CUTOFF_PHRASE)
 						{
 							if (isfirst)
 							{

@@ -37,15 +37,15 @@ public partial class Database
   }
   public int HashFormat
   {
-    get { return (int)((this.dbFlags >> 1) & 3); }
+    get { return (int)((this.dbFlags >> HashFormatPos) & 3); }
     set
     {
-      this.dbFlags = (this.dbFlags & ~(ulong)6) | (ulong)value << 1;
+      this.dbFlags = (this.dbFlags & ~(ulong)6) | (ulong)value << HashFormatPos;
     }
   }
   public bool MailInfo
   {
-    get { return (this.dbFlags >> 3 & 1) == 1; }
+    get { return (this.dbFlags >> MailInfoPos & 1) == 1; }
     set
     {
       this.dbFlags = (this.dbFlags & ~(ulong)8) | (ulong)(value ? 8 : 0);
@@ -384,7 +384,7 @@ public partial class Database
     fsDB = new ClearFileBlock(DirPath + @"\" + FileName + ".il", System.IO.FileMode.Create, false);
 
     MagicNumber = Database.magic;
-    DbVersionNumber = 21;
+    DbVersionNumber = Constants.DB_VERSION;
     CreatorVersion = Constants.VersionBuild;
     dbFlags = 0;
     infoEntryCount = 0;
@@ -860,11 +860,11 @@ public partial class Database
     this.bOpened = true;
     // Tables with 16,000,000 or more buckets switch to the 10-byte entry format, which widens both
     // the offset and the overflow fields.
-    if (this.iSize >= 16000000)
+    if (this.iSize >= Constants.HASH_FORMAT_0_LIMIT)
       this.HashFormat = 1;
     else
       this.HashFormat = 0;
-    vabDictHash = new ClearFileVBA(fsDB, 150);
+    vabDictHash = new ClearFileVBA(fsDB, Constants.HASH_RESIDENT_MB);
     this.HashTableOffset = vabDictHash.VbaBase;
 
   }
@@ -876,11 +876,11 @@ public partial class Database
   /// </summary>
   public void OpenIndexTableWriter()
   {
-    if (this.IndexTermCount > 65536)
+    if (this.IndexTermCount > Constants.MAX_TRUNC_ENTRIES)
     {
-      this.dXTruncInterval = 65536.0 / this.IndexTermCount;
-      this.acXTrunc = new char[65536 * 4];
-      this.alXTrunc = new long[65536];
+      this.dXTruncInterval = (double)Constants.MAX_TRUNC_ENTRIES / this.IndexTermCount;
+      this.acXTrunc = new char[Constants.MAX_TRUNC_ENTRIES * 4];
+      this.alXTrunc = new long[Constants.MAX_TRUNC_ENTRIES];
     }
     else
     {
@@ -1356,7 +1356,7 @@ public partial class Database
     sCreatorVersion = this.CreatorVersion;
     // Only format version 21 is accepted. Other versions return false after the handle is already
     // open.
-    if (this.DbVersionNumber != 21) return false;
+    if (this.DbVersionNumber != Constants.DB_VERSION) return false;
     hhIndex = new Hashtable();
 
     if (FileInfoOffset > 0)
@@ -1956,7 +1956,7 @@ public partial class Database
   /// </summary>
   public ArrayList LookupDb(string Text)
   {
-    if (this.hhIndex.Count > 2000)
+    if (this.hhIndex.Count > Constants.MAX_LOOKUP_ACCEL_HASH)
     {
       this.hhIndex = new Hashtable();
     }

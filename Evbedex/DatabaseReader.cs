@@ -148,7 +148,7 @@ namespace Evbedex
             // Only attempt counts 0 to 3 are stored, so the byte stays one of the digits "0" to
             // "3"; other counts leave the record unchanged.
             if (e.iIndexAttempts < 0) return;
-            if (e.iIndexAttempts > 3) return;
+            if (e.iIndexAttempts > Constants.MAX_INDEX_ATTEMPTS) return;
             lock (Db)
             {
                 long sp = Db.Position;

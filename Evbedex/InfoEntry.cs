@@ -146,7 +146,7 @@ namespace Evbedex
         public Boolean Abandoned
         {
             // After three failed attempts, the item is no longer waiting to be indexed.
-            get { return iIndexAttempts >= 3; }
+            get { return iIndexAttempts >= Constants.MAX_INDEX_ATTEMPTS; }
         }
 
         public Boolean Waiting
