@@ -1901,9 +1901,8 @@ namespace Evbedex
 					if (Drives.OnLine(Folders[op].Pathname))
 					{
 						Folders[op].OnLine = true;
-						string cd = Folders[op].Pathname;
 						total_newly_set_for_idx +=
-							GetDirs(DBW, Info, cd, 0, op);
+							GetDirs(DBW, Info, Folders[op].Pathname, 0, op);
 					}
 					else
 					{
@@ -3502,14 +3501,11 @@ namespace Evbedex
 					dap = recs[i];
 
 
-					int mus;
-					mus = dap.force;
-
 					// Forced records are always written. Unforced ones are kept only when filter
 					// is set and the score divided by the per-file word count over weight clears
 					// the threshold: 1e-9 for single words and 0.001 for phrases. With filter
 					// false, every record is written.
-					if (mus == 1)
+					if (dap.force == 1)
 					{
 						if (isfirst)
 						{

@@ -518,8 +518,7 @@ public partial class Database
   }
   public int Read(byte[] buff, int off, int len)
   {
-    int i = fsDB.Read(buff, off, len);
-    return i;
+    return fsDB.Read(buff, off, len);
   }
 
   public long ReadLong()
@@ -527,7 +526,7 @@ public partial class Database
     byte[] b = new byte[8];
 
     fsDB.Read(b, 0, 8);
-    long l =
+    return
        (((long)b[7]) << 56)
      + (((long)b[6]) << 48)
      + (((long)b[5]) << 40)
@@ -536,7 +535,6 @@ public partial class Database
      + (((long)b[2]) << 16)
      + (((long)b[1]) << 8)
      + b[0];
-    return l;
   }
 
   public ulong ReadULong()
@@ -544,7 +542,7 @@ public partial class Database
     byte[] b = new byte[8];
 
     fsDB.Read(b, 0, 8);
-    ulong i =
+    return
        (((ulong)b[7]) << 56)
      + (((ulong)b[6]) << 48)
      + (((ulong)b[5]) << 40)
@@ -553,7 +551,6 @@ public partial class Database
      + (((ulong)b[2]) << 16)
      + (((ulong)b[1]) << 8)
      + b[0];
-    return i;
   }
 
   public int ReadInteger()
@@ -562,12 +559,11 @@ public partial class Database
 
 
     fsDB.Read(b, 0, 4);
-    int i =
+    return
        (b[3] << 24)
      + (b[2] << 16)
      + (b[1] << 8)
      + b[0];
-    return i;
   }
 
   public short ReadShort()
@@ -1515,8 +1511,7 @@ public partial class Database
     byte[] buff = new byte[nCount];
     fsDB.Read(buff, 0, nCount);
 
-    string sOut = StandardFonts.GetString(buff, 0, nCount);
-    return sOut;
+    return StandardFonts.GetString(buff, 0, nCount);
   }
 
   public string GetText(HashEntryPtrs p)

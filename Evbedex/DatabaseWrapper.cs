@@ -37,13 +37,9 @@ namespace Evbedex
         /// OpenDatabaseReader</summary>
         public DatabaseWrapper()
         {
-            bool ok;
-            ok = Database.Validate("primary");
-            PrimaryDbAvailable = ok;
-            ok = Database.Validate("secondary");
-            SecondaryDbAvailable = ok;
-            ok = Database.Validate("infd");
-            InfoDbAvailable = ok;
+            PrimaryDbAvailable = Database.Validate("primary");
+            SecondaryDbAvailable = Database.Validate("secondary");
+            InfoDbAvailable = Database.Validate("infd");
             // The availability result for "infd" is overwritten, so InfoDbAvailable is always
             // false after construction until OpenDatabaseReader runs.
             InfoDbAvailable = false;
@@ -132,13 +128,9 @@ namespace Evbedex
         /// databases ready for reading in this sequence.</summary>
         public bool OpenDatabaseReader(TextBox w_tw, out string sCreatorVersion)
         {
-            bool ok;
-            ok = Database.Validate("primary");
-            PrimaryDbAvailable = ok;
-            ok = Database.Validate("secondary");
-            SecondaryDbAvailable = ok;
-            ok = Database.Validate("infd");
-            InfoDbAvailable = ok;
+            PrimaryDbAvailable = Database.Validate("primary");
+            SecondaryDbAvailable = Database.Validate("secondary");
+            InfoDbAvailable = Database.Validate("infd");
             sCreatorVersion = "none";
             if (PrimaryDbAvailable)
             {
@@ -192,9 +184,7 @@ namespace Evbedex
                 // bytes per entry.
                 long tin = il.ReadInt64();
                 int fin = il.ReadInt32();
-                ModifiedFilenumAssoc o;
-                o = new ModifiedFilenumAssoc(new DateTime(tin), fin);
-                FileDates[i] = o;
+                FileDates[i] = new ModifiedFilenumAssoc(new DateTime(tin), fin);
             }
             FileAbandonedFlags = new Virtual.VirtualBitArray();
             for (int i=0; i<nfa; i++)

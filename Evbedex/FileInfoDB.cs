@@ -278,28 +278,26 @@ namespace Evbedex
 		/// </summary>
 		public InfoEntry Add(InfoEntry e)
 		{
-			InfoEntry t_InfoE = new InfoEntry();
-			t_InfoE = e;
 			iCount++;
 			// mail entries have a key that is assigned by the outlook message store. Prefix with folder path to 
 			// create a unique key.
-			if (t_InfoE.sMailID == null)
-                hS2E[t_InfoE.sPath.ToLower()] = t_InfoE;
+			if (e.sMailID == null)
+                hS2E[e.sPath.ToLower()] = e;
             else
             {
-                String mailKey = t_InfoE.sMailKey;
+                String mailKey = e.sMailKey;
                 if (!hS2E.Contains(mailKey))
                 {
-                    hS2E[mailKey] = t_InfoE;
+                    hS2E[mailKey] = e;
                 }
             }
-			hI2E.Add(t_InfoE.iNum,t_InfoE);
-			if (t_InfoE.iNum > iLast)
-				iLast = t_InfoE.iNum;
+			hI2E.Add(e.iNum,e);
+			if (e.iNum > iLast)
+				iLast = e.iNum;
 			// iLastN tracks the lowest number seen, so the next Demote goes one below it.
-			if (t_InfoE.iNum <= iLastN)
-				iLastN = t_InfoE.iNum;
-			return t_InfoE;
+			if (e.iNum <= iLastN)
+				iLastN = e.iNum;
+			return e;
 		}
 	
 		/// <summary>
@@ -389,9 +387,7 @@ namespace Evbedex
 		// Retrieve the entry , indexed by number
 		public InfoEntry Get(int i_Num)
 		{
-			InfoEntry t_InfoE;
-			t_InfoE =(InfoEntry) hI2E[i_Num];
-			return t_InfoE;
+			return (InfoEntry) hI2E[i_Num];
 		}
 	}
 }

@@ -48,7 +48,6 @@ namespace Evbedex
             //
 
             long value;
-            long val;
 
             // Hash works on utf-16 stream.
             //
@@ -58,8 +57,7 @@ namespace Evbedex
             // Clearing the sign bit keeps the remainder non-negative.
             value &= 0x7FFFFFFF;
 
-            val = value % iSize;
-            return val;
+            return value % iSize;
         }
 
         /// <summary>

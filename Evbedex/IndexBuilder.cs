@@ -240,8 +240,7 @@ namespace Evbedex
 			if(this.ht.Contains(s) == true)
 			{
 				IndexRecordP i = (IndexRecordP)ht[s];
-				IndexRecordB ib1 = ib[i.first];
-				return ib1;
+				return ib[i.first];
 			}
 			else
 				return null;
@@ -291,9 +290,7 @@ namespace Evbedex
 		{
 			if(wc.Contains(filenum) == true)
 			{
-				object o = wc[filenum];
-				int i = (int)o;
-				return i;
+				return (int)wc[filenum];
 			}
 			else
 				return 0;
@@ -304,8 +301,7 @@ namespace Evbedex
 			if(this.ht.Contains(s) == true)
 			{
 				IndexRecordP i = (IndexRecordP)ht[s];
-				IndexRecordB ib1 = ib[i.last];
-				return ib1;
+				return ib[i.last];
 			}
 			else
 				return null;
@@ -316,8 +312,7 @@ namespace Evbedex
 			// given, returns the next IndexRecord
 			if(r.next >= 0)
 			{
-				IndexRecordB r1 = ib[r.next];
-				return r1;
+				return ib[r.next];
 			}
 			else
 				return null;

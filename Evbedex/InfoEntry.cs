@@ -216,8 +216,7 @@ namespace Evbedex
         {
             get
             {
-                String sName = Filename;
-                return sName.Length;
+                return Filename.Length;
             }
         }
 
@@ -242,8 +241,6 @@ namespace Evbedex
 
         public String ToString()
         {
-            String s;
-
             // From V301:           
             String sExists = bSrcExists ? "1" : "0";
             String sCanSeek = bSupportedContent ? "1" : "0";
@@ -271,7 +268,7 @@ namespace Evbedex
            
             // The field order must match FillFromString index for index. A null mail field is
             // written as an empty field, and FillFromString turns it back into null.
-            s = sNum + "|" +
+            return sNum + "|" +
                         sIndexed + "|" +                    //V301 from here...
                         iIndexAttempts.ToString() + "|" +
                         s_Path + "|" +
@@ -287,8 +284,6 @@ namespace Evbedex
                         sMailHint + "|" +
                         sSubTitle + "|" +
                         sMailFolder; 
-
-            return s;
         }
 
 

@@ -172,14 +172,11 @@ namespace Evbedex.Virtual
 			}
 			curpage = ((addr >> Constants.PageBits & Constants.PageTableMask));
 
-			BytePage cur = (BytePage)curtable[curpage];
-
 			curtable[curpage] = null;
 		}
 		//*********************************************		
 		private BytePage get_page(long index, out BytePage newpage, out BytePage oldpage) 
 		{
-			BytePage curpage;
 			BytePageTable curtable;
 	
 			// Grow levels before the walk so the index fits. Index 3,000,000 exceeds 2,097,152, so
@@ -234,8 +231,7 @@ namespace Evbedex.Virtual
 				}
 			}
 
-			curpage = (BytePage)curtable[curpageindex];
-			return curpage;
+			return (BytePage)curtable[curpageindex];
 		}
 		//***********************************************************
 		private void AddTableLevel() 
@@ -247,8 +243,7 @@ namespace Evbedex.Virtual
 			TopPageTable = new BytePageTable();
 			TopPageTable[0] = curtable;
 			
-			long PSIZE = Constants.PageTableSize; // 2^(10)
-			TotalSize *= PSIZE;
+			TotalSize *= Constants.PageTableSize; // 2^(10)
 
 			Levels++;
 		}

@@ -35,9 +35,7 @@ namespace Evbedex.Virtual
 				int c = vba[(i<<2)+2];
 				int d = vba[(i<<2)+3];
 
-				int ret = a << 24  | b << 16 | c << 8 | d;
-			
-				return ret;
+				return a << 24  | b << 16 | c << 8 | d;
 			}
 			set
 			{
