@@ -3086,11 +3086,11 @@ namespace Evbedex
 
 									// files made mostly of unique terms get no phrases,
 									// and indexing stops early for the worst of them
-									if (word_count == Constants.INDEX_TRASH_1_SAMPLE && (double) new_terms / (double) word_count > Constants.INDEX_TRASH_1_RATIO)
+									if (word_count == Constants.INDEX_TRASH_1_SAMPLE && (double) new_terms / word_count > Constants.INDEX_TRASH_1_RATIO)
 									{
 										index_phrases = false;
 									}
-									if (word_count == Constants.INDEX_TRASH_2_SAMPLE && (double) new_terms / (double) word_count > Constants.INDEX_TRASH_2_RATIO)
+									if (word_count == Constants.INDEX_TRASH_2_SAMPLE && (double) new_terms / word_count > Constants.INDEX_TRASH_2_RATIO)
 									{
 										keep_indexing = false;
 										index_phrases = false;
@@ -3524,7 +3524,7 @@ namespace Evbedex
 					else if (filter)
 					{
 						score_divisor = ((float) ib.WordCount(dap.file)) / ((float) weight);
-						score = ((float)dap.score) / score_divisor;
+						score = dap.score / score_divisor;
 						if (oskey.S.IndexOf(' ') < 0
 							? score > Constants.INDEX_CUTOFF_WORD
 							: score > Constants.INDEX_CUTOFF_PHRASE)

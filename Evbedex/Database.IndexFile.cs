@@ -1373,9 +1373,9 @@ public partial class Database
       for (i = 0; i < this.TruncIndexTextCount; i++)
       {
         acXTrunc[(i * 4)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 1)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 2)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 3)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 1)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 2)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 3)] = (char)this.ReadShort();
       }
     }
 
@@ -1385,7 +1385,7 @@ public partial class Database
       fsDB.Seek(this.TruncIndexTableOffset, SeekOrigin.Begin);
       for (int i = 0; i < this.TruncIndexTableCount; i++)
       {
-        alXTrunc[i] = (long)this.ReadLong();
+        alXTrunc[i] = this.ReadLong();
       }
     }
     return true;

@@ -308,7 +308,7 @@ namespace Evbedex
                 
                 // The first two bytes hold the record length, low byte first; bytes 0x10 and 0x01
                 // give 272. With a 3840-byte buffer, a record can be at most 3838 bytes long.
-                int leng = ((int)centarray[1] << 8) + centarray[0];
+                int leng = (centarray[1] << 8) + centarray[0];
                 // A zero length marks an empty stream, so the entry is left invalid with iNum 0.
                 if (leng == 0)
                 {
@@ -394,7 +394,7 @@ namespace Evbedex
                 e.ReadResource(centarray);
                 e.Close();
 
-                int leng = ((int)centarray[1] << 8) + centarray[0];
+                int leng = (centarray[1] << 8) + centarray[0];
                 // A zero length marks an empty stream, which holds no entry to compare, so it is
                 // taken as no stream, as the constructor from the store does.
                 if (leng == 0)
