@@ -1050,22 +1050,22 @@ namespace Evbedex
 
 
 
-				string sota;
-				sota = of.ItemSubject;
+				string subject;
+				subject = of.ItemSubject;
 
 
 				found.bSupportedContent = true;
-				if (sota != null && sota.Length > 0)
+				if (subject != null && subject.Length > 0)
 				{
 					// Subjects over 50 characters are cut to 40 with "..." added. A subject of 50
 					// characters or fewer is kept whole.
-					if (sota.Length > 50)
+					if (subject.Length > 50)
 					{
-						found.sTitle = sota.Substring(0, 40) + "...";
+						found.sTitle = subject.Substring(0, 40) + "...";
 					}
 					else
 					{
-						found.sTitle = sota;
+						found.sTitle = subject;
 					}
 				}
 				else
@@ -1438,7 +1438,7 @@ namespace Evbedex
 
 
 				string outdir;
-				foreach (System.IO.FileSystemInfo Tentative in dirs)
+				foreach (System.IO.FileSystemInfo subdir in dirs)
 				{
 					if (Constants.CancelBuild)
 						return 0;
@@ -1448,11 +1448,11 @@ namespace Evbedex
 					if (System.Text.RegularExpressions.Regex.IsMatch(
 						s_CurrentDir, @":\\$"))
 					{
-						outdir = s_CurrentDir + Tentative.Name;
+						outdir = s_CurrentDir + subdir.Name;
 					}
 					else
 					{
-						outdir = s_CurrentDir + @"\" + Tentative.Name;
+						outdir = s_CurrentDir + @"\" + subdir.Name;
 					}
 
 					// Excluded folders are matched by their exact built path string.
@@ -2183,7 +2183,7 @@ namespace Evbedex
 		{
 			CurrentTask = "Writing file information database.";
 
-			int rc;
+			int lastfile;
 			Database InfoDb;
 			DatabaseReader source;
 
@@ -2196,8 +2196,8 @@ namespace Evbedex
 			InfoDb.GenerateInfoHash(Info, source);
 			InfoDb.CloseHashWriter(UpdateStatusBar);
 
-			InfoDb.CreateFastFile(Info, out rc);
-			InfoDb.CopyFileDates(Info, rc);
+			InfoDb.CreateFastFile(Info, out lastfile);
+			InfoDb.CopyFileDates(Info, lastfile);
 			InfoDb.CopyFileAbandoned(Info);
 			InfoDb.CopyFileIndexed(Info);
 			InfoDb.CloseDatabaseWriter(Info);
@@ -2308,7 +2308,7 @@ namespace Evbedex
 		{
 			IndexRecordB nr;
 			bool force;
-			int _term_count_;
+			int term_count;
 			bool do_sw_check = (sw_count == 1);
 
 			// Text inside {%not} is never indexed.
@@ -2326,7 +2326,7 @@ namespace Evbedex
 				{
 					nr = MemIb.LookupLast(word, num, do_sw_check);
 					nr.score = nr.score + 1;
-					_term_count_ = 0;
+					term_count = 0;
 				}
 				else
 				{
@@ -2339,11 +2339,11 @@ namespace Evbedex
 					nr = new IndexRecordB(num, 1, txtpos, force);
 					MemIb.Add(word, nr, do_sw_check);
 
-					_term_count_ = 1;
+					term_count = 1;
 				}
 			}
 			else
-				_term_count_ = 0;
+				term_count = 0;
 
 			// Inside an active meta field, the word is also indexed with the tag prepended, for
 			// example "{%title}report". This happens only once meta_count has reached the number
@@ -2363,7 +2363,7 @@ namespace Evbedex
 				}
 			}
 
-			return _term_count_;
+			return term_count;
 		}
 
 		// This adds indexing entries 
@@ -2830,9 +2830,9 @@ namespace Evbedex
 							System.Text.RegularExpressions.Regex.Replace(content,
 							@"\{\%[a-z0-9_]*\}", "");
 						phrase = phrase.Substring(0, Math.Min(80, phrase.Length));
-						int xx = phrase.LastIndexOf(" ");
-						if (xx > 0)
-							phrase = phrase.Substring(0, xx);
+						int last_space = phrase.LastIndexOf(" ");
+						if (last_space > 0)
+							phrase = phrase.Substring(0, last_space);
 					}
 
 					content = content.ToLower();
@@ -2850,9 +2850,9 @@ namespace Evbedex
 					// Splitting on word boundaries and before "{%" keeps meta tag openers as
 					// separate tokens for the meta_state machine below.
 					Words = Regex.Split(content, @"(\b|(?={%))");
-					foreach (string straggler in Words)
+					foreach (string token in Words)
 					{
-						if (straggler != "" && straggler != " ")
+						if (token != "" && token != " ")
 						{
 							if (keep_indexing == false)
 							{
@@ -2861,7 +2861,7 @@ namespace Evbedex
 
 
 							string[] more_wordsplit;
-							more_wordsplit = Regex.Split(straggler, @"-");
+							more_wordsplit = Regex.Split(token, @"-");
 							foreach (string word_term in more_wordsplit)
 							{
 								// skip terms that hold the marker character
@@ -3338,8 +3338,8 @@ namespace Evbedex
 						v = u + 1;
 						ff--;
 						bld = new IndexWriter();
-						bool box = w == 2;
-						if (box)
+						bool final_merge = w == 2;
+						if (final_merge)
 						{
 							bld.Open(IndexDirPath, "d" +
 								(idxnum));
@@ -3351,14 +3351,14 @@ namespace Evbedex
 						terms = bld.Merge(SrcExists,
 							WordCounts,
 							IndexDirPath,
-							u.ToString(), v.ToString(), box, false, null);
+							u.ToString(), v.ToString(), final_merge, false, null);
 						bld.Close();
 						bld = null;
 						System.GC.Collect();
 
 						Database.Delete(u.ToString());
 						Database.Delete(v.ToString());
-						if (!box)
+						if (!final_merge)
 							Database.Rename("dzz", k.ToString());
 						PauseCheck();
 						if (Constants.CancelBuild)
@@ -3398,7 +3398,7 @@ namespace Evbedex
 				, int idxnum, IndexBuilder ib, bool filter, int weight
 				)
 		{
-			IndexRecordB dap;
+			IndexRecordB rec;
 			IndexRecordB[] recs;
 			int i;
 
@@ -3408,10 +3408,10 @@ namespace Evbedex
 
 			IndexEntry outputrec;
 			byte[] bout = new byte[1024];
-			int wen;
+			int length;
 
 			bool isfirst = true;
-			int bac = 0;
+			int prev_file = 0;
 			int written = 0;
 			int count;
 
@@ -3479,11 +3479,11 @@ namespace Evbedex
 				else
 				{
 					recs = new IndexRecordB[count];
-					dap = ib.LookupFirst(oskey.S);
+					rec = ib.LookupFirst(oskey.S);
 					for (i = 0; i < count; i++)
 					{
-						recs[i] = dap;
-						dap = ib.Next(dap);
+						recs[i] = rec;
+						rec = ib.Next(rec);
 					}
 					// Records are sorted so file numbers increase. The file number is then
 					// delta-encoded from the previous record: files 5, 9 and 12 are written as 5,
@@ -3492,20 +3492,20 @@ namespace Evbedex
 
 				}
 
-				bac = 0;
+				prev_file = 0;
 				isfirst = true;
 
 				outputrec = new IndexEntry(IndexEntry.Format.Hex);
 				for (i = 0; i < recs.Length; i++)
 				{
-					dap = recs[i];
+					rec = recs[i];
 
 
 					// Forced records are always written. Unforced ones are kept only when filter
 					// is set and the score divided by the per-file word count over weight clears
 					// the threshold: 1e-9 for single words and 0.001 for phrases. With filter
 					// false, every record is written.
-					if (dap.force == 1)
+					if (rec.force == 1)
 					{
 						if (isfirst)
 						{
@@ -3513,18 +3513,18 @@ namespace Evbedex
 							bld.WriteLenString(oskey.S);
 							isfirst = false;
 						}
-						outputrec.Filenum = dap.file - bac;
-						outputrec.Score = dap.score;
-						outputrec.Offset = dap.offset;
-						wen = outputrec.Encode(bout, 0, false, true);
-						bld.Write(bout, 0, wen);
-						bac = dap.file;
+						outputrec.Filenum = rec.file - prev_file;
+						outputrec.Score = rec.score;
+						outputrec.Offset = rec.offset;
+						length = outputrec.Encode(bout, 0, false, true);
+						bld.Write(bout, 0, length);
+						prev_file = rec.file;
 
 					}
 					else if (filter)
 					{
-						score_divisor = ((float) ib.WordCount(dap.file)) / ((float) weight);
-						score = dap.score / score_divisor;
+						score_divisor = ((float) ib.WordCount(rec.file)) / ((float) weight);
+						score = rec.score / score_divisor;
 						if (oskey.S.IndexOf(' ') < 0
 							? score > Constants.INDEX_CUTOFF_WORD
 							: score > Constants.INDEX_CUTOFF_PHRASE)
@@ -3535,12 +3535,12 @@ namespace Evbedex
 								bld.WriteLenString(oskey.S);
 								isfirst = false;
 							}
-							outputrec.Filenum = dap.file - bac;
-							outputrec.Score = dap.score;
-							outputrec.Offset = dap.offset;
-							wen = outputrec.Encode(bout, 0, false, true);
-							bld.Write(bout, 0, wen);
-							bac = dap.file;
+							outputrec.Filenum = rec.file - prev_file;
+							outputrec.Score = rec.score;
+							outputrec.Offset = rec.offset;
+							length = outputrec.Encode(bout, 0, false, true);
+							bld.Write(bout, 0, length);
+							prev_file = rec.file;
 						}
 					}
 					else
@@ -3551,12 +3551,12 @@ namespace Evbedex
 							bld.WriteLenString(oskey.S);
 							isfirst = false;
 						}
-						outputrec.Filenum = dap.file - bac;
-						outputrec.Score = dap.score;
-						outputrec.Offset = dap.offset;
-						wen = outputrec.Encode(bout, 0, false, true);
-						bld.Write(bout, 0, wen);
-						bac = dap.file;
+						outputrec.Filenum = rec.file - prev_file;
+						outputrec.Score = rec.score;
+						outputrec.Offset = rec.offset;
+						length = outputrec.Encode(bout, 0, false, true);
+						bld.Write(bout, 0, length);
+						prev_file = rec.file;
 					}
 				}
 
@@ -3564,8 +3564,8 @@ namespace Evbedex
 				// gets its record list terminated.
 				if (!isfirst)
 				{
-					wen = outputrec.Terminate(bout, 0);
-					bld.Write(bout, 0, wen);
+					length = outputrec.Terminate(bout, 0);
+					bld.Write(bout, 0, length);
 				}
 			}
 

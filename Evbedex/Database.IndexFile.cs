@@ -976,11 +976,11 @@ public partial class Database
     vabIndexTable[lXToff + 7] = (byte)((lXoff >> 56) & 0xff);
     // Only the first four chars are kept. Entries must arrive in sorted order for the prefix table
     // to stay sorted for SearchBinary.
-    string Temp = Text.Substring(0, Math.Min(Text.Length, 4));
+    string prefix = Text.Substring(0, Math.Min(Text.Length, 4));
 
-    if (string.CompareOrdinal(Temp, this.sXTrunc) != 0)
+    if (string.CompareOrdinal(prefix, this.sXTrunc) != 0)
     {
-      this.sXTrunc = Temp;
+      this.sXTrunc = prefix;
       // A new prefix is recorded only when the fractional counter has caught up with the number of
       // slots used, which caps the slots at the array size set in OpenIndexTableWriter.
       if (dXTruncIndex >= iXTruncIndex)
