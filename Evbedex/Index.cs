@@ -5,7 +5,7 @@ namespace Evbedex
 {
 
 	/// <summary>
-	/// Description of index.
+	/// Renames, deletes and moves index files (and the .dat file beside one) in the index data folder.
 	/// </summary>
 	public class Index
 	{
