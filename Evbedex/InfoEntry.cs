@@ -295,7 +295,7 @@ namespace Evbedex
 
         public InfoEntry(Efs efs, int filenum)
         {
-            byte[] centarray = new byte[3840];
+            byte[] centarray = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
             EfsFileInfo f = new EfsFileInfo(efs, filenum);
             if (f.Exists)
             {
@@ -383,7 +383,7 @@ namespace Evbedex
         public Boolean ValidateEfsEntry(Efs efs)
         {
             Boolean bValid = true;
-            byte[] centarray = new byte[3840];
+            byte[] centarray = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
             EfsFileInfo f = new EfsFileInfo(efs, iNum);
             if (f.Exists)
             {
