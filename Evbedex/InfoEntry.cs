@@ -146,7 +146,7 @@ namespace Evbedex
         public Boolean Abandoned
         {
             // After three failed attempts, the item is no longer waiting to be indexed.
-            get { return iIndexAttempts >= 3; }
+            get { return iIndexAttempts >= Constants.MAX_INDEX_ATTEMPTS; }
         }
 
         public Boolean Waiting
@@ -216,8 +216,7 @@ namespace Evbedex
         {
             get
             {
-                String sName = Filename;
-                return sName.Length;
+                return Filename.Length;
             }
         }
 
@@ -242,8 +241,6 @@ namespace Evbedex
 
         public String ToString()
         {
-            String s;
-
             // From V301:           
             String sExists = bSrcExists ? "1" : "0";
             String sCanSeek = bSupportedContent ? "1" : "0";
@@ -271,7 +268,7 @@ namespace Evbedex
            
             // The field order must match FillFromString index for index. A null mail field is
             // written as an empty field, and FillFromString turns it back into null.
-            s = sNum + "|" +
+            return sNum + "|" +
                         sIndexed + "|" +                    //V301 from here...
                         iIndexAttempts.ToString() + "|" +
                         s_Path + "|" +
@@ -287,8 +284,6 @@ namespace Evbedex
                         sMailHint + "|" +
                         sSubTitle + "|" +
                         sMailFolder; 
-
-            return s;
         }
 
 
@@ -300,7 +295,7 @@ namespace Evbedex
 
         public InfoEntry(Efs efs, int filenum)
         {
-            byte[] centarray = new byte[3840];
+            byte[] centarray = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
             EfsFileInfo f = new EfsFileInfo(efs, filenum);
             if (f.Exists)
             {
@@ -313,7 +308,7 @@ namespace Evbedex
                 
                 // The first two bytes hold the record length, low byte first; bytes 0x10 and 0x01
                 // give 272. With a 3840-byte buffer, a record can be at most 3838 bytes long.
-                int leng = ((int)centarray[1] << 8) + centarray[0];
+                int leng = (centarray[1] << 8) + centarray[0];
                 // A zero length marks an empty stream, so the entry is left invalid with iNum 0.
                 if (leng == 0)
                 {
@@ -388,7 +383,7 @@ namespace Evbedex
         public Boolean ValidateEfsEntry(Efs efs)
         {
             Boolean bValid = true;
-            byte[] centarray = new byte[3840];
+            byte[] centarray = new byte[Efs.MAX_RESOURCE_FORK_SIZE];
             EfsFileInfo f = new EfsFileInfo(efs, iNum);
             if (f.Exists)
             {
@@ -399,7 +394,7 @@ namespace Evbedex
                 e.ReadResource(centarray);
                 e.Close();
 
-                int leng = ((int)centarray[1] << 8) + centarray[0];
+                int leng = (centarray[1] << 8) + centarray[0];
                 // A zero length marks an empty stream, which holds no entry to compare, so it is
                 // taken as no stream, as the constructor from the store does.
                 if (leng == 0)

@@ -37,15 +37,15 @@ public partial class Database
   }
   public int HashFormat
   {
-    get { return (int)((this.dbFlags >> 1) & 3); }
+    get { return (int)((this.dbFlags >> HashFormatPos) & 3); }
     set
     {
-      this.dbFlags = (this.dbFlags & ~(ulong)6) | (ulong)value << 1;
+      this.dbFlags = (this.dbFlags & ~(ulong)6) | (ulong)value << HashFormatPos;
     }
   }
   public bool MailInfo
   {
-    get { return (this.dbFlags >> 3 & 1) == 1; }
+    get { return (this.dbFlags >> MailInfoPos & 1) == 1; }
     set
     {
       this.dbFlags = (this.dbFlags & ~(ulong)8) | (ulong)(value ? 8 : 0);
@@ -384,7 +384,7 @@ public partial class Database
     fsDB = new ClearFileBlock(DirPath + @"\" + FileName + ".il", System.IO.FileMode.Create, false);
 
     MagicNumber = Database.magic;
-    DbVersionNumber = 21;
+    DbVersionNumber = Constants.DB_VERSION;
     CreatorVersion = Constants.VersionBuild;
     dbFlags = 0;
     infoEntryCount = 0;
@@ -518,8 +518,7 @@ public partial class Database
   }
   public int Read(byte[] buff, int off, int len)
   {
-    int i = fsDB.Read(buff, off, len);
-    return i;
+    return fsDB.Read(buff, off, len);
   }
 
   public long ReadLong()
@@ -527,7 +526,7 @@ public partial class Database
     byte[] b = new byte[8];
 
     fsDB.Read(b, 0, 8);
-    long l =
+    return
        (((long)b[7]) << 56)
      + (((long)b[6]) << 48)
      + (((long)b[5]) << 40)
@@ -536,7 +535,6 @@ public partial class Database
      + (((long)b[2]) << 16)
      + (((long)b[1]) << 8)
      + b[0];
-    return l;
   }
 
   public ulong ReadULong()
@@ -544,7 +542,7 @@ public partial class Database
     byte[] b = new byte[8];
 
     fsDB.Read(b, 0, 8);
-    ulong i =
+    return
        (((ulong)b[7]) << 56)
      + (((ulong)b[6]) << 48)
      + (((ulong)b[5]) << 40)
@@ -553,7 +551,6 @@ public partial class Database
      + (((ulong)b[2]) << 16)
      + (((ulong)b[1]) << 8)
      + b[0];
-    return i;
   }
 
   public int ReadInteger()
@@ -562,12 +559,11 @@ public partial class Database
 
 
     fsDB.Read(b, 0, 4);
-    int i =
+    return
        (b[3] << 24)
      + (b[2] << 16)
      + (b[1] << 8)
      + b[0];
-    return i;
   }
 
   public short ReadShort()
@@ -860,11 +856,11 @@ public partial class Database
     this.bOpened = true;
     // Tables with 16,000,000 or more buckets switch to the 10-byte entry format, which widens both
     // the offset and the overflow fields.
-    if (this.iSize >= 16000000)
+    if (this.iSize >= Constants.HASH_FORMAT_0_LIMIT)
       this.HashFormat = 1;
     else
       this.HashFormat = 0;
-    vabDictHash = new ClearFileVBA(fsDB, 150);
+    vabDictHash = new ClearFileVBA(fsDB, Constants.HASH_RESIDENT_MB);
     this.HashTableOffset = vabDictHash.VbaBase;
 
   }
@@ -876,11 +872,11 @@ public partial class Database
   /// </summary>
   public void OpenIndexTableWriter()
   {
-    if (this.IndexTermCount > 65536)
+    if (this.IndexTermCount > Constants.MAX_TRUNC_ENTRIES)
     {
-      this.dXTruncInterval = 65536.0 / this.IndexTermCount;
-      this.acXTrunc = new char[65536 * 4];
-      this.alXTrunc = new long[65536];
+      this.dXTruncInterval = (double)Constants.MAX_TRUNC_ENTRIES / this.IndexTermCount;
+      this.acXTrunc = new char[Constants.MAX_TRUNC_ENTRIES * 4];
+      this.alXTrunc = new long[Constants.MAX_TRUNC_ENTRIES];
     }
     else
     {
@@ -980,11 +976,11 @@ public partial class Database
     vabIndexTable[lXToff + 7] = (byte)((lXoff >> 56) & 0xff);
     // Only the first four chars are kept. Entries must arrive in sorted order for the prefix table
     // to stay sorted for SearchBinary.
-    string Temp = Text.Substring(0, Math.Min(Text.Length, 4));
+    string prefix = Text.Substring(0, Math.Min(Text.Length, 4));
 
-    if (string.CompareOrdinal(Temp, this.sXTrunc) != 0)
+    if (string.CompareOrdinal(prefix, this.sXTrunc) != 0)
     {
-      this.sXTrunc = Temp;
+      this.sXTrunc = prefix;
       // A new prefix is recorded only when the fractional counter has caught up with the number of
       // slots used, which caps the slots at the array size set in OpenIndexTableWriter.
       if (dXTruncIndex >= iXTruncIndex)
@@ -1356,7 +1352,7 @@ public partial class Database
     sCreatorVersion = this.CreatorVersion;
     // Only format version 21 is accepted. Other versions return false after the handle is already
     // open.
-    if (this.DbVersionNumber != 21) return false;
+    if (this.DbVersionNumber != Constants.DB_VERSION) return false;
     hhIndex = new Hashtable();
 
     if (FileInfoOffset > 0)
@@ -1377,9 +1373,9 @@ public partial class Database
       for (i = 0; i < this.TruncIndexTextCount; i++)
       {
         acXTrunc[(i * 4)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 1)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 2)] = (char)this.ReadShort();
-        acXTrunc[(int)((i * 4) + 3)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 1)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 2)] = (char)this.ReadShort();
+        acXTrunc[((i * 4) + 3)] = (char)this.ReadShort();
       }
     }
 
@@ -1389,7 +1385,7 @@ public partial class Database
       fsDB.Seek(this.TruncIndexTableOffset, SeekOrigin.Begin);
       for (int i = 0; i < this.TruncIndexTableCount; i++)
       {
-        alXTrunc[i] = (long)this.ReadLong();
+        alXTrunc[i] = this.ReadLong();
       }
     }
     return true;
@@ -1515,8 +1511,7 @@ public partial class Database
     byte[] buff = new byte[nCount];
     fsDB.Read(buff, 0, nCount);
 
-    string sOut = StandardFonts.GetString(buff, 0, nCount);
-    return sOut;
+    return StandardFonts.GetString(buff, 0, nCount);
   }
 
   public string GetText(HashEntryPtrs p)
@@ -1956,7 +1951,7 @@ public partial class Database
   /// </summary>
   public ArrayList LookupDb(string Text)
   {
-    if (this.hhIndex.Count > 2000)
+    if (this.hhIndex.Count > Constants.MAX_LOOKUP_ACCEL_HASH)
     {
       this.hhIndex = new Hashtable();
     }
