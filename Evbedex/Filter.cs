@@ -723,7 +723,7 @@ namespace Evbedex
                         {
                             // A failed entry gets an attempt count of 3 so it is recorded and not
                             // retried like a fresh entry.
-                            s_InfoE.iIndexAttempts = 3;
+                            s_InfoE.iIndexAttempts = Constants.MAX_INDEX_ATTEMPTS;
                             Info.UpdateAttempts(s_InfoE);
                         }
                     }
