@@ -136,7 +136,7 @@ namespace Evbedex.GUI
 				Hyperlink h2;
 				h2 = tools.Add(b,l,t);
 				if (toolbarNum > 0)
-					((Hyperlink)tools.GetLinkNumber(toolbarNum-1)).Length = h2.Distance;
+					tools.GetLinkNumber(toolbarNum-1).Length = h2.Distance;
 			}
 			// Links after the first toolbar record which toolbar span they belong to. ShowExtract
 			// uses this to adjust that span and the next one.
