@@ -616,7 +616,7 @@ namespace Evbedex.GUI {
 				diskUpdatesFast = false;
 			}
 			fontStack = new Stack();
-			fontStack.Push(new FontDetails(20));
+			fontStack.Push(new FontDetails(GUIConstants.FONT_SIZE_NORMAL));
 			MainForm_UpdateFontSize();
 
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
@@ -1705,21 +1705,21 @@ namespace Evbedex.GUI {
 
 			switch (UserPrefs.user.WvFontSize) {
 				case FHFontSize.Larger:
-					fontSize = 24;
+					fontSize = GUIConstants.FONT_SIZE_LARGER;
 					fontSizeSmall = 22;
 					fontSizeSmaller = 20;
 					fhMainPanel.EnableLargeFont();
 					linkNav.EnableLarge();
 					break;
 				case FHFontSize.Normal:
-					fontSize = 20;
+					fontSize = GUIConstants.FONT_SIZE_NORMAL;
 					fontSizeSmall = 18;
 					fontSizeSmaller = 16;
 					fhMainPanel.DisableLargeFont();
 					linkNav.DisableLarge();
 					break;
 				case FHFontSize.Smaller:
-					fontSize = 18;
+					fontSize = GUIConstants.FONT_SIZE_SMALLER;
 					fontSizeSmall = 16;
 					fontSizeSmaller = 15;
 					fhMainPanel.DisableLargeFont();
@@ -1756,15 +1756,15 @@ namespace Evbedex.GUI {
 
 			switch (OldSize) {
 				case FHFontSize.Larger:
-					OldNormal = 24;
+					OldNormal = GUIConstants.FONT_SIZE_LARGER;
 					OldSmall = 22;
 					break;
 				case FHFontSize.Normal:
-					OldNormal = 20;
+					OldNormal = GUIConstants.FONT_SIZE_NORMAL;
 					OldSmall = 18;
 					break;
 				case FHFontSize.Smaller:
-					OldNormal = 18;
+					OldNormal = GUIConstants.FONT_SIZE_SMALLER;
 					OldSmall = 16;
 					break;
 			}
@@ -1984,7 +1984,7 @@ namespace Evbedex.GUI {
 				scrollBar.Maximum = 100;
 			}
 
-			scrollBar.SmallChange = 10;
+			scrollBar.SmallChange = GUIConstants.SCROLLBAR_SMALLCHANGE;
 			r = this.DisplayRectangle;
 			// Stops before LargeChange and keyboardScrollMax are touched while the client area is
 			// 10 px tall or less, such as while minimised. The previous values stay in effect.
