@@ -2109,28 +2109,28 @@ namespace Evbedex.GUI {
 		/// and the page extents in the units passed on to FormatRange.
 		/// </summary>
 		public void Print_GetHardMargins(int hDc, ref float left, ref float top, ref float right, ref float bottom) {
-			float X;
-			float Y;
 			float physicalOffsetX;
 			float physicalOffsetY;
-			float resX;
-			float resY;
-			float HmmPerPixX;
+			float printableWidthPixels;
+			float printableHeightPixels;
+			float printableWidthInches;
+			float printableHeightInches;
+			float pixelsPerInchX;
 
-			X = Convert.ToSingle(GetDeviceCaps(hDc, 112));
-			Y = Convert.ToSingle(GetDeviceCaps(hDc, 113));
-			physicalOffsetX = Convert.ToSingle(GetDeviceCaps(hDc, 8));
-			physicalOffsetY = Convert.ToSingle(GetDeviceCaps(hDc, 10));
-			resX = Convert.ToSingle(GetDeviceCaps(hDc, 4)) / 25.4f;
-			resY = Convert.ToSingle(GetDeviceCaps(hDc, 6)) / 25.4f;
+			physicalOffsetX = Convert.ToSingle(GetDeviceCaps(hDc, 112));
+			physicalOffsetY = Convert.ToSingle(GetDeviceCaps(hDc, 113));
+			printableWidthPixels = Convert.ToSingle(GetDeviceCaps(hDc, 8));
+			printableHeightPixels = Convert.ToSingle(GetDeviceCaps(hDc, 10));
+			printableWidthInches = Convert.ToSingle(GetDeviceCaps(hDc, 4)) / 25.4f;
+			printableHeightInches = Convert.ToSingle(GetDeviceCaps(hDc, 6)) / 25.4f;
 
-			HmmPerPixX = physicalOffsetX / resX;  //hundredths of a millimeter
+			pixelsPerInchX = printableWidthPixels / printableWidthInches;
 
-			left = (float)((X / HmmPerPixX) * 100.0);
-			top = (float)((Y / HmmPerPixX) * 100.0);
+			left = (float)((physicalOffsetX / pixelsPerInchX) * 100.0);
+			top = (float)((physicalOffsetY / pixelsPerInchX) * 100.0);
 
-			bottom = top + (resY * 100);
-			right = left + (resX * 100);
+			bottom = top + (printableHeightInches * 100);
+			right = left + (printableWidthInches * 100);
 		}
 		/// <summary>
 		/// Counts overlapping matches, because the search resumes one character after each match.
