@@ -2679,17 +2679,17 @@ namespace Evbedex.GUI {
 		/// restored so later writes continue at the end.
 		/// </summary>
 		public void EndRightJust() {
-			int temp;
+			int caret;
 
 			if (NoFormatting) {
 				return;
 			}
-			temp = fhMainPanel.rtfArea.SelectionStart;
+			caret = fhMainPanel.rtfArea.SelectionStart;
 			fhMainPanel.rtfArea.SelectionLength = fhMainPanel.rtfArea.SelectionStart - rightJustStart;
 			fhMainPanel.rtfArea.SelectionStart = rightJustStart;
 			fhMainPanel.rtfArea.SelectionAlignment = HorizontalAlignment.Right;
 			fhMainPanel.rtfArea.SelectionLength = 0;
-			fhMainPanel.rtfArea.SelectionStart = temp;
+			fhMainPanel.rtfArea.SelectionStart = caret;
 		}
 		public void BeginHanging() {
 			if (NoFormatting) {
@@ -3170,16 +3170,16 @@ namespace Evbedex.GUI {
 		/// A null file name still produces a visible row or text, using a placeholder.
 		/// </summary>
 		public void WriteFileName(string s) {
-			string temp;
+			string fileName;
 			if (s == null) {
-				temp = "[error occurred]";
+				fileName = "[error occurred]";
 			} else {
-				temp = s;
+				fileName = s;
 			}
 			if (WebView) {
-				Write(temp);
+				Write(fileName);
 			} else {
-				lvFileName = temp;
+				lvFileName = fileName;
 			}
 		}
 		public void WriteFolderName(string s) {
