@@ -495,8 +495,7 @@ namespace Evbedex.GUI {
 				FHMain.EBS.sFolders = (string)key.GetValue("Folders");
 				// AllowBuild has no default here, so a missing value makes bool.Parse throw and
 				// construction abort.
-				bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
-				FHMain.EBS.bStartBuild = startBuild;
+				FHMain.EBS.bStartBuild = bool.Parse((string)key.GetValue("AllowBuild"));
 				FHMain.EBS.bBuildStopped = !FHMain.EBS.bStartBuild;
 			}
 			FHMain.API.OpenDatabase(Constants.sIndexData);
@@ -2165,7 +2164,7 @@ namespace Evbedex.GUI {
 			FontDetails currfont;
 
 			if (fontStack.Count > 1) {
-				currfont = (FontDetails)fontStack.Pop();
+				fontStack.Pop();
 				// After the pop, the font that is now on top is reapplied, which restores the
 				// style in force before the matching Begin.
 				currfont = (FontDetails)fontStack.Peek();
@@ -2611,10 +2610,9 @@ namespace Evbedex.GUI {
 			}
 			fhMainPanel.rtfArea.SelectedText = s;
 			fhMainPanel.rtfArea.ReadOnly = true;
-			int sLen = s.Length;
 			// Callers pass adjust to leave characters out of the link offset count. For example, a
 			// 10-character string with adjust 2 advances textLength by 8.
-			textLength += sLen - adjust;
+			textLength += s.Length - adjust;
 		}
 		public void VerticalSpace() {
 			if (suppressRtf) {
