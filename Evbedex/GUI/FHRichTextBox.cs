@@ -203,7 +203,7 @@ namespace Evbedex.GUI
 		/// Returns how many pixels the caret is still left of the place where the logo starts when
 		/// it is centred on the line, as on a printed page; 0 when the caret is there or past it.
 		/// </summary>
-		public int SetLogoPosition()
+		public int PixelsToLogo()
 		{
 			Point caret;
 			int logoLeft;

@@ -2529,18 +2529,18 @@ namespace Evbedex.GUI {
 			Point startPos;
 			Point nowPos;
 			int charCount;
-			int spacesNeeded;
+			int pixelsNeeded;
 
 			startPos = fhMainPanel.rtfArea.GetPositionFromCharIndex(fhMainPanel.rtfArea.SelectionStart);
-			spacesNeeded = fhMainPanel.rtfArea.SetLogoPosition();
+			pixelsNeeded = fhMainPanel.rtfArea.PixelsToLogo();
 
-			if (spacesNeeded == 0) {
+			if (pixelsNeeded == 0) {
 				return;
 			}
 
 			nowPos = new Point(startPos.X, startPos.Y);
 			charCount = 0;
-			while (nowPos.X - startPos.X < spacesNeeded && startPos.Y == nowPos.Y) {
+			while (nowPos.X - startPos.X < pixelsNeeded && startPos.Y == nowPos.Y) {
 				Write(" ");
 				nowPos = fhMainPanel.rtfArea.GetPositionFromCharIndex(fhMainPanel.rtfArea.SelectionStart);
 				charCount++;
