@@ -13,7 +13,7 @@ namespace Evbedex.GUI
 	{
 		private const short TOOLBAR_YOFFSET = 4;
 
-		private bool Slink = false;
+		private bool debugLinkStatus = false;
 
 		private MainForm mainForm;
 		private FHMainPanel mainPanel;
@@ -395,9 +395,9 @@ namespace Evbedex.GUI
 					}
 					toolTipState = LinkType.OMail;
 	            	rtfArea.Cursor = Cursors.Hand;
-					// Slink turns on the detailed status-bar diagnostics below. Mail links only
-					// show their target in the status bar when it is set.
-					if (Slink)
+					// debugLinkStatus turns on the detailed status-bar diagnostics below. Mail links
+					// only show their target in the status bar when it is set.
+					if (debugLinkStatus)
 						SetLinkStatus(h.Link);
 					CurrentEmailItem = h.Link;
 					// The email menu is active only while the mouse is over a mail link, because
@@ -412,7 +412,7 @@ namespace Evbedex.GUI
 						linkToolTip.SetToolTip(rtfArea,"Click to view Outlook folders, right-click for more options");
 					toolTipState = LinkType.OMailDir;
 	            	rtfArea.Cursor = Cursors.Hand;
-					if (Slink)
+					if (debugLinkStatus)
 						SetLinkStatus(h.Link);
 					CurrentEmailItem = h.Link;
 					rtfArea.ContextMenu = EmailContextMenu;
@@ -431,7 +431,7 @@ namespace Evbedex.GUI
 				SetLinkStatus("");
 			}
 
-			if (Slink)
+			if (debugLinkStatus)
 			{
 				if (h != null && h.Link != null)
 					mainForm.StatusBar_SetLinkStatusText("{" + e.X + ", " + e.Y + "}   {Loc=" + offset + "}     {Index=" + h.Index + "}      {Type=" + h.Type + "}     {Dist=" + h.Distance + "}     {Len=" + h.Length + "}    {Link=" + h.Link + "}");
