@@ -495,8 +495,7 @@ namespace Evbedex.GUI {
 				FHMain.EBS.sFolders = (string)key.GetValue("Folders");
 				// AllowBuild has no default here, so a missing value makes bool.Parse throw and
 				// construction abort.
-				bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
-				FHMain.EBS.bStartBuild = startBuild;
+				FHMain.EBS.bStartBuild = bool.Parse((string)key.GetValue("AllowBuild"));
 				FHMain.EBS.bBuildStopped = !FHMain.EBS.bStartBuild;
 			}
 			FHMain.API.OpenDatabase(Constants.sIndexData);
@@ -616,7 +615,7 @@ namespace Evbedex.GUI {
 				diskUpdatesFast = false;
 			}
 			fontStack = new Stack();
-			fontStack.Push(new FontDetails(20));
+			fontStack.Push(new FontDetails(GUIConstants.FONT_SIZE_NORMAL));
 			MainForm_UpdateFontSize();
 
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
@@ -1705,21 +1704,21 @@ namespace Evbedex.GUI {
 
 			switch (UserPrefs.user.WvFontSize) {
 				case FHFontSize.Larger:
-					fontSize = 24;
+					fontSize = GUIConstants.FONT_SIZE_LARGER;
 					fontSizeSmall = 22;
 					fontSizeSmaller = 20;
 					fhMainPanel.EnableLargeFont();
 					linkNav.EnableLarge();
 					break;
 				case FHFontSize.Normal:
-					fontSize = 20;
+					fontSize = GUIConstants.FONT_SIZE_NORMAL;
 					fontSizeSmall = 18;
 					fontSizeSmaller = 16;
 					fhMainPanel.DisableLargeFont();
 					linkNav.DisableLarge();
 					break;
 				case FHFontSize.Smaller:
-					fontSize = 18;
+					fontSize = GUIConstants.FONT_SIZE_SMALLER;
 					fontSizeSmall = 16;
 					fontSizeSmaller = 15;
 					fhMainPanel.DisableLargeFont();
@@ -1756,15 +1755,15 @@ namespace Evbedex.GUI {
 
 			switch (OldSize) {
 				case FHFontSize.Larger:
-					OldNormal = 24;
+					OldNormal = GUIConstants.FONT_SIZE_LARGER;
 					OldSmall = 22;
 					break;
 				case FHFontSize.Normal:
-					OldNormal = 20;
+					OldNormal = GUIConstants.FONT_SIZE_NORMAL;
 					OldSmall = 18;
 					break;
 				case FHFontSize.Smaller:
-					OldNormal = 18;
+					OldNormal = GUIConstants.FONT_SIZE_SMALLER;
 					OldSmall = 16;
 					break;
 			}
@@ -1984,7 +1983,7 @@ namespace Evbedex.GUI {
 				scrollBar.Maximum = 100;
 			}
 
-			scrollBar.SmallChange = 10;
+			scrollBar.SmallChange = GUIConstants.SCROLLBAR_SMALLCHANGE;
 			r = this.DisplayRectangle;
 			// Stops before LargeChange and keyboardScrollMax are touched while the client area is
 			// 10 px tall or less, such as while minimised. The previous values stay in effect.
@@ -2109,28 +2108,28 @@ namespace Evbedex.GUI {
 		/// and the page extents in the units passed on to FormatRange.
 		/// </summary>
 		public void Print_GetHardMargins(int hDc, ref float left, ref float top, ref float right, ref float bottom) {
-			float X;
-			float Y;
 			float physicalOffsetX;
 			float physicalOffsetY;
-			float resX;
-			float resY;
-			float HmmPerPixX;
+			float printableWidthPixels;
+			float printableHeightPixels;
+			float printableWidthInches;
+			float printableHeightInches;
+			float pixelsPerInchX;
 
-			X = Convert.ToSingle(GetDeviceCaps(hDc, 112));
-			Y = Convert.ToSingle(GetDeviceCaps(hDc, 113));
-			physicalOffsetX = Convert.ToSingle(GetDeviceCaps(hDc, 8));
-			physicalOffsetY = Convert.ToSingle(GetDeviceCaps(hDc, 10));
-			resX = Convert.ToSingle(GetDeviceCaps(hDc, 4)) / 25.4f;
-			resY = Convert.ToSingle(GetDeviceCaps(hDc, 6)) / 25.4f;
+			physicalOffsetX = Convert.ToSingle(GetDeviceCaps(hDc, 112));
+			physicalOffsetY = Convert.ToSingle(GetDeviceCaps(hDc, 113));
+			printableWidthPixels = Convert.ToSingle(GetDeviceCaps(hDc, 8));
+			printableHeightPixels = Convert.ToSingle(GetDeviceCaps(hDc, 10));
+			printableWidthInches = Convert.ToSingle(GetDeviceCaps(hDc, 4)) / 25.4f;
+			printableHeightInches = Convert.ToSingle(GetDeviceCaps(hDc, 6)) / 25.4f;
 
-			HmmPerPixX = physicalOffsetX / resX;  //hundredths of a millimeter
+			pixelsPerInchX = printableWidthPixels / printableWidthInches;
 
-			left = (float)((X / HmmPerPixX) * 100.0);
-			top = (float)((Y / HmmPerPixX) * 100.0);
+			left = (float)((physicalOffsetX / pixelsPerInchX) * 100.0);
+			top = (float)((physicalOffsetY / pixelsPerInchX) * 100.0);
 
-			bottom = top + (resY * 100);
-			right = left + (resX * 100);
+			bottom = top + (printableHeightInches * 100);
+			right = left + (printableWidthInches * 100);
 		}
 		/// <summary>
 		/// Counts overlapping matches, because the search resumes one character after each match.
@@ -2165,7 +2164,7 @@ namespace Evbedex.GUI {
 			FontDetails currfont;
 
 			if (fontStack.Count > 1) {
-				currfont = (FontDetails)fontStack.Pop();
+				fontStack.Pop();
 				// After the pop, the font that is now on top is reapplied, which restores the
 				// style in force before the matching Begin.
 				currfont = (FontDetails)fontStack.Peek();
@@ -2530,18 +2529,18 @@ namespace Evbedex.GUI {
 			Point startPos;
 			Point nowPos;
 			int charCount;
-			int spacesNeeded;
+			int pixelsNeeded;
 
 			startPos = fhMainPanel.rtfArea.GetPositionFromCharIndex(fhMainPanel.rtfArea.SelectionStart);
-			spacesNeeded = fhMainPanel.rtfArea.SetLogoPosition();
+			pixelsNeeded = fhMainPanel.rtfArea.PixelsToLogo();
 
-			if (spacesNeeded == 0) {
+			if (pixelsNeeded == 0) {
 				return;
 			}
 
 			nowPos = new Point(startPos.X, startPos.Y);
 			charCount = 0;
-			while (nowPos.X - startPos.X < spacesNeeded && startPos.Y == nowPos.Y) {
+			while (nowPos.X - startPos.X < pixelsNeeded && startPos.Y == nowPos.Y) {
 				Write(" ");
 				nowPos = fhMainPanel.rtfArea.GetPositionFromCharIndex(fhMainPanel.rtfArea.SelectionStart);
 				charCount++;
@@ -2611,10 +2610,9 @@ namespace Evbedex.GUI {
 			}
 			fhMainPanel.rtfArea.SelectedText = s;
 			fhMainPanel.rtfArea.ReadOnly = true;
-			int sLen = s.Length;
 			// Callers pass adjust to leave characters out of the link offset count. For example, a
 			// 10-character string with adjust 2 advances textLength by 8.
-			textLength += sLen - adjust;
+			textLength += s.Length - adjust;
 		}
 		public void VerticalSpace() {
 			if (suppressRtf) {
@@ -2679,17 +2677,17 @@ namespace Evbedex.GUI {
 		/// restored so later writes continue at the end.
 		/// </summary>
 		public void EndRightJust() {
-			int temp;
+			int caret;
 
 			if (NoFormatting) {
 				return;
 			}
-			temp = fhMainPanel.rtfArea.SelectionStart;
+			caret = fhMainPanel.rtfArea.SelectionStart;
 			fhMainPanel.rtfArea.SelectionLength = fhMainPanel.rtfArea.SelectionStart - rightJustStart;
 			fhMainPanel.rtfArea.SelectionStart = rightJustStart;
 			fhMainPanel.rtfArea.SelectionAlignment = HorizontalAlignment.Right;
 			fhMainPanel.rtfArea.SelectionLength = 0;
-			fhMainPanel.rtfArea.SelectionStart = temp;
+			fhMainPanel.rtfArea.SelectionStart = caret;
 		}
 		public void BeginHanging() {
 			if (NoFormatting) {
@@ -3170,16 +3168,16 @@ namespace Evbedex.GUI {
 		/// A null file name still produces a visible row or text, using a placeholder.
 		/// </summary>
 		public void WriteFileName(string s) {
-			string temp;
+			string fileName;
 			if (s == null) {
-				temp = "[error occurred]";
+				fileName = "[error occurred]";
 			} else {
-				temp = s;
+				fileName = s;
 			}
 			if (WebView) {
-				Write(temp);
+				Write(fileName);
 			} else {
-				lvFileName = temp;
+				lvFileName = fileName;
 			}
 		}
 		public void WriteFolderName(string s) {
