@@ -445,7 +445,7 @@ namespace Evbedex.GUI {
 			}
 			lock (Registry.CurrentUser) {
 				if (Constants.Sandals) {
-					RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					string indices = (string)key.GetValue("Folders", "");
 					if (indices == "") {
 						new InformationForm("You are running the Windows client version of Midador Search.  You will be shown a form to select the location of the Midador Search index on your server.  If you do not know where to find the index, contact your network administrator.");
@@ -453,7 +453,7 @@ namespace Evbedex.GUI {
 						PreferencesForm.ShowRemoteIndexChooser(true);
 					}
 				} else {
-					RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					string indices = (string)key.GetValue("Folders", "");
 					if (indices == "") {
 						new InformationForm("You will be shown a form to select the folders that you would like Midador to search.  \"My Documents\" will be  selected by default.  If you are not sure what to do, leave it selected and click OK.  You can change the folders later through Options in the main menu.");
@@ -466,7 +466,7 @@ namespace Evbedex.GUI {
 					return;
 				}
 
-				RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				RegistryKey key2 = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				string exts = (string)key2.GetValue("Extensions", "");
 				if (exts == "") {
 					new InformationForm("You will be shown a form to select the file types that you would like Midador to search.  If you are not sure what to do, leave all items selected and click OK.  You can change the file types later through Options in the main menu.");
@@ -481,7 +481,7 @@ namespace Evbedex.GUI {
 		/// </summary>
 		private void InitEBSValues() {
 			lock (Registry.CurrentUser) {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
 				Constants.sUserData = (string)key.GetValue("ApplicationData");
 				if (Constants.Sandals) {
@@ -519,7 +519,7 @@ namespace Evbedex.GUI {
 			hk1k = UserPrefs.user.HotKey1SearchKey;
 			hk2k = UserPrefs.user.HotKey2SearchKey;
 
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+			RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 			key.SetValue("MainWindowHandle", Handle.ToInt32());
 			key.Close();
 
@@ -736,7 +736,7 @@ namespace Evbedex.GUI {
 				mainMenu.MenuItems.Add(mainMenu_Indexing);
 			}
 			lock (Registry.CurrentUser) {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				bool startBuild = bool.Parse((string)key.GetValue("AllowBuild"));
 				if (startBuild) {
 					Menu_SetIndexingMode(IndexingMode.Timeout);
@@ -1172,7 +1172,7 @@ namespace Evbedex.GUI {
 		}
 		public void StartIndexing() {
 			lock (Registry.CurrentUser) {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				key.SetValue("AllowBuild", "true");
 				key.Close();		
 			}
@@ -1256,7 +1256,7 @@ namespace Evbedex.GUI {
 				// Pause also writes AllowBuild false, so the next start of the program does not
 				// resume indexing automatically.
 				lock (Registry.CurrentUser) {
-					RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					RegistryKey key2 = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					key2.SetValue("AllowBuild", "false");
 					key2.Close();		
 				}
@@ -1265,7 +1265,7 @@ namespace Evbedex.GUI {
 				Menu_SetIndexingMode(IndexingMode.Busy);
 			} else if (sender == mainMenu_Indexing_Stop) {
 				lock (Registry.CurrentUser) {
-					RegistryKey key2 = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+					RegistryKey key2 = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 					key2.SetValue("AllowBuild", "false");
 					key2.Close();		
 				}
@@ -1565,7 +1565,7 @@ namespace Evbedex.GUI {
 			Closing -= new CancelEventHandler(OnMainForm_Closing);
 			try {
 				if (Thread.CurrentThread.Name != null) {
-					if (Thread.CurrentThread.Name == "Main") {
+					if (Thread.CurrentThread.Name == Constants.MAIN_THREAD_NAME) {
 						if (FHMain.API.DBW != null) {
 							DatabaseWrapper dbw = FHMain.API.DBW;
 							lock (dbw) {
@@ -1648,7 +1648,7 @@ namespace Evbedex.GUI {
 			RegistryKey key;
 
 			lock (Registry.CurrentUser) {
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
 				if (!bool.Parse((string)key.GetValue("CheckForUpdates", "False"))) {
 					key.Close();
@@ -3271,7 +3271,7 @@ namespace Evbedex.GUI {
 			RegistryKey key;
 
 			lock (Registry.CurrentUser) {
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 
 				if (FirstTime) {
 					extForm = new ExtChooserForm();
@@ -3389,7 +3389,7 @@ namespace Evbedex.GUI {
 			data.IndexFilterLimit = UserPrefs.user.IndexFilterLimit;
 			data.IndexMergeOn = UserPrefs.user.IndexMergeOn;
 			lock (Registry.CurrentUser) {
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				data.CheckForUpdates = bool.Parse((string)key.GetValue("CheckForUpdates", "false"));
 				key.Close();
 			}
@@ -3436,7 +3436,7 @@ namespace Evbedex.GUI {
 			UserPrefs.user.IndexFilterLimit = data.IndexFilterLimit;
 			UserPrefs.user.IndexMergeOn = data.IndexMergeOn;
 			lock (Registry.CurrentUser) {
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				key.SetValue("CheckForUpdates", data.CheckForUpdates);
 				key.Close();
 			}
@@ -3494,7 +3494,7 @@ namespace Evbedex.GUI {
 				return;
 			}
 			lock (Registry.CurrentUser) {
-				key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				startBuild = bool.Parse((string)key.GetValue("AllowBuild", "true"));
 				key.Close();		
 			}
@@ -3670,7 +3670,7 @@ if (FHMain.EBS.bBuildRunning && !Constants.CancelBuild) {
 		drive = Constants.sIndexData.Trim()[0];
 		if (!Utilities.SufficientDiskSpace(drive, du)) {
 			lock (Registry.CurrentUser) {
-				RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Midador\\MidadorSearch");
+				RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.REGISTRY_KEY);
 				key.SetValue("AllowBuild", "false");
 				key.Close();		
 			}
