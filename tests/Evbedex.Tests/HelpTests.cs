@@ -13,7 +13,7 @@ using static Evbedex.Tests.RunningProgram;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J15: Help > Help Contents, View License, About, Buy/Register, and the update check at start.</summary>
+	/// <summary>Help > Help Contents, View License, About, Buy/Register, and the update check at start.</summary>
 	public class HelpTests : IDisposable
 	{
 		public void Dispose()

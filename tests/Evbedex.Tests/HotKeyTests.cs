@@ -14,7 +14,7 @@ using Xunit;
 namespace Evbedex.Tests
 {
 	/// <summary>
-	/// J12 hot keys, J13 command line, and the Windows calls of J11 and J14 (tray Open, disk-space
+	/// Hot keys, the command line, and the Windows calls of the tray and printing (tray Open, disk-space
 	/// check, Print) through the native stand-in. Messages reach the main window through Mono's
 	/// own queue (XplatUI.PostMessage), as Windows would deliver them; one hot key is pressed on
 	/// the X display (xdotool).

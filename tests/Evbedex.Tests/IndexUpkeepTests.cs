@@ -8,7 +8,7 @@ using static Evbedex.Tests.RunningProgram;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J9: Indexing > Show Status with its log and abandoned-files pages, Delete Index, Move Index.</summary>
+	/// <summary>Indexing > Show Status with its log and abandoned-files pages, Delete Index, Move Index.</summary>
 	public class IndexUpkeepTests : IDisposable
 	{
 		public void Dispose()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J10: Outlook mail, read through the stand-ins from an .eml store made here.</summary>
+	/// <summary>Outlook mail, read through the stand-ins from an .eml store made here.</summary>
 	public class MailTests : IDisposable
 	{
 		/// <summary>The store goes: later tests find none, so Outlook is not running for them. So does the

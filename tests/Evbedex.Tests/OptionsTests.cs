@@ -9,7 +9,7 @@ using static Evbedex.Tests.RunningProgram;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J8: Options > File Types, Folders and Preferences, and the rules they rest on.</summary>
+	/// <summary>Options > File Types, Folders and Preferences, and the rules they rest on.</summary>
 	public class OptionsTests : IDisposable
 	{
 		public void Dispose()

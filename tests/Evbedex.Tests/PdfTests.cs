@@ -9,7 +9,7 @@ using Xunit;
 namespace Evbedex.Tests
 {
 	/// <summary>
-	/// J2 for .pdf: PdfExtractor.ExtractPdf as the indexer calls it (Filter.CreateTxt2File), and
+	/// Indexing of .pdf files: PdfExtractor.ExtractPdf as the indexer calls it (Filter.CreateTxt2File), and
 	/// the stream filters, cross reference and font rules it rests on. The PDFs are written here.
 	/// </summary>
 	public class PdfTests

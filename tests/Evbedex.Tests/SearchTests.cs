@@ -11,7 +11,7 @@ using Xunit;
 namespace Evbedex.Tests
 {
 	/// <summary>
-	/// J2-J5: a folder of each indexed type, indexed by the builder as SearchEngine runs a pass, searched
+	/// Indexing, searching, extracts and history: a folder of each indexed type, indexed by the builder as SearchEngine runs a pass, searched
 	/// through the main window as its search box does; then the rules they rest on.
 	/// </summary>
 	public class SearchTests : IDisposable
@@ -140,7 +140,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J2_APassIndexesEveryTypeOfTheChosenFolder()
+		public void APassIndexesEveryTypeOfTheChosenFolder()
 		{
 			Start();
 			// A .zip that cannot be read passes over itself only, not its folder's other files and
@@ -162,7 +162,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J3_TheSearchFormsGiveTheRightFiles()
+		public void TheSearchFormsGiveTheRightFiles()
 		{
 			MainForm g = Start();
 			File.SetLastWriteTime(Path.Combine(folder, "page.html"), new DateTime(2020, 1, 15));
@@ -201,7 +201,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J3_ARefinedSearchSendsEachQueryOnce()
+		public void ARefinedSearchSendsEachQueryOnce()
 		{
 			MainForm g = Start();
 			RunningProgram.IndexPass();
@@ -223,7 +223,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J4_AResultShowsItsExtractThatMovesToTheNextTerm()
+		public void AResultShowsItsExtractThatMovesToTheNextTerm()
 		{
 			MainForm g = Start();
 			// A term within the first 2,000 bytes, and terms more than a 2,000-byte step apart.
@@ -303,7 +303,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J4_DeletingLinksLeavesTheLaterLinksOnTheirText()
+		public void DeletingLinksLeavesTheLaterLinksOnTheirText()
 		{
 			MainForm g = Start();
 			RunningProgram.IndexPass();
@@ -325,7 +325,7 @@ namespace Evbedex.Tests
 		}
 
 		[Fact]
-		public void J5_BackAndForwardReturnToEarlierPages()
+		public void BackAndForwardReturnToEarlierPages()
 		{
 			MainForm g = Start();
 			RunningProgram.IndexPass();
@@ -365,7 +365,7 @@ namespace Evbedex.Tests
 		/// by the blank line, or on a folded line as "Boundary="; each nested level closes before the
 		/// outer parts go on.</summary>
 		[Fact]
-		public void J2_AnMhtWithNestedMultipartsGivesOnlyItsTextParts()
+		public void AnMhtWithNestedMultipartsGivesOnlyItsTextParts()
 		{
 			Start();
 			Write("nested.mht", "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"outer\"\r\n\r\n"

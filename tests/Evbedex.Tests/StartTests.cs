@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J1: the start-up checks of FHMain.Main and the trial of the licence module (Notes).</summary>
+	/// <summary>The start-up checks of FHMain.Main and the trial of the licence module (Notes).</summary>
 	public class StartTests
 	{
 		static string TrialMark(int daysAgo)

@@ -11,7 +11,7 @@ using Xunit;
 namespace Evbedex.Tests
 {
 	/// <summary>
-	/// J7 search tabs, J6 saved queries and J14 printing, through the main window as FHMain makes it
+	/// Search tabs, saved queries and printing, through the main window as FHMain makes it
 	/// (made, not shown) over an indexed folder of text files.
 	/// </summary>
 	public class TabQueryPrintTests : IDisposable

@@ -6,7 +6,7 @@ using static Evbedex.Tests.RunningProgram;
 
 namespace Evbedex.Tests
 {
-	/// <summary>J11: the tray icon, its quick-query box, closing to the tray with the notice, and Exit.</summary>
+	/// <summary>The tray icon, its quick-query box, closing to the tray with the notice, and Exit.</summary>
 	public class TrayTests : IDisposable
 	{
 		public void Dispose()
