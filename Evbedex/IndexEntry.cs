@@ -176,14 +176,14 @@ namespace Evbedex
         {
             // The comparison is chosen by the other entry's kind. Key order is ordinal, and refs
             // are ordered by file number.
-            IndexEntry ectwo = (IndexEntry) o;
-            if (ectwo.kind == Kind.Key)
+            IndexEntry other = (IndexEntry) o;
+            if (other.kind == Kind.Key)
             {
-                return String.CompareOrdinal(Key,ectwo.Key);
+                return String.CompareOrdinal(Key,other.Key);
             }
-            if (ectwo.kind == Kind.Ref)
+            if (other.kind == Kind.Ref)
             {
-                return filenum.CompareTo(ectwo.filenum);
+                return filenum.CompareTo(other.filenum);
             }
             return 0;
         }
