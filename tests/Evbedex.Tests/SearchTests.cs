@@ -275,17 +275,20 @@ namespace Evbedex.Tests
 			UserPrefs.user.TextApplication = program;
 			FHMain.EBS.service_request(new string[] { "GET", Path.Combine(folder, "journal.log") }, "", 0, 200, false);
 			FHMain.EBS.OpenArchiveItem(new string[] { "GET", Path.Combine(folder, "bundle.zip") + @"\\pelican.txt" });
-			System.Threading.Thread.Sleep(1000);
-			Assert.Equal("The walrus expedition logbook, day one.\nThe pelican waits at the harbour.", File.ReadAllText(Path.Combine(folder, "opened")));
+			// The two openers run side by side, so either may append first.
+			string opened = Path.Combine(folder, "opened");
+			Assert.True(RunningProgram.Until(() => File.Exists(opened) && File.ReadAllText(opened).Length == 73, 10000));
+			Assert.Contains("The walrus expedition logbook, day one.\n", File.ReadAllText(opened));
+			Assert.Contains("The pelican waits at the harbour.", File.ReadAllText(opened));
 
 			// A folder, and a file of no text type, go to the desktop's opener.
 			string shown = RunningProgram.LoggingXdgOpen(folder);
 			FHMain.EBS.service_request(new string[] { "GET", folder + "/" }, "", 0, 200, false);
 			FHMain.EBS.service_request(new string[] { "GET", Path.Combine(folder, "page.html") }, "", 0, 200, false);
-			System.Threading.Thread.Sleep(1000);
-			string[] opened = File.ReadAllLines(shown);
-			Array.Sort(opened);
-			Assert.Equal(new string[] { folder + "/", Path.Combine(folder, "page.html") }, opened);
+			Assert.True(RunningProgram.Until(() => File.Exists(shown) && File.ReadAllLines(shown).Length == 2, 10000));
+			string[] openedPaths = File.ReadAllLines(shown);
+			Array.Sort(openedPaths);
+			Assert.Equal(new string[] { folder + "/", Path.Combine(folder, "page.html") }, openedPaths);
 		}
 
 		/// <summary>The text that link i of the results area covers, where the list places it.</summary>
