@@ -277,9 +277,9 @@ namespace Evbedex.Tests
 			FHMain.EBS.OpenArchiveItem(new string[] { "GET", Path.Combine(folder, "bundle.zip") + @"\\pelican.txt" });
 			// The two openers run side by side, so either may append first.
 			string opened = Path.Combine(folder, "opened");
-			Assert.True(RunningProgram.Until(() => File.Exists(opened) && File.ReadAllText(opened).Length == 73, 10000));
-			Assert.Contains("The walrus expedition logbook, day one.\n", File.ReadAllText(opened));
-			Assert.Contains("The pelican waits at the harbour.", File.ReadAllText(opened));
+			string walrus = "The walrus expedition logbook, day one.\n", pelican = "The pelican waits at the harbour.";
+			Assert.True(RunningProgram.Until(() => File.Exists(opened) && File.ReadAllText(opened).Length == walrus.Length + pelican.Length, 10000));
+			Assert.Contains(File.ReadAllText(opened), new string[] { walrus + pelican, pelican + walrus });
 
 			// A folder, and a file of no text type, go to the desktop's opener.
 			string shown = RunningProgram.LoggingXdgOpen(folder);
